@@ -1,0 +1,14 @@
+using Brilara.Encryptor.Enums;
+using System;
+
+namespace Brilara.Encryptor.EventArgs;
+
+/// <summary>
+/// Either value may be null, so one event can carry only the theme or only the palette.
+/// </summary>
+public class ThemeOrPaletteChangedEventArgs(UiTheme? e, UiThemePalette? s) : System.EventArgs
+{
+	public UiTheme? NewTheme { get; set; } = e;
+	public UiThemePalette? NewPalette { get; set; } = s;
+
+}

@@ -1,0 +1,171 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Platform.Storage;
+using Brilara.MVVM.Classes;
+using Brilara.MVVM.Exceptions;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Brilara.MVVM.Avalonia
+{
+    #pragma warning disable CA1063 //Improper IDisposable implementation
+
+    public abstract class BrilaraDialog : Window, IDisposable
+    {
+        public CobOutputResult Result
+        {
+            get
+            {
+                throw new NotSupportedException("Linked away");
+            }
+        }
+
+        public void Dispose()
+        {
+            throw new NotSupportedException("Linked away");
+        }
+    }
+
+    //Dialogs manager
+
+    public static class BrilaraDialogManager
+    {
+        private static readonly Dictionary<string, Type> register = [];
+
+        /// <summary>
+        /// Registers a dialog if it doesn't exist yet.
+        /// </summary>
+        /// <param name="name">The dialog name to register.</param>
+        /// <param name="dialogType">The dialog type to register.</param>
+        /// <exception cref="CobDialogAlreadyRegisteredException"></exception>
+        /// <exception cref="CobDialogCannotRegisterException"></exception>
+        public static void RegisterDialog(string name, Type dialogType)
+        {
+            // Names are unique; a second registration under the same name is rejected rather than
+            // replacing the first.
+            if (register.ContainsKey(name))
+            {
+                throw new CobDialogAlreadyRegisteredException("The manager already contains the name '" + name + "'.");
+            }
+
+            if (!typeof(BrilaraDialog).IsAssignableFrom(dialogType))
+            {
+                throw new CobDialogCannotRegisterException("Type must be of type BrilaraDialog.");
+            }
+
+            register[name] = dialogType;
+        }
+
+        /// <summary>
+        /// Executes a registered dialog.
+        /// </summary>
+        /// <param name="name">The dialog name to open.</param>
+        /// <param name="parameters">The parameters to pass to the dialog constructor.</param>
+        /// <exception cref="CobDialogNotRegisteredException"></exception>
+        /// <exception cref="CobDialogFailedException"></exception>
+        public static async Task<CobOutputResult> ExecuteDialogAsync(string name, object[] parameters)
+        {
+            if (!register.TryGetValue(name, out Type? type))
+            {
+                throw new CobDialogNotRegisteredException("The manager doesn't contain the name '" + name + "'.");
+            }
+
+            // Activator picks the constructor matching the parameter types; a missing match throws
+            // MissingMethodException rather than the manager's own exception.
+            object Instance = Activator.CreateInstance(type, parameters) ?? throw new CobDialogFailedException("Couldn't create the dialog registered as '" + name + "'.");
+
+            CobOutputResult result = new CobOutputResult();
+
+            // The cast cannot fail for registered names, because RegisterDialog only accepts types
+            // assignable to BrilaraDialog.
+            BrilaraDialog DialogFin = (BrilaraDialog)Instance;
+
+            // SingleOrDefault throws InvalidOperationException if more than one window reports
+            // IsActive; with no active window the dialog is never shown.
+            Window? activeWindow = ((ClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!).Windows.OfType<Window>().SingleOrDefault(w => w.IsActive);
+
+            // Without an owner window the dialog is not shown and a default result comes back, so
+            // callers cannot tell this apart from a dialog that returned nothing.
+            if (activeWindow == null)
+            {
+                return new CobOutputResult();
+            }
+
+            try
+            {
+                // ConfigureAwait(true) keeps the continuation on the UI thread, which the Result
+                // reads and Dispose below rely on.
+                await DialogFin.ShowDialog(activeWindow).ConfigureAwait(true);
+
+                // Output values are copied into a new result so the returned object does not share
+                // the dialog's collection after disposal.
+                foreach (var Output in DialogFin.Result.Output)
+                {
+                    result.Output.Add(Output);
+                }
+
+                result.Result = DialogFin.Result.Result;
+
+                return result;
+            }
+            finally
+            {
+                // The dialog is disposed even when showing it or reading its result throws.
+                DialogFin.Dispose();
+            }
+        }
+
+        public static async Task<string[]> SelectFolderDialogAsync(string title)
+        {
+            return await SelectFolderDialogAsync(title, null, false).ConfigureAwait(true);
+        }
+
+        public static async Task<string[]> SelectFolderDialogAsync(string title, string? initialDirectory, bool allowMultiple)
+        {
+            Window? activeWindow = ((ClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!).Windows.OfType<Window>().SingleOrDefault(w => w.IsActive);
+
+            if (activeWindow == null)
+            {
+                return [];
+            }
+
+            var topLevel = activeWindow.StorageProvider;
+
+            FolderPickerOpenOptions PickerOptions = new()
+            {
+                Title = title,
+                AllowMultiple = allowMultiple,
+                SuggestedStartLocation = initialDirectory == null ? null : await activeWindow.StorageProvider.TryGetFolderFromPathAsync(initialDirectory).ConfigureAwait(true),
+                SuggestedFileName = null
+            };
+
+            IReadOnlyList<IStorageFolder> Folders = await topLevel.OpenFolderPickerAsync(PickerOptions).ConfigureAwait(true);
+
+            // A cancelled picker yields an empty array, never null.
+            if (Folders.Count <= 0)
+            {
+                return [];
+            }
+            else
+            {
+                string[] array = new string[Folders.Count];
+
+                int Count = 0;
+
+                foreach (var item in Folders)
+                {
+                    // Folders without a local file system path fall back to their display name, so
+                    // entries are not always usable as paths.
+                    array[Count] = item.TryGetLocalPath() ?? item.Name;
+
+                    Count++;
+                }
+
+                return array;
+            }
+        }
+    }
+}

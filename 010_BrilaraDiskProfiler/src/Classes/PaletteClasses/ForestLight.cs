@@ -1,0 +1,28 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Presenters;
+using Avalonia.Controls.Primitives;
+using Avalonia.Input;
+using Avalonia.Markup.Xaml;
+using Avalonia.Media;
+using Avalonia.Styling;
+using Avalonia.Themes.Fluent;
+
+namespace Brilara.DiskProfiler.Classes.PaletteClasses
+{
+    /// <summary>
+    /// Code-behind for ForestLight.axaml, whose x:Class names this type; Load fills in its colours.
+    /// </summary>
+    public class ForestLight : ColorPaletteResources
+    {
+        public ForestLight()
+        {
+            // Without this call the palette gets none of the colours set in ForestLight.axaml.
+            InitializeComponent();
+        }
+        private void InitializeComponent()
+        {
+            AvaloniaXamlLoader.Load(this);
+        }
+    }
+}
