@@ -124,11 +124,12 @@ public sealed class CobStringList : CobList, IEnumerable<string> {
     /// Añade una línea al final de la lista.
     /// </summary>
     /// <param name="line">Cadena a añadir.</param>
-    public void Add(string line) {
+    public int Add(string line) {
         if (line == null) {
             line = string.Empty;
         }
         this.list.Add(line);
+        return this.list.Count - 1;
     }
 
     /// <summary>

@@ -86,7 +86,7 @@ namespace Brilara.Common.Core
         /// <summary>
         /// Converts a size to a human-readable equivalent
         /// </summary>
-        public static string SizeToHuman(long size, IFormatProvider format)
+        public static string SizeToHuman(this long size, IFormatProvider format)
         {
             return SizeToHuman(size, 2, format);
         }

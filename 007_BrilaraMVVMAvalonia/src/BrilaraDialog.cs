@@ -15,17 +15,19 @@ namespace Brilara.MVVM.Avalonia
 
     public abstract class BrilaraDialog : Window, IDisposable
     {
-        public CobOutputResult Result
-        {
-            get
-            {
-                throw new NotSupportedException("Linked away");
-            }
-        }
+        /// <summary>
+        /// The answer and output the dialog hands back to the caller.
+        /// </summary>
+        public CobOutputResult Result { get; } = new();
 
+        /// <summary>
+        /// Lets go of the output and of the view model once the caller has read them.
+        /// </summary>
         public void Dispose()
         {
-            throw new NotSupportedException("Linked away");
+            Result.Output.Clear();
+            DataContext = null;
+            GC.SuppressFinalize(this);
         }
     }
 
@@ -66,7 +68,19 @@ namespace Brilara.MVVM.Avalonia
         /// <param name="parameters">The parameters to pass to the dialog constructor.</param>
         /// <exception cref="CobDialogNotRegisteredException"></exception>
         /// <exception cref="CobDialogFailedException"></exception>
-        public static async Task<CobOutputResult> ExecuteDialogAsync(string name, object[] parameters)
+        public static async Task<CobOutputResult> ExecuteDialogAsync(string name, params object?[]? parameters)
+        {
+            // SingleOrDefault throws InvalidOperationException if more than one window reports
+            // IsActive; with no active window the dialog is never shown.
+            Window? activeWindow = ((ClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!).Windows.OfType<Window>().SingleOrDefault(w => w.IsActive);
+
+            return await ExecuteDialogAsync(name, activeWindow, parameters).ConfigureAwait(true);
+        }
+
+        /// <summary>
+        /// Executes a registered dialog over the given owner window.
+        /// </summary>
+        public static async Task<CobOutputResult> ExecuteDialogAsync(string name, Window? activeWindow, params object?[]? parameters)
         {
             if (!register.TryGetValue(name, out Type? type))
             {
@@ -82,10 +96,6 @@ namespace Brilara.MVVM.Avalonia
             // The cast cannot fail for registered names, because RegisterDialog only accepts types
             // assignable to BrilaraDialog.
             BrilaraDialog DialogFin = (BrilaraDialog)Instance;
-
-            // SingleOrDefault throws InvalidOperationException if more than one window reports
-            // IsActive; with no active window the dialog is never shown.
-            Window? activeWindow = ((ClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!).Windows.OfType<Window>().SingleOrDefault(w => w.IsActive);
 
             // Without an owner window the dialog is not shown and a default result comes back, so
             // callers cannot tell this apart from a dialog that returned nothing.
@@ -127,6 +137,16 @@ namespace Brilara.MVVM.Avalonia
         {
             Window? activeWindow = ((ClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!).Windows.OfType<Window>().SingleOrDefault(w => w.IsActive);
 
+            return await SelectFolderDialogAsync(activeWindow, title, initialDirectory, allowMultiple).ConfigureAwait(true);
+        }
+
+        public static async Task<string[]> SelectFolderDialogAsync(Window? activeWindow, string title)
+        {
+            return await SelectFolderDialogAsync(activeWindow, title, null, false).ConfigureAwait(true);
+        }
+
+        public static async Task<string[]> SelectFolderDialogAsync(Window? activeWindow, string title, string? initialDirectory, bool allowMultiple)
+        {
             if (activeWindow == null)
             {
                 return [];
@@ -166,6 +186,28 @@ namespace Brilara.MVVM.Avalonia
 
                 return array;
             }
+        }
+
+        /// <summary>
+        /// Asks for a file to save; returns its path, or null when the user cancels.
+        /// </summary>
+        public static async Task<string?> FileSaveDialogAsync(Window? owner, string title, string? initialFile, string extensionWithoutDot, bool showOverwritePrompt)
+        {
+            if (owner == null)
+            {
+                return null;
+            }
+
+            IStorageFile? file = await owner.StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions
+            {
+                Title = title,
+                SuggestedFileName = initialFile,
+                DefaultExtension = extensionWithoutDot,
+                ShowOverwritePrompt = showOverwritePrompt,
+                FileTypeChoices = [new FilePickerFileType(extensionWithoutDot) { Patterns = ["*." + extensionWithoutDot] }]
+            }).ConfigureAwait(true);
+
+            return file == null ? null : file.TryGetLocalPath() ?? file.Name;
         }
     }
 }

@@ -41,5 +41,7 @@ public class CobRelayCommand : ICommand
     public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
 
     public void Execute(object parameter) => _execute(parameter);
+
+    public void OnRaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     #endregion
 }

@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace Brilara.MVVM.Classes;
 
@@ -14,7 +15,27 @@ public abstract class CobViewModel : INotifyPropertyChanged, IDisposable
 
   public event PropertyChangedEventHandler? PropertyChanged;
 
-  protected void OnPropertyChanged(string propertyName)
+  /// <summary>
+  /// Raised when the view model asks its window to close.
+  /// </summary>
+  public event EventHandler? SignalizeClose;
+
+  /// <summary>
+  /// The window that shows this view model.
+  /// </summary>
+  public object? Owner { get; set; }
+
+  /// <summary>
+  /// The answer and output that the dialog hands back.
+  /// </summary>
+  public CobOutputResult Result => _outputResult;
+
+  protected void OnSignalizeClose(EventArgs e)
+  {
+    SignalizeClose?.Invoke(this, e);
+  }
+
+  protected void OnPropertyChanged([CallerMemberName] string propertyName = "")
   {
     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
   }

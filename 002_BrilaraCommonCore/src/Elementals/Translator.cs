@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using Brilara.Common.Core.Lists;
+
+namespace Brilara.Common.Core.Elementals
+{
+    /// <summary>
+    /// Gives the texts of the user interface in the chosen language. Language files are
+    /// "Key=Value" lines in "&lt;PathLanguages&gt;/&lt;Language&gt;.txt"; a key missing from the
+    /// chosen language falls back to English, and a key missing there too gives an empty string.
+    /// </summary>
+    public sealed class Translator
+    {
+        private const string DefaultLanguage = "English";
+
+        private static readonly Lazy<Translator> instance = new(() => new Translator());
+
+        private readonly object locker = new();
+        private Dictionary<string, string> defaultTexts = new(StringComparer.Ordinal);
+        private Dictionary<string, string> currentTexts = new(StringComparer.Ordinal);
+
+        private Translator() { }
+
+        public static Translator Instance => instance.Value;
+
+        public string this[int id] => GetString(id.ToString(CultureInfo.InvariantCulture));
+
+        public string this[string key] => GetString(key);
+
+        public string GetString(string key)
+        {
+            if (string.IsNullOrEmpty(key))
+                return string.Empty;
+            // "0115" and "115" name the same entry as the number 115.
+            if (int.TryParse(key, NumberStyles.None, CultureInfo.InvariantCulture, out int id))
+                key = id.ToString(CultureInfo.InvariantCulture);
+            lock (locker)
+            {
+                if (currentTexts.TryGetValue(key, out string? text) || defaultTexts.TryGetValue(key, out text))
+                    return text;
+            }
+            return string.Empty;
+        }
+
+        public string FormatString(int id, params string[] args) => FormatString(id.ToString(CultureInfo.InvariantCulture), args);
+
+        public string FormatString(string key, params string[] args) => string.Format(CultureInfo.CurrentCulture, GetString(key), args);
+
+        public void LoadDefaultLanguage()
+        {
+            var texts = ReadLanguage(DefaultLanguage);
+            lock (locker)
+            {
+                defaultTexts = texts;
+                currentTexts = texts;
+            }
+        }
+
+        public void LoadCurrentLanguage(string name)
+        {
+            var texts = ReadLanguage(string.IsNullOrWhiteSpace(name) ? DefaultLanguage : name);
+            lock (locker)
+                currentTexts = texts;
+        }
+
+        /// <summary>
+        /// A missing file gives no texts; lines without '=' are skipped.
+        /// </summary>
+        private static Dictionary<string, string> ReadLanguage(string name)
+        {
+            var texts = new Dictionary<string, string>(StringComparer.Ordinal);
+            string fileName = Path.Combine(ElementalTool.PathLanguages, name + ".txt");
+            if (!File.Exists(fileName))
+                return texts;
+            var lines = new CobStringList();
+            lines.LoadFromFile(fileName, Encoding.UTF8);
+            foreach (string line in lines)
+            {
+                int pos = line.IndexOf('=', StringComparison.Ordinal);
+                if (pos > 0)
+                    texts[line[..pos].Trim()] = line[(pos + 1)..].Replace("\\n", Environment.NewLine, StringComparison.Ordinal);
+            }
+            return texts;
+        }
+    }
+}
