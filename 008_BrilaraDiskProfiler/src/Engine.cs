@@ -160,21 +160,21 @@ public class Engine : IDisposable
         // Default case handling follows the platform: insensitive on Windows and macOS, sensitive
         // elsewhere. The options object is changed in place, so the caller sees the resolved
         // value.
-        if (_options.CaseType == CaseSensitivity.Default)
+        if (_options.CaseType == CaseSensitivity.OsDependent)
         {
             var isWindows = RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
             var isMacOs = RuntimeInformation.IsOSPlatform(OSPlatform.OSX);
             if (isWindows || isMacOs)
             {
-                _options.CaseType = CaseSensitivity.NotSensitive;
+                _options.CaseType = CaseSensitivity.CaseInsensitive;
             }
             else
             {
-                _options.CaseType = CaseSensitivity.Sensitive;
+                _options.CaseType = CaseSensitivity.CaseSensitive;
             }
         }
 
-        if (_options.CaseType == CaseSensitivity.NotSensitive)
+        if (_options.CaseType == CaseSensitivity.CaseInsensitive)
         {
             _sensitivity = StringComparison.OrdinalIgnoreCase;
         }
@@ -187,10 +187,10 @@ public class Engine : IDisposable
         {
             // Filters are split once by affinity and by whether they target whole directories, so
             // the scan loops never have to reclassify them.
-            _inclusions = filters.Where(x => x.Affinity == FilterAffinity.Include && x.FilterKind != FilterType.Directory).ToArray();
-            _exclusions = filters.Where(x => x.Affinity == FilterAffinity.Exclude && x.FilterKind != FilterType.Directory).ToArray();
-            _inclusionsDirs = filters.Where(x => x.Affinity == FilterAffinity.Include && x.FilterKind == FilterType.Directory).ToArray();
-            _exclusionsDirs = filters.Where(x => x.Affinity == FilterAffinity.Exclude && x.FilterKind == FilterType.Directory).ToArray();
+            _inclusions = filters.Where(x => x.Affinity == FilterAffinity.IncludeOnly && x.FilterKind != FilterType.WholeDirectory).ToArray();
+            _exclusions = filters.Where(x => x.Affinity == FilterAffinity.Exclude && x.FilterKind != FilterType.WholeDirectory).ToArray();
+            _inclusionsDirs = filters.Where(x => x.Affinity == FilterAffinity.IncludeOnly && x.FilterKind == FilterType.WholeDirectory).ToArray();
+            _exclusionsDirs = filters.Where(x => x.Affinity == FilterAffinity.Exclude && x.FilterKind == FilterType.WholeDirectory).ToArray();
         }
         else
         {
@@ -306,7 +306,7 @@ public class Engine : IDisposable
     {
         var query = Extensions
             .Where(x => true) // This is useless but visually tells about what we are filtering.
-            .GroupBy(x => _options.CaseType != CaseSensitivity.Sensitive ? x.Extension?.ToUpperInvariant() : x.Extension)
+            .GroupBy(x => _options.CaseType != CaseSensitivity.CaseSensitive ? x.Extension?.ToUpperInvariant() : x.Extension)
             .Select(static x => new StatItemExtensions
             {
                 Name = x.First().Extension,
@@ -327,12 +327,11 @@ public class Engine : IDisposable
     }
 
     /// <summary>
-    /// Only timestamp filters in the inclusion list are converted; exclusion dates are used as
-    /// given.
+    /// Timestamp filters of both lists have their special marker dates turned into dates.
     /// </summary>
     private void CheckFilters()
     {
-        foreach (var filter in _inclusions)
+        foreach (var filter in _inclusions.Concat(_exclusions))
         {
             if (filter.IsTimeStampFilter())
             {
@@ -432,27 +431,27 @@ public class Engine : IDisposable
         }
         catch (System.Security.SecurityException ex)
         {
-            Log(translator.FormatString(103, ex.Message), LogType.Critical);
+            Log(translator.FormatString(103, ex.Message), LogType.Error);
         }
         catch (ArgumentException ex)
         {
-            Log(translator.FormatString(104, ex.Message), LogType.Critical);
+            Log(translator.FormatString(104, ex.Message), LogType.Error);
         }
         catch (PathTooLongException)
         {
-            Log(translator[105], LogType.Critical);
+            Log(translator[105], LogType.Error);
         }
         catch (UnauthorizedAccessException ex)
         {
-            Log(translator.FormatString(103, ex.Message), LogType.Critical);
+            Log(translator.FormatString(103, ex.Message), LogType.Error);
         }
         catch (DirectoryNotFoundException ex)
         {
-            Log(translator.FormatString(106, ex.Message), LogType.Critical);
+            Log(translator.FormatString(106, ex.Message), LogType.Error);
         }
         catch (Exception ex)
         {
-            Log(translator.FormatString(110, ex.Message), LogType.Critical);
+            Log(translator.FormatString(110, ex.Message), LogType.Error);
         }
         #pragma warning restore CA1416 // Validate platform compatibility
         // Returning a null folder tells the caller the directory could not be read.
@@ -476,23 +475,23 @@ public class Engine : IDisposable
         }
         catch (System.Security.SecurityException ex)
         {
-            Log(translator.FormatString(103, ex.Message), LogType.Critical);
+            Log(translator.FormatString(103, ex.Message), LogType.Error);
         }
         catch (ArgumentException ex)
         {
-            Log(translator.FormatString(104, ex.Message), LogType.Critical);
+            Log(translator.FormatString(104, ex.Message), LogType.Error);
         }
         catch (PathTooLongException)
         {
-            Log(translator[105], LogType.Critical);
+            Log(translator[105], LogType.Error);
         }
         catch (UnauthorizedAccessException ex)
         {
-            Log(translator.FormatString(103, ex.Message), LogType.Critical);
+            Log(translator.FormatString(103, ex.Message), LogType.Error);
         }
         catch (Exception ex)
         {
-            Log(translator.FormatString(110, ex.Message), LogType.Critical);
+            Log(translator.FormatString(110, ex.Message), LogType.Error);
             return result;
         }
         #pragma warning restore CA1416 // Validate platform compatibility
@@ -568,7 +567,7 @@ public class Engine : IDisposable
         Log(translator[504], LogType.Info);
         if (FinalResult == null)
         {
-            Log(translator[491], LogType.Critical);
+            Log(translator[491], LogType.Error);
             return;
         }
 
@@ -590,7 +589,7 @@ public class Engine : IDisposable
             HistoryTimeStamp = DateTime.Now,
             DriveSize = DriveCapacity,
             DriveFreeSize = DriveFreeSpace,
-            CaseSensitive = _options.CaseType == CaseSensitivity.Sensitive
+            CaseSensitive = _options.CaseType == CaseSensitivity.CaseSensitive
         };
 
         var historyFileName = Path.Combine(ElementalToolsEx.PathLocalHistory, "history.history");
@@ -659,7 +658,7 @@ public class Engine : IDisposable
 
         if (IsInFilters(name, size, cDate, mDate, false))
         {
-            Log(translator[114], LogType.Warning);
+            Log(translator.FormatString(114, name), LogType.Warning);
             return false;
         }
 
@@ -694,15 +693,15 @@ public class Engine : IDisposable
         {
             { FilterKind: FilterType.Mask } => FilterInMask(name, filter.Mask ?? string.Empty),
             { FilterKind: FilterType.RegularExpression } => FilterFileInRegEx(name, filter.Mask),
-            { FilterKind: FilterType.IfBiggerThan } => CompareSize(size, filter.Size) == SizeComparison.Bigger,
-            { FilterKind: FilterType.IfSmallerThan} => CompareSize(size, filter.Size) == SizeComparison.Smaller,
-            { FilterKind: FilterType.IfSameAs } => CompareSize(size, filter.Size) == SizeComparison.Equal,
-            { FilterKind: FilterType.IfNewerThanC } => CompareTimeStamp(cDate, filter.TimeStamp) == TimeStampComparison.Newer,
-            { FilterKind: FilterType.IfOlderThanC } => CompareTimeStamp(cDate, filter.TimeStamp) == TimeStampComparison.Older,
-            { FilterKind: FilterType.IfEqualToC } => CompareTimeStamp(cDate, filter.TimeStamp) == TimeStampComparison.Equal,
-            { FilterKind: FilterType.IfNewerThanM } => CompareTimeStamp(mDate, filter.TimeStamp) == TimeStampComparison.Newer,
-            { FilterKind: FilterType.IfOlderThanM } => CompareTimeStamp(mDate, filter.TimeStamp) == TimeStampComparison.Older,
-            { FilterKind: FilterType.IfEqualToM } => CompareTimeStamp(mDate, filter.TimeStamp) == TimeStampComparison.Equal,
+            { FilterKind: FilterType.SizeLargerThan } => CompareSize(size, filter.Size) == SizeComparison.LargerThan,
+            { FilterKind: FilterType.SizeSmallerThan} => CompareSize(size, filter.Size) == SizeComparison.SmallerThan,
+            { FilterKind: FilterType.SizeEqualTo } => CompareSize(size, filter.Size) == SizeComparison.EqualTo,
+            { FilterKind: FilterType.CreateDateNewerThan } => CompareTimeStamp(cDate, filter.TimeStamp) == TimeStampComparison.NewerThan,
+            { FilterKind: FilterType.CreateDateOlderThan } => CompareTimeStamp(cDate, filter.TimeStamp) == TimeStampComparison.OlderThan,
+            { FilterKind: FilterType.CreateDateEqualTo } => CompareTimeStamp(cDate, filter.TimeStamp) == TimeStampComparison.EqualTo,
+            { FilterKind: FilterType.ModifyDateNewerThan } => CompareTimeStamp(mDate, filter.TimeStamp) == TimeStampComparison.NewerThan,
+            { FilterKind: FilterType.ModifyDateOlderThan } => CompareTimeStamp(mDate, filter.TimeStamp) == TimeStampComparison.OlderThan,
+            { FilterKind: FilterType.ModifyDateEqualTo } => CompareTimeStamp(mDate, filter.TimeStamp) == TimeStampComparison.EqualTo,
             _ => false,
         };
     }
@@ -712,25 +711,25 @@ public class Engine : IDisposable
         // A missing date on either side gives Undefined, which matches none of the timestamp
         // filter kinds.
         if (!fileTS.HasValue || !filterTS.HasValue)
-            return TimeStampComparison.Undefined;
+            return TimeStampComparison.Unknown;
 
-        var comparison = DateTime.Compare(fileTS.Value, filterTS.Value);
+        var comparison = DateTime.Compare(fileTS.Value.Date, filterTS.Value.Date);
 
-        if (comparison < 0) return TimeStampComparison.Newer;
-        return comparison > 0 ? TimeStampComparison.Older : TimeStampComparison.Equal;
+        if (comparison < 0) return TimeStampComparison.OlderThan;
+        return comparison > 0 ? TimeStampComparison.NewerThan : TimeStampComparison.EqualTo;
     }
 
     private static SizeComparison CompareSize(long fileSize, long? filterSize)
     {
         // A size filter with no size never matches.
         if (!filterSize.HasValue)
-            return SizeComparison.Undefined;
+            return SizeComparison.Unknown;
 
         if (fileSize > filterSize.Value)
-            return SizeComparison.Bigger;
+            return SizeComparison.LargerThan;
         return fileSize < filterSize.Value
-            ? SizeComparison.Smaller
-            : SizeComparison.Equal;
+            ? SizeComparison.SmallerThan
+            : SizeComparison.EqualTo;
     }
 
     /// <summary>
@@ -805,7 +804,7 @@ public class Engine : IDisposable
             // Wildcards become regex: '*' becomes ".*", and regex metacharacters are escaped so
             // names like "a+b.txt" match literally.
             if (chars[i] == '*') sb.Append(".*");
-            else if (chars[i] == '?') sb.Append(".?");
+            else if (chars[i] == '?') sb.Append('.');
             else if ("+()^$.{}[]|\\".Contains(chars[i], StringComparison.Ordinal)) sb.Append('\\').Append(chars[i]);
             else sb.Append(chars[i]);
         }
@@ -853,9 +852,8 @@ public class Engine : IDisposable
                 var txtBegin = Path.TrimEndingDirectorySeparator(folder);
                 var txtContained = Path.TrimEndingDirectorySeparator(item.Mask ?? string.Empty);
                 // An inclusion matches by path prefix, so a folder under an included path, for
-                // example C:\Data\Sub under C:\Data, is kept. A sibling with the same start, such
-                // as C:\Data2, also matches.
-                if (txtBegin.IndexOf(txtContained, _sensitivity) == 0)
+                // example C:\Data\Sub under C:\Data, is kept; a sibling such as C:\Data2 is not.
+                if (txtBegin.Equals(txtContained, _sensitivity) || txtBegin.StartsWith(txtContained + Path.DirectorySeparatorChar, _sensitivity))
                 {
                     value = true;
                     break;
@@ -905,8 +903,7 @@ public class Engine : IDisposable
         // pause takes effect only once the pause is released.
         PauseResume.WaitOne();
         if (_cancellationToken.IsCancellationRequested) return;
-        // With IncludeSubdirectories off, neither loop runs, so only the root folder is stored,
-        // with zero files and size.
+        // With IncludeSubdirectories off, only the files of this folder are counted.
         if (_options.IncludeSubdirectories)
         {
             #pragma warning disable CA1416 // Validate platform compatibility
@@ -982,7 +979,7 @@ public class Engine : IDisposable
                     }
                     catch (Exception ex)
                     {
-                        Log(translator.FormatString(586, directory.folder.Name ?? string.Empty, ex.Message), LogType.Critical);
+                        Log(translator.FormatString(586, directory.folder.Name ?? string.Empty, ex.Message), LogType.Error);
                         continue;
                     }
                     #pragma warning restore CA1416 // Validate platform compatibility
@@ -1005,7 +1002,9 @@ public class Engine : IDisposable
                 }
             else
                 Log(translator[111], LogType.Warning);
+        }
 
+        {
             if (directory.files != null)
                 foreach (var file in directory.files)
                 {
@@ -1072,7 +1071,7 @@ public class Engine : IDisposable
                     }
                     catch (Exception ex)
                     {
-                        Log(translator.FormatString(587, directory.folder.Name ?? string.Empty, ex.Message), LogType.Critical);
+                        Log(translator.FormatString(587, directory.folder.Name ?? string.Empty, ex.Message), LogType.Error);
                         continue;
                     }
 

@@ -75,6 +75,7 @@ namespace Brilara.DiskProfiler
             LastModified = folderStats.LastModified;
             Attributes = folderStats.Attributes;
             ParentId = folderStats.ParentId;
+            CaseSensitive = folderStats.CaseSensitive;
         }
 
         /// <summary>
@@ -124,7 +125,8 @@ namespace Brilara.DiskProfiler
                     : "{A1078CE5-55E9-4D0B-9152-798C2FACC3BA}",
                 DriveFreeSize.HasValue
                     ? DriveFreeSize.Value.ToString(CultureInfo.InvariantCulture)
-                    : "{A1078CE5-55E9-4D0B-9152-798C2FACC3BA}"
+                    : "{A1078CE5-55E9-4D0B-9152-798C2FACC3BA}",
+                CaseSensitive.ToString(CultureInfo.InvariantCulture)
             };
             return args.CommaText;
         }
@@ -140,7 +142,8 @@ namespace Brilara.DiskProfiler
         {
             CobStringList args = new CobStringList() { CommaText = value };
             // A line with any other field count is ignored and leaves the instance unchanged.
-            if (args.Count != 15)
+            // Lines written before CaseSensitive was kept have 15 fields and read as not sensitive.
+            if (args.Count != 15 && args.Count != 16)
             {
                 return;
             }
@@ -185,6 +188,7 @@ namespace Brilara.DiskProfiler
             DriveFreeSize = args[14] == "{A1078CE5-55E9-4D0B-9152-798C2FACC3BA}"
                 ? null
                 : Convert.ToInt64(args[14], CultureInfo.InvariantCulture);
+            CaseSensitive = args.Count > 15 && Convert.ToBoolean(args[15], CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -209,6 +213,7 @@ namespace Brilara.DiskProfiler
                 HistoryId = HistoryId,
                 DriveSize = DriveSize,
                 DriveFreeSize = DriveFreeSize,
+                CaseSensitive = CaseSensitive,
             };
 
         /// <summary>
@@ -246,6 +251,7 @@ namespace Brilara.DiskProfiler
             ParentId = i.ParentId;
             DriveSize = i.DriveSize;
             DriveFreeSize = i.DriveFreeSize;
+            CaseSensitive = i.CaseSensitive;
         }
     }
 }

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using Brilara.Common.Core.Elementals;
-using Brilara.Common.Core.Tools;
 
 namespace Brilara.DiskProfiler.Classes {
 	/// <summary>

@@ -83,16 +83,10 @@ public static class ExportModel
 		var ordered = data.OrderByDescending(x => x.IsDirectory).ThenByDescending(x => x.Size)
 			.ThenBy(x => x.Name);
 
-		// Each item's ExportAsJson text is placed between one opening and one closing brace.
-		contents.AppendLine("{");
-
-		foreach (var item in ordered)
-		{
-			contents.AppendLine(item.ExportAsJson());
-			contents.AppendLine();
-		}
-
-		contents.AppendLine("}");
+		// The items form one JSON array, separated by commas.
+		contents.AppendLine("[");
+		contents.AppendLine(string.Join("," + Environment.NewLine, ordered.Select(item => item.ExportAsJson())));
+		contents.AppendLine("]");
 
 		try
 		{

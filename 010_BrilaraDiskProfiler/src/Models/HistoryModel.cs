@@ -496,6 +496,10 @@ public static class HistoryModel
     /// </summary>
     private static void ClearHistory()
     {
+	    // Before the first finished run neither folder exists, and there is nothing to clear.
+	    if (!Directory.Exists(ElementalToolsEx.PathLocalHistoryData))
+		    return;
+
 	    // The index file history.history matches this pattern too, so the list of entries is
 	    // removed together with the data files.
 	    foreach (var file in Directory.EnumerateFiles(ElementalToolsEx.PathLocalHistory, "*.history"))

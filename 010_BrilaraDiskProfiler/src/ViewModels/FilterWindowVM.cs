@@ -75,7 +75,7 @@ namespace Brilara.DiskProfiler.ViewModels
             // overwrites TimeStamp. Done earlier, a stored custom date would be replaced by today.
             // When the filter has no timestamp, TimeStamp stays at today from the preset setter,
             // so it is never null after construction.
-            if (currentFilter.TimeStamp != null) { TimeStamp = new DateTimeOffset(currentFilter.TimeStamp.Value); }
+            if (currentFilter.TimeStamp != null) { TimeStamp = new DateTimeOffset(currentFilter.TimeStamp.Value.Ticks, TimeSpan.Zero); }
 
             // The commands are created last. Until then CmdOK is null, which is why every setter
             // raises CanExecuteChanged through a null-conditional call.
@@ -166,7 +166,7 @@ namespace Brilara.DiskProfiler.ViewModels
         {
             get
             {
-                return (SelectedFilterType != null) && (SelectedFilterType.GenericValue is FilterType type) && type == FilterType.WildCards;
+                return (SelectedFilterType != null) && (SelectedFilterType.GenericValue is FilterType type) && type == FilterType.Mask;
             }
         }
 
@@ -174,7 +174,7 @@ namespace Brilara.DiskProfiler.ViewModels
         {
             get
             {
-                return (SelectedFilterType != null) && (SelectedFilterType.GenericValue is FilterType type) && type == FilterType.RegEx;
+                return (SelectedFilterType != null) && (SelectedFilterType.GenericValue is FilterType type) && type == FilterType.RegularExpression;
             }
         }
 
@@ -182,7 +182,7 @@ namespace Brilara.DiskProfiler.ViewModels
         {
             get
             {
-                return (SelectedFilterType != null) && (SelectedFilterType.GenericValue is FilterType type) && (type == FilterType.Equals || type == FilterType.Smaller || type == FilterType.Higher);
+                return (SelectedFilterType != null) && (SelectedFilterType.GenericValue is FilterType type) && (type == FilterType.SizeEqualTo || type == FilterType.SizeSmallerThan || type == FilterType.SizeLargerThan);
             }
         }
 
@@ -190,7 +190,7 @@ namespace Brilara.DiskProfiler.ViewModels
         {
             get
             {
-                return (SelectedFilterType != null) && (SelectedFilterType.GenericValue is FilterType type) && (type == FilterType.OlderThan || type == FilterType.NewerThan || type == FilterType.SameDateAs || type == FilterType.DifferentThan || type == FilterType.LastAccess || type == FilterType.LastModification);
+                return (SelectedFilterType != null) && (SelectedFilterType.GenericValue is FilterType type) && (type == FilterType.CreateDateOlderThan || type == FilterType.CreateDateNewerThan || type == FilterType.CreateDateEqualTo || type == FilterType.ModifyDateNewerThan || type == FilterType.ModifyDateOlderThan || type == FilterType.ModifyDateEqualTo);
             }
         }
 
@@ -227,23 +227,23 @@ namespace Brilara.DiskProfiler.ViewModels
                 }
                 else if ((DateTime?)selectedSpecialDate.GenericValue == Constants.Today)
                 {
-                    TimeStamp = new DateTimeOffset(Constants.Today);
+                    TimeStamp = new DateTimeOffset(Constants.Today.Ticks, TimeSpan.Zero);
                 }
                 else if ((DateTime?)selectedSpecialDate.GenericValue == Constants.Yesterday)
                 {
-                    TimeStamp = new DateTimeOffset(Constants.Yesterday);
+                    TimeStamp = new DateTimeOffset(Constants.Yesterday.Ticks, TimeSpan.Zero);
                 }
                 else if ((DateTime?)selectedSpecialDate.GenericValue == Constants.LastWeek)
                 {
-                    TimeStamp = new DateTimeOffset(Constants.LastWeek);
+                    TimeStamp = new DateTimeOffset(Constants.LastWeek.Ticks, TimeSpan.Zero);
                 }
                 else if ((DateTime?)selectedSpecialDate.GenericValue == Constants.LastMonth)
                 {
-                    TimeStamp = new DateTimeOffset(Constants.LastMonth);
+                    TimeStamp = new DateTimeOffset(Constants.LastMonth.Ticks, TimeSpan.Zero);
                 }
                 else if ((DateTime?)selectedSpecialDate.GenericValue == Constants.LastYear)
                 {
-                    TimeStamp = new DateTimeOffset(Constants.LastYear);
+                    TimeStamp = new DateTimeOffset(Constants.LastYear.Ticks, TimeSpan.Zero);
                 }
                 else
                 {
@@ -289,37 +289,37 @@ namespace Brilara.DiskProfiler.ViewModels
                     case FilterType.WholeDirectory:
                         return !string.IsNullOrEmpty(Mask);
 
-                    case FilterType.WildCards:
+                    case FilterType.Mask:
                         return !string.IsNullOrEmpty(Mask);
 
-                    case FilterType.RegEx:
+                    case FilterType.RegularExpression:
                         return !string.IsNullOrEmpty(Mask);
 
-                    case FilterType.Equals:
+                    case FilterType.SizeEqualTo:
                         return Size != null && Size >= 0.0;
 
-                    case FilterType.Smaller:
+                    case FilterType.SizeSmallerThan:
                         return Size != null && Size >= 0.0;
 
-                    case FilterType.Higher:
+                    case FilterType.SizeLargerThan:
                         return Size != null && Size >= 0.0;
 
-                    case FilterType.LastAccess:
+                    case FilterType.ModifyDateOlderThan:
                         return TimeStamp != null;
 
-                    case FilterType.LastModification:
+                    case FilterType.ModifyDateEqualTo:
                         return TimeStamp != null;
 
-                    case FilterType.OlderThan:
+                    case FilterType.CreateDateOlderThan:
                         return TimeStamp != null;
 
-                    case FilterType.NewerThan:
+                    case FilterType.CreateDateNewerThan:
                         return TimeStamp != null;
 
-                    case FilterType.SameDateAs:
+                    case FilterType.CreateDateEqualTo:
                         return TimeStamp != null;
 
-                    case FilterType.DifferentThan:
+                    case FilterType.ModifyDateNewerThan:
                         return TimeStamp != null;
 
                     default:
@@ -342,7 +342,7 @@ namespace Brilara.DiskProfiler.ViewModels
             // type, so in practice the selected values are used.
             currentFilter.Affinity = (FilterAffinity?)selectedBehavior?.GenericValue ?? FilterAffinity.Exclude;
 
-            currentFilter.FilterKind = (FilterType?)selectedFilterType?.GenericValue ?? FilterType.WildCards;
+            currentFilter.FilterKind = (FilterType?)selectedFilterType?.GenericValue ?? FilterType.Mask;
 
             currentFilter.Mask = Mask;
 
@@ -353,7 +353,7 @@ namespace Brilara.DiskProfiler.ViewModels
             // is therefore the local date picked, with no offset information.
             if (TimeStamp != null) { currentFilter.TimeStamp = TimeStamp.Value.DateTime; } else { currentFilter.TimeStamp = null; }
 
-            Result.Result = CobDialogResult.Available;
+            Result.Result = CobDialogResult.OK;
 
             // A clone is handed out so the caller's result does not share state with the instance
             // this dialog edits.
@@ -364,7 +364,7 @@ namespace Brilara.DiskProfiler.ViewModels
 
         private void CancelPressed(object? arg)
         {
-            Result.Result = CobDialogResult.Unavailable;
+            Result.Result = CobDialogResult.Cancel;
 
             OnSignalizeClose(EventArgs.Empty);
         }
@@ -373,7 +373,7 @@ namespace Brilara.DiskProfiler.ViewModels
         {
             Behaviors.Clear();
 
-            var item = new CobListItem{ Caption = _translator[353], GenericValue = FilterAffinity.Include };
+            var item = new CobListItem{ Caption = _translator[353], GenericValue = FilterAffinity.IncludeOnly };
 
             Behaviors.Add(item);
 
@@ -394,47 +394,47 @@ namespace Brilara.DiskProfiler.ViewModels
 
             FilterTypes.Add(item);
 
-            item = new CobListItem { Caption = _translator[355], GenericValue = FilterType.WildCards };
+            item = new CobListItem { Caption = _translator[355], GenericValue = FilterType.Mask };
 
             FilterTypes.Add(item);
 
-            item = new CobListItem { Caption = _translator[356], GenericValue = FilterType.RegEx };
+            item = new CobListItem { Caption = _translator[356], GenericValue = FilterType.RegularExpression };
 
             FilterTypes.Add(item);
 
-            item = new CobListItem { Caption = _translator[357], GenericValue = FilterType.Equals };
+            item = new CobListItem { Caption = _translator[357], GenericValue = FilterType.SizeEqualTo };
 
             FilterTypes.Add(item);
 
-            item = new CobListItem { Caption = _translator[358], GenericValue = FilterType.Higher };
+            item = new CobListItem { Caption = _translator[358], GenericValue = FilterType.SizeLargerThan };
 
             FilterTypes.Add(item);
 
-            item = new CobListItem { Caption = _translator[359], GenericValue = FilterType.Smaller };
+            item = new CobListItem { Caption = _translator[359], GenericValue = FilterType.SizeSmallerThan };
 
             FilterTypes.Add(item);
 
-            item = new CobListItem { Caption = _translator[360], GenericValue = FilterType.NewerThan };
+            item = new CobListItem { Caption = _translator[360], GenericValue = FilterType.CreateDateNewerThan };
 
             FilterTypes.Add(item);
 
-            item = new CobListItem { Caption = _translator[361], GenericValue = FilterType.OlderThan };
+            item = new CobListItem { Caption = _translator[361], GenericValue = FilterType.CreateDateOlderThan };
 
             FilterTypes.Add(item);
 
-            item = new CobListItem { Caption = _translator[362], GenericValue = FilterType.SameDateAs };
+            item = new CobListItem { Caption = _translator[362], GenericValue = FilterType.CreateDateEqualTo };
 
             FilterTypes.Add(item);
 
-            item = new CobListItem { Caption = _translator[363], GenericValue = FilterType.DifferentThan };
+            item = new CobListItem { Caption = _translator[363], GenericValue = FilterType.ModifyDateNewerThan };
 
             FilterTypes.Add(item);
 
-            item = new CobListItem { Caption = _translator[364], GenericValue = FilterType.LastAccess };
+            item = new CobListItem { Caption = _translator[364], GenericValue = FilterType.ModifyDateOlderThan };
 
             FilterTypes.Add(item);
 
-            item = new CobListItem { Caption = _translator[365], GenericValue = FilterType.LastModification };
+            item = new CobListItem { Caption = _translator[365], GenericValue = FilterType.ModifyDateEqualTo };
 
             FilterTypes.Add(item);
         }

@@ -245,11 +245,12 @@ public class HistoryWindowVM : CobViewModel
             this.SortingColumn = column;
         }
 
-        await Task.Run(this.PopulateLogic).ConfigureAwait(true);
+        // The bound collection is refilled on the UI thread the command runs on.
+        this.PopulateLogic();
     }
 
     /// <summary>
-    /// Runs through Task.Run, off the UI thread. It snapshots the items first because the
+    /// Runs on the UI thread. It snapshots the items first because the
     /// collection is cleared before the sorted copy is added back.
     /// </summary>
     private void PopulateLogic()

@@ -19,7 +19,6 @@ using Brilara.Common.Core;
 using Brilara.Common.Core.Elementals;
 using Brilara.Common.Core.Lists;
 using Brilara.DiskProfiler.Classes;
-using Brilara.DiskProfiler.Engine;
 using Brilara.DiskProfiler.Models;
 using Brilara.MVVM.Avalonia;
 using Brilara.MVVM.Classes;
@@ -411,7 +410,7 @@ public class MainWindowVM : CobViewModel
         get => polyglot[key];
 
         // The setter stores nothing. It only exists to raise the change for the indexer.
-        private set => OnPropertyChanged(nameof(Item));
+        private set => OnPropertyChanged("Item");
     }
 
     private bool working;
@@ -458,6 +457,9 @@ public class MainWindowVM : CobViewModel
     public string PausedTooltip => paused ? polyglot["PausedToResume"] : polyglot["ResumeToPause"];
 
     public string PausedCaption => paused ? polyglot["Resume"] : polyglot["Pause"];
+
+    /// <summary>The main window, owner of the dialogs</summary>
+    public new Window? Owner { get; set; }
 
     public SolidColorBrush? ForegroundColor { get; set; }
 
@@ -624,11 +626,7 @@ public class MainWindowVM : CobViewModel
                 }
             });
 
-        _colSizeExt = new TextColumn<StatItemExtensions, long>(polyglot["Size"],
-            x =>
-            {
-                return x.Size;
-            });
+        _colSizeExt = new TextColumn<StatItemExtensions, long>(polyglot["Size"], x => x.Size);
         // The readable size column is sorted by the numeric Size and not by its text. For example,
         // 2 KB sorts above 900 B even though "9" comes after "2".
         _colHumanSizeExt = new TextColumn<StatItemExtensions, string>(polyglot["UnderstandableSizeColumn"], x => CobTools.SizeToHuman(x.Size, CultureInfo.CurrentCulture),
@@ -702,11 +700,7 @@ public class MainWindowVM : CobViewModel
         var expanderCol = new HierarchicalExpanderColumn<StatItemFS>(_nameTemplateCol,
             x => x.Children, x => x.Children.Count > 0);
 
-        _colSize = new TextColumn<StatItemFS, long>(polyglot["Size"],
-            x =>
-            {
-                return x.Size;
-            });
+        _colSize = new TextColumn<StatItemFS, long>(polyglot["Size"], x => x.Size);
         // This has the same numeric sort as the extensions readable size column. A null row goes
         // last in both directions.
         _colHumanSize = new TextColumn<StatItemFS, string>(polyglot["UnderstandableSizeColumn"], x => CobTools.SizeToHuman(x.Size, CultureInfo.CurrentCulture),
@@ -902,9 +896,9 @@ public class MainWindowVM : CobViewModel
     /// <summary>Shows the content of a previous entry in the history</summary>
     private async Task ShowHistoryAsync(object? args)
     {
-        // On Yes, the history dialog returns the chosen HistoryItem as its first output item.
+        // On OK, the history dialog returns the chosen HistoryItem as its first output item.
         CobOutputResult? res = await BrilaraDialogManager.ExecuteDialogAsync("DialogHistory", Owner).ConfigureAwait(true);
-        if (res?.Result == CobDialogResult.Yes)
+        if (res?.Result == CobDialogResult.OK)
         {
             HistoryItem item = (HistoryItem)res.Output[0]!;
             ClearLog();
@@ -1565,7 +1559,7 @@ public class MainWindowVM : CobViewModel
     private async Task CancelOperationAsync(object? arg)
     {
         var prompt = await MessageDialogAsync(polyglot["DoYouWantToCancelTheCurrentOperation"], true).ConfigureAwait(true);
-        if (prompt != null && prompt.Result == CobDialogResult.Yes)
+        if (prompt != null && prompt.Result == CobDialogResult.OK)
         {
             // Cancellation only signals the token. The work loop notices it on its next pass, at
             // most about a second later.
@@ -1658,7 +1652,7 @@ public class MainWindowVM : CobViewModel
                     currentLanguage = mysettings.Language;
 
                     // Redraw the UI
-                    OnPropertyChanged(nameof(Item));  // All bindings, anyway
+                    OnPropertyChanged("Item");  // All bindings, anyway
                     SetExtensionAndFolderTitles();
                     SetStatusText();
                     OnPropertyChanged(nameof(WorkStatus));
@@ -1691,7 +1685,7 @@ public class MainWindowVM : CobViewModel
     {
         // Language
         polyglot.LoadCurrentLanguage(settings.Language);
-        OnPropertyChanged(nameof(Item));  // All bindings, anyway
+        OnPropertyChanged("Item");  // All bindings, anyway
         Theme = settings.Theme;
         Palette = settings.Palette;
     }
@@ -1701,13 +1695,13 @@ public class MainWindowVM : CobViewModel
     /// <param name="yesNo">false if the message box shows an OK only button, true to Yes/No</param>
     private async Task<CobOutputResult> MessageDialogAsync(string prompt, bool yesNo)
     {
-        // The dialog takes a title, the prompt and two captions. Yes/No mode puts No first and Yes
-        // second, and the caller checks for a Yes result.
+        // The dialog takes a title, the prompt and two captions. Yes/No mode puts Yes first, on
+        // the button that answers OK, and the caller checks for an OK result.
         return await BrilaraDialogManager.ExecuteDialogAsync("DialogBox", Owner, [
                 "Brilara DiskProfiler",
                 prompt,
-                yesNo?polyglot["No"]:polyglot["OK"],
-                yesNo?polyglot["Yes"]:polyglot["Cancel"]
+                yesNo?polyglot["Yes"]:polyglot["OK"],
+                yesNo?polyglot["No"]:polyglot["Cancel"]
             ]).ConfigureAwait(true);
     }
     #endregion

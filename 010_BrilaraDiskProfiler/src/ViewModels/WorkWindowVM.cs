@@ -560,7 +560,7 @@ public class WorkWindowVM : CobViewModel
 	/// </summary>
 	/// <param name="f">The filter to convert its affinity to text</param>
 	/// <returns>A text with the corresponding affinity</returns>
-	private string GetFilterAffinity(Filter f) => f.Affinity == FilterAffinity.Exclusion
+	private string GetFilterAffinity(Filter f) => f.Affinity == FilterAffinity.Exclude
 		? translator[377]
 		: translator[378];
 
@@ -571,18 +571,18 @@ public class WorkWindowVM : CobViewModel
 	/// <returns>A text with the corresponding type</returns>
 	private string GetFilterType(Filter f) => f.FilterKind switch
 	{
-		FilterType.DirectoryByMask=> translator[355],
-		FilterType.FileByMask=> translator[356],
-		FilterType.FileByAboveSize=> translator[379],
-		FilterType.FolderByAboveSize=> translator[380],
-		FilterType.FolderByBelowSize=> translator[381],
-		FilterType.FileByEqualSize=> translator[382],
-		FilterType.FileByBelowSize=> translator[383],
-		FilterType.FileByOnDate=> translator[384],
-		FilterType.FileByAfterDate=> translator[385],
-		FilterType.FileByBeforeDate=> translator[386],
-		FilterType.FolderByOnDate=> translator[387],
-		FilterType.FolderByEqualSize=> translator[577],
+		FilterType.Mask=> translator[355],
+		FilterType.RegularExpression=> translator[356],
+		FilterType.SizeLargerThan=> translator[379],
+		FilterType.ModifyDateNewerThan=> translator[380],
+		FilterType.ModifyDateOlderThan=> translator[381],
+		FilterType.SizeEqualTo=> translator[382],
+		FilterType.SizeSmallerThan=> translator[383],
+		FilterType.CreateDateEqualTo=> translator[384],
+		FilterType.CreateDateNewerThan=> translator[385],
+		FilterType.CreateDateOlderThan=> translator[386],
+		FilterType.ModifyDateEqualTo=> translator[387],
+		FilterType.WholeDirectory=> translator[577],
 
 		_=> string.Empty,
 	};
@@ -592,21 +592,14 @@ public class WorkWindowVM : CobViewModel
 	/// </summary>
 	/// <param name="filter">The filter to convert its argument to text</param>
 	/// <returns>A text with the corresponding argument</returns>
-	private static string GetFilterArgument(Filter filter) => filter.FilterKind switch
+	private string GetFilterArgument(Filter filter) => filter switch
 	{
-		FilterType.DirectoryByMask=> filter.Mask ?? string.Empty,
-		FilterType.FileByMask=> filter.Mask ?? string.Empty,
-		FilterType.FileByAboveSize=> (filter.Size ?? 0).SizeToHuman(CultureInfo.CurrentCulture),
-		FilterType.FolderByAboveSize=> (filter.Size ?? 0).SizeToHuman(CultureInfo.CurrentCulture),
-		FilterType.FolderByBelowSize=> (filter.Size ?? 0).SizeToHuman(CultureInfo.CurrentCulture),
-		FilterType.FileByEqualSize=> (filter.TimeStamp ?? DateTime.Today).ToShortDateString(),
-		FilterType.FileByBelowSize=> (filter.TimeStamp ?? DateTime.Today).ToShortDateString(),
-		FilterType.FileByOnDate=> (filter.TimeStamp ?? DateTime.Today).ToShortDateString(),
-		FilterType.FileByAfterDate=> (filter.TimeStamp ?? DateTime.Today).ToShortDateString(),
-		FilterType.FileByBeforeDate=> (filter.TimeStamp ?? DateTime.Today).ToShortDateString(),
-		FilterType.FolderByOnDate=> (filter.TimeStamp ?? DateTime.Today).ToShortDateString(),
+		_ when filter.IsSizeFilter()=> (filter.Size ?? 0).SizeToHuman(CultureInfo.CurrentCulture),
+		// The special dates are shown by the names the filter dialog gives them.
+		_ when filter.IsTimeStampFilter() && filter.TimeStamp < Constants.LastYear.AddDays(1)=> translator[367 + (filter.TimeStamp!.Value - Constants.Today).Days],
+		_ when filter.IsTimeStampFilter()=> (filter.TimeStamp ?? DateTime.Today).ToShortDateString(),
 
-		_=> string.Empty,
+		_=> filter.Mask ?? string.Empty,
 	};
 
 	/// <summary>
@@ -617,15 +610,15 @@ public class WorkWindowVM : CobViewModel
 		Cases.Clear();
 
 		CobListItem item = new() { Caption = translator[374],
-			GenericValue = CaseSensitivity.Sensitive };
+			GenericValue = CaseSensitivity.CaseSensitive };
 		Cases.Add(item);
 
 		item = new() { Caption = translator[375],
-			GenericValue = CaseSensitivity.Insensitive };
+			GenericValue = CaseSensitivity.CaseInsensitive };
 		Cases.Add(item);
 
 		item = new() { Caption = translator[376],
-			GenericValue = CaseSensitivity.Detect };
+			GenericValue = CaseSensitivity.OsDependent };
 		Cases.Add(item);
 	}
 

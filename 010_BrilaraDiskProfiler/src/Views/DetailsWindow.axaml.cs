@@ -6,7 +6,6 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Platform;
 using Brilara.DiskProfiler.Classes;
-using Brilara.DiskProfiler.Engine;
 using Brilara.DiskProfiler.ViewModels;
 using Brilara.MVVM.Avalonia;
 using System.Globalization;

@@ -6,7 +6,7 @@ using Brilara.MVVM.Avalonia;
 
 namespace Brilara.DiskProfiler.Views;
 
-public class DialogBox : BrilaraDialog
+public partial class DialogBox : BrilaraDialog
 {
     private DialogBoxVM VM { get; }
 
@@ -27,7 +27,7 @@ public class DialogBox : BrilaraDialog
     {
         // The XAML bindings are OneTime, so the view model must be complete before becoming
         // DataContext.
-        InitializeComponent(true);
+        InitializeComponent();
 
         //VM
         VM = new DialogBoxVM(title, prompt, buttonYes, buttonNo)
@@ -64,11 +64,5 @@ public class DialogBox : BrilaraDialog
 
         //Release the view model
         VM.Dispose();
-    }
-
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-            AvaloniaXamlLoader.Load(this);
     }
 }

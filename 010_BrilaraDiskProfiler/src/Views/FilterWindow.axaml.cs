@@ -30,7 +30,7 @@ public partial class FilterWindow : BrilaraDialog
     private void EvCloseSignalized(object? sender, EventArgs e)
     {
         Result.Result = VM.Result.Result;
-        if( Result.Result == CobDialogResult.Accept)
+        if( Result.Result == CobDialogResult.OK)
         {
             // Only an accepted dialog hands a filter back to the caller, taken as the view model's
             // first output item.

@@ -7,6 +7,7 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Brilara.DiskProfiler.Converters;
 using Brilara.DiskProfiler.ViewModels;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace Brilara.DiskProfiler.Views
 {
@@ -20,7 +21,7 @@ namespace Brilara.DiskProfiler.Views
             new FuncDataTemplate<StatItemFS>((_, _) => CreateItemRow("ImgFolder", nameof(StatItemFS.Name)));
 
         private IDataTemplate CreateExtensionTemplate() =>
-            new FuncDataTemplate<StatItemExtensions>((_, _) => CreateItemRow("ImgFile", nameof(StatItemExtensions.Extension)));
+            new FuncDataTemplate<StatItemExtensions>((_, _) => CreateItemRow("ImgFile", nameof(StatItemExtensions.Name)));
 
         /// <summary>
         /// Builds the icon-and-text cell shared by the folder and extension columns; the text binds

@@ -12,6 +12,7 @@ using Brilara.DiskProfiler.ViewModels;
 using Brilara.MVVM.Avalonia;
 using System.ComponentModel;
 using System.Globalization;
+using PaletteClasses = Brilara.DiskProfiler.Classes.PaletteClasses;
 
 namespace Brilara.DiskProfiler.Views;
 
@@ -31,6 +32,9 @@ public partial class MainWindow : Window {
 
   public MainWindow() {
     InitializeComponent();
+    // The name cells of the folder tree and of the extensions table.
+    Resources[Constants.TreeTemplateName] = CreateFolderTemplate();
+    Resources[Constants.TreeTemplateNameExt] = CreateExtensionTemplate();
 
     Screen? activeScreen = Screens.Primary;
     size = ((activeScreen == null) ? null : activeScreen.Bounds.Size);

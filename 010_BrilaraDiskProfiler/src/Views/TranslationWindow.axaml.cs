@@ -4,7 +4,6 @@ using Avalonia.Controls;
 using Avalonia.Media;
 using Avalonia.Threading;
 
-using Brilara.DiskProfiler.Common;
 using Brilara.DiskProfiler.ViewModels;
 using Brilara.MVVM.Avalonia;
 

@@ -48,7 +48,7 @@ public partial class WorkWindow : BrilaraDialog
 	{
 		// Now we can return result
 		Result.Result = VM.Result.Result;
-		if (Result.Result == Brilara.MVVM.Classes.CobDialogResult.Ok) {
+		if (Result.Result == Brilara.MVVM.Classes.CobDialogResult.OK) {
 			// Only an Ok result copies the job, read from the first entry of the view model's
 			// output.
 			Result.Output.Add(VM.Result.Output[0]);
