@@ -9,5 +9,5 @@ public static class Constants
 	/// Being const, this is set before KeyFooterSizeH reads it, and it must stay at least 42
 	/// characters or Substring throws.
 	/// </summary>
-	private const string KeyFooterSize = "******************************** KeySize: {0} ";
+	public const string KeyFooterSize = "******************************** KeySize: {0} ";
 }

@@ -10,7 +10,7 @@ public class ActionClass
     /// <summary>
     ///     Agrega un archivo a la cola de operaciones.
     /// </summary>
-    public ActionClass(string source, string target, long size, long progress) : this(ActionOperation.Add,
+    public ActionClass(string source, string target, long size, long progress) : this(ActionOperation.FileBegins,
         source, target, false, size, progress)
     {
     }
