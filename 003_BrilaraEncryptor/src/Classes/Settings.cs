@@ -57,12 +57,12 @@ public class Settings
 			if (dict.KeyExists("Theme"))
 				this.Theme = (UiTheme)Convert.ToInt32(dict.GetValue("Theme"), CultureInfo.InvariantCulture);
 			else
-				this.Theme = UiTheme.System;
+				this.Theme = UiTheme.OSDependent;
 
 			if (dict.KeyExists("Palette"))
 				this.Palette = (UiThemePalette)Convert.ToInt32(dict.GetValue("Palette"), CultureInfo.InvariantCulture);
 			else
-				this.Palette = UiThemePalette.DefaultLight;
+				this.Palette = UiThemePalette.Default;
 
 			// The file keys differ from the property names: KeysFolder, CheckForUpdates,
 			// BufferSizeSymmetric, IgnoreHiddenObjects. Existing files depend on these keys.
@@ -95,10 +95,25 @@ public class Settings
 			SetDefault();
 	}
 
+	public void SaveToFile()
+	{
+		Directory.CreateDirectory(ElementalPaths.PathLocalSettings);
+		var dict = new CobDictionary(false, true);
+		dict.AddPair("Language", this.Language);
+		dict.AddPair("Theme", ((int)this.Theme).ToString(CultureInfo.InvariantCulture));
+		dict.AddPair("Palette", ((int)this.Palette).ToString(CultureInfo.InvariantCulture));
+		dict.AddPair("KeysFolder", this.KeyStorage);
+		dict.AddPair("CheckForUpdates", this.AutoCheckUpdates.ToString(CultureInfo.InvariantCulture));
+		dict.AddPair("IgnoreJunctions", this.IgnoreJunctions.ToString(CultureInfo.InvariantCulture));
+		dict.AddPair("BufferSizeSymmetric", this.SymmetricBufferSize.ToString(CultureInfo.InvariantCulture));
+		dict.AddPair("IgnoreHiddenObjects", this.IgnoreHiddenFiles.ToString(CultureInfo.InvariantCulture));
+		dict.SaveToFile(fileName, Encoding.UTF8);
+	}
+
 	public void SetDefault()
 	{
-		this.Theme = UiTheme.System;
-		this.Palette = UiThemePalette.DefaultLight;
+		this.Theme = UiTheme.OSDependent;
+		this.Palette = UiThemePalette.Default;
 		this.Language = "English";
 		this.KeyStorage = ElementalPaths.PathKeysDirectory;
 		this.AutoCheckUpdates = true;

@@ -62,6 +62,11 @@ public class MainWindowVM : CobViewModel
     /// </summary>
     public string Title { get; } = "Brilara Encryptor";
 
+    /// <summary>
+    /// True while the keys tab is shown
+    /// </summary>
+    public bool KeyTabSelected => SelectedTab == 1;
+
     public event EventHandler<ThemeOrPaletteChangedEventArgs>? ThemeOrPaletteChanged;
 
     public event EventHandler? LogArrived;
@@ -89,6 +94,7 @@ public class MainWindowVM : CobViewModel
                 _selectedTab = value;
                 OnPropertyChanged(nameof(SelectedTab));
                 OnPropertyChanged(nameof(KeyTabSelected));
+                RefreshKeyCommands();
             }
         }
     }
@@ -371,11 +377,23 @@ public class MainWindowVM : CobViewModel
         CmdDonations = new CobRelayCommandAsync(_ => ShowSiteAsync("https://www.vendor.example/donations.html"));
         CmdCancel = new CobRelayCommandAsync(CancelOperationAsync, _ => Working);
         CmdPause = new CobRelayCommand(_ => { Paused = !Paused; });
+        SelectedKeys.CollectionChanged += (_, _) => RefreshKeyCommands();
         if (settings.AutoCheckUpdates)
         {
             // A period of Timeout.Infinite makes this a one-shot timer.
             timer = new Timer(TimerCallback, null, 500, Timeout.Infinite);
         }
+    }
+
+    /// <summary>
+    /// The key commands depend on the tab and on the selected keys
+    /// </summary>
+    private void RefreshKeyCommands()
+    {
+        CmdKeyDelete?.RaiseCanExecuteChanged();
+        CmdBackupSelected?.RaiseCanExecuteChanged();
+        CmdBackupAll?.RaiseCanExecuteChanged();
+        CmdChangePassword?.RaiseCanExecuteChanged();
     }
 
     private async Task CancelOperationAsync(object? arg)
@@ -463,7 +481,7 @@ public class MainWindowVM : CobViewModel
         // A null argument means symmetric.
         bool symmetric = (bool?)arg ?? true;
         var r = await BrilaraDialogManager.ExecuteDialogAsync("DecryptionDialog", symmetric).ConfigureAwait(true);
-        if (r is { Result: CobDialogResult.YesOk, Output: not null })
+        if (r is { Result: CobDialogResult.OK, Output: not null })
         {
             files = 0L;
             positiveFiles = 0L;
@@ -695,7 +713,7 @@ public class MainWindowVM : CobViewModel
     /// </summary>
     private void FileEncryptionCallback(ActionClass status)
     {
-        if (status.Status == ActionOperation.StartOperation)
+        if (status.Status == ActionOperation.FileBegins)
         {
             if (status.FileExists)
                 status.Cancel = !overwrite;
@@ -805,7 +823,7 @@ public class MainWindowVM : CobViewModel
         bool symmetric = (bool?)arg ?? true;
 
         var r = await BrilaraDialogManager.ExecuteDialogAsync("EncryptionDialog", symmetric).ConfigureAwait(true);
-        if (r is { Result: CobDialogResult.YesOk, Output: not null })
+        if (r is { Result: CobDialogResult.OK, Output: not null })
         {
             files = 0L;
             positiveFiles = 0L;
@@ -815,7 +833,7 @@ public class MainWindowVM : CobViewModel
             ClearLog();
             CobStringList sources = new CobStringList();
             string destination = string.Empty;
-            SymmetricKeySize keySize = SymmetricKeySize.Length256;
+            SymmetricKeySize keySize = SymmetricKeySize.Aes256;
             string password = string.Empty;
             string privateKey = string.Empty;
             if (symmetric)
@@ -1048,7 +1066,7 @@ public class MainWindowVM : CobViewModel
     private async Task ChangePasswordAsync(object? arg)
     {
         var r = await BrilaraDialogManager.ExecuteDialogAsync("ChangePasswordDialog").ConfigureAwait(true);
-        if (r is { Result: CobDialogResult.YesOk })
+        if (r is { Result: CobDialogResult.OK })
         {
             string? oldPassword = (string)r.Output[0]!;
             string? newPassword = (string)r.Output[1]!;
@@ -1284,7 +1302,7 @@ public class MainWindowVM : CobViewModel
             .ExecuteDialogAsync("CreateKeyPairDialog", settings.KeyStorage)
             .ConfigureAwait(true);
 
-        if (r is { Result: CobDialogResult.YesOk })
+        if (r is { Result: CobDialogResult.OK })
         {
             await LoadKeysAsync().ConfigureAwait(true);
             SelectedTab = 1;
@@ -1409,9 +1427,9 @@ public class MainWindowVM : CobViewModel
     {
         // The dialog gets no settings object; after OK the file is re-read to pick up what it
         // saved.
-        var r = await BrilaraDialogManager.ExecuteDialogAsync("OptionsDialog", null!).ConfigureAwait(true);
+        var r = await BrilaraDialogManager.ExecuteDialogAsync("OptionsDialog").ConfigureAwait(true);
 
-        if (r is { Result: CobDialogResult.YesOk })
+        if (r is { Result: CobDialogResult.OK })
         {
             settings.LoadFromFile();
             ApplySettings();

@@ -10,6 +10,7 @@ using Avalonia.Themes.Fluent;
 using Brilara.Encryptor.Classes;
 using Brilara.Encryptor.ViewModels;
 using Brilara.MVVM.Avalonia;
+using PaletteClasses = Brilara.Encryptor.Classes.PaletteClasses;
 
 namespace Brilara.Encryptor.Views;
 
@@ -111,7 +112,7 @@ public partial class MainWindow : Window
                 break;
             
             // System and any unknown value follow the operating system's theme.
-            case Enums.UiTheme.System:
+            case Enums.UiTheme.OSDependent:
             default:
                 Application.Current!.RequestedThemeVariant = ThemeVariant.Default;
                 break;
