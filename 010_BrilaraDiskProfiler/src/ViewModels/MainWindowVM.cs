@@ -428,6 +428,10 @@ public class MainWindowVM : CobViewModel
             ((CobRelayCommandAsync)CmdWork).OnRaiseCanExecuteChanged();
             ((CobRelayCommand)CmdPauseResume).OnRaiseCanExecuteChanged();
             ((CobRelayCommandAsync)CmdCancel).OnRaiseCanExecuteChanged();
+            ((CobRelayCommand)CmdExit).OnRaiseCanExecuteChanged();
+            ((CobRelayCommandAsync)CmdHistory).OnRaiseCanExecuteChanged();
+            ((CobRelayCommandAsync)CmdSaveText).OnRaiseCanExecuteChanged();
+            ((CobRelayCommandAsync)CmdSaveJson).OnRaiseCanExecuteChanged();
         }
     }
 
@@ -1288,8 +1292,9 @@ public class MainWindowVM : CobViewModel
                 await LogAsync(log).ConfigureAwait(true);
             }
 
-            // Update ten biggest extensions
+            // Update ten biggest extensions and folders
             _ = PopulateExtensionCharts();
+            _ = PopulateFolderCharts();
 
             // Populate extensions
             PopulateExtensions(null);
@@ -1685,6 +1690,7 @@ public class MainWindowVM : CobViewModel
     {
         // Language
         polyglot.LoadCurrentLanguage(settings.Language);
+        currentLanguage = settings.Language;
         OnPropertyChanged("Item");  // All bindings, anyway
         Theme = settings.Theme;
         Palette = settings.Palette;

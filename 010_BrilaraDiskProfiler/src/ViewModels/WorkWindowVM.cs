@@ -366,7 +366,7 @@ public class WorkWindowVM : CobViewModel
 			(Window)Owner, "Brilara DiskProfiler", translator[390],
 			translator[52], translator[53]).ConfigureAwait(true);
 
-		if (output.Result == CobDialogResult.Yes)
+		if (output.Result == CobDialogResult.OK)
 		{
 			Filters.Clear();
 		}
@@ -382,7 +382,7 @@ public class WorkWindowVM : CobViewModel
 			(Window)Owner, "Brilara DiskProfiler", translator[388],
 			translator[52], translator[53]).ConfigureAwait(true);
 
-		if (output.Result == CobDialogResult.Yes)
+		if (output.Result == CobDialogResult.OK)
 		{
 			// A snapshot is taken so the removal loop doesn't enumerate a collection that may
 			// change while items are removed.

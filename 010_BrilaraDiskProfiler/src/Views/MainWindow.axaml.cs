@@ -78,7 +78,7 @@ public partial class MainWindow : Window {
 
   private void EvDirectoryDataArrived(object? sender, EventArgs e) {
     // Expand if data available
-    foreach (var item in dataTree.Source.Rows) {
+    foreach (var item in dataTree.Source.Rows.ToList()) {
       if (item is IExpanderRow<StatItemFS> model) {
         // Only rows without a parent, the top level, are expanded; deeper levels stay collapsed.
         if (!model.Model.ParentId.HasValue) { model.IsExpanded = true; } // Expand first level rows
