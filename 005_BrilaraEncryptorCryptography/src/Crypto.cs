@@ -118,10 +118,12 @@ public static class Crypto
     {
         using RSA rsa = ImportKey(privateKey);
         byte[] publicKey = rsa.ExportSubjectPublicKeyInfo();
-        byte[] key = RandomNumberGenerator.GetBytes(32);
-        byte[] macKey = RandomNumberGenerator.GetBytes(32);
+        // One random secret is wrapped, so it fits even a 1024-bit key; the AES and HMAC keys come
+        // from it.
+        byte[] secret = RandomNumberGenerator.GetBytes(32);
+        (byte[] key, byte[] macKey) = SplitSecret(secret);
         byte[] iv = RandomNumberGenerator.GetBytes(16);
-        byte[] wrapped = rsa.Encrypt([.. key, .. macKey], RSAEncryptionPadding.OaepSHA256);
+        byte[] wrapped = rsa.Encrypt(secret, RSAEncryptionPadding.OaepSHA256);
 
         using var header = new MemoryStream();
         using (var writer = new BinaryWriter(header, Encoding.ASCII, true))
@@ -158,18 +160,23 @@ public static class Crypto
                 throw new CryptoException(ErrorBadHeader);
             byte[] wrapped = reader.ReadBytes(length);
             byte[] iv = reader.ReadBytes(16);
-            byte[] keys;
+            byte[] secret;
             try
             {
-                keys = rsa.Decrypt(wrapped, RSAEncryptionPadding.OaepSHA256);
+                secret = rsa.Decrypt(wrapped, RSAEncryptionPadding.OaepSHA256);
             }
             catch (CryptographicException)
             {
                 throw new CryptoException(ErrorOtherKeyPair);
             }
-            return (keys[..32], iv, keys[32..]);
+            (byte[] key, byte[] macKey) = SplitSecret(secret);
+            return (key, iv, macKey);
         });
     }
+
+    private static (byte[] Key, byte[] MacKey) SplitSecret(byte[] secret)
+        => (HKDF.Expand(HashAlgorithmName.SHA256, secret, 32, Encoding.ASCII.GetBytes("BRILARA AES")),
+            HKDF.Expand(HashAlgorithmName.SHA256, secret, 32, Encoding.ASCII.GetBytes("BRILARA HMAC")));
 
     private static RSA ImportKey(string key)
     {
