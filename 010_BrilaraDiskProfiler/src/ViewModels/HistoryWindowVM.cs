@@ -53,6 +53,11 @@ public class HistoryWindowVM : CobViewModel
         }
     }
 
+    /// <summary>
+    /// The history window, owner of its message boxes.
+    /// </summary>
+    public new Avalonia.Controls.Window? Owner { get; set; }
+
     public ICommand CmdClose { get; }
     public ICommand CmdShow { get; }
     public ICommand CmdDelete { get; }
