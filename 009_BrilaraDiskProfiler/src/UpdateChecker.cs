@@ -40,7 +40,8 @@ namespace Brilara.DiskProfiler
 
             try
             {
-                Uri url = new("https://www.diskprofiler-updates.example/DiskProfiler_Version.txt");
+                // BRILARA_DISKPROFILER_UPDATE_URL points the check at another server.
+                Uri url = new(Environment.GetEnvironmentVariable("BRILARA_DISKPROFILER_UPDATE_URL") ?? Constants.WebSiteUpdate);
                 using HttpClient client = new();
                 using Stream s = await client.GetStreamAsync(url).ConfigureAwait(true);
                 using MemoryStream fs = new();
@@ -63,10 +64,10 @@ namespace Brilara.DiskProfiler
                     throw new ArgumentNullException("text");
                 }
 
-                // Any case-insensitive text difference from "1.0.5" counts as an update, not only
-                // a higher number.
+                // Any case-insensitive text difference from the running version counts as an
+                // update, not only a higher number.
                 result.Result = !string.Equals(
-                    "1.0.5",
+                    Constants.Version,
                     data[1],
                     StringComparison.OrdinalIgnoreCase);
                 result.CurrentVersion = data[1];

@@ -22,7 +22,8 @@ public class UpdateChecker
 
 		try
 		{
-			Uri updateFile = new Uri("https://www.updates.example/Encryptor_Version.txt");
+			// BRILARA_ENCRYPTOR_UPDATE_URL points the check at another server.
+			Uri updateFile = new Uri(Environment.GetEnvironmentVariable("BRILARA_ENCRYPTOR_UPDATE_URL") ?? "https://www.updates.example/Encryptor_Version.txt");
 
 			using var httpClient = new HttpClient();
 

@@ -39,6 +39,8 @@ public static class UpdateFlag
 		var list = new CobStringList();
 		// Local time to the second. The format must match the one GetLastUpdate parses.
 		list.Add(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
+		// The settings folder may not exist yet on first use.
+		Directory.CreateDirectory(ElementalPaths.PathLocalSettings);
 		list.SaveToFile(fileName, Encoding.UTF8);
 	}
 

@@ -443,7 +443,7 @@ public class MainWindowVM : CobViewModel
                 if (r is not null)
                 {
                     if (r.Result)
-                        await LogAsync(translator[277], false).ConfigureAwait(true);
+                        await LogAsync(r.NewVersionFound ? translator.FormatString(278, r.Version ?? string.Empty) : translator[277], false).ConfigureAwait(true);
                     else
                         await LogAsync(r.ErrorMessage ?? translator[273], true).ConfigureAwait(true);
                 }
