@@ -22,7 +22,7 @@ public class DiskProfilerTests
     private static readonly string JobFile = Path.Combine(ElementalToolsEx.PathLocalSettings, "Brilara DiskProfiler Latest Job.ini");
 
     /// <summary>The one main window of the run: it registers the dialogs.</summary>
-    private static MainWindow Main()
+    internal static MainWindow Main()
     {
         if (main == null)
         {
@@ -35,9 +35,9 @@ public class DiskProfilerTests
         return main;
     }
 
-    private static IEnumerable<Window> Owned() => main!.OwnedWindows.SelectMany(w => w.OwnedWindows.Prepend(w));
+    internal static IEnumerable<Window> Owned() => main!.OwnedWindows.SelectMany(w => w.OwnedWindows.Prepend(w));
 
-    private static async Task RunAsync(Task command)
+    internal static async Task RunAsync(Task command)
     {
         for (int i = 0; i < 3000 && !command.IsCompleted; i++)
         {
@@ -240,5 +240,47 @@ public class DiskProfilerTests
         {
             File.Delete(other);
         }
+    }
+}
+
+public class DialogsOpenTests
+{
+    [AvaloniaFact]
+    public async Task DiskProfilerDialogsOpenFromTheMainWindow()
+    {
+        var vm = DiskProfilerTests.Main().Vm;
+        var about = ((IAsyncCommand)vm.CmdAbout).ExecuteAsync(null);
+        var aboutWindow = TestApp.WaitForDialog<AboutWindow>(DiskProfilerTests.Owned, about);
+        Assert.Contains(Constants.Version, aboutWindow.VM.Version);
+        aboutWindow.VM.CmdClose.Execute(null);
+        await DiskProfilerTests.RunAsync(about);
+
+        var readme = ((IAsyncCommand)vm.CmdReadme).ExecuteAsync(null);
+        var reader = TestApp.WaitForDialog<ReaderWindow>(DiskProfilerTests.Owned, readme);
+        Assert.Equal(File.ReadAllText(Path.Combine(ElementalToolsEx.PathApplication, "Readme.txt")), reader.VM.Text);
+        reader.VM.CmdClose.Execute(null);
+        await DiskProfilerTests.RunAsync(readme);
+
+        var translate = ((IAsyncCommand)vm.CmdTranslate).ExecuteAsync(null);
+        var translation = TestApp.WaitForDialog<TranslationWindow>(DiskProfilerTests.Owned, translate);
+        translation.Close();
+        await DiskProfilerTests.RunAsync(translate);
+    }
+
+    [AvaloniaFact]
+    public void EncryptorDialogsOpen()
+    {
+        var owner = new Window();
+        owner.Show();
+        var windows = new Window[] { new Encryptor.Views.AboutWindow(), new Encryptor.Views.ReaderWindow(Path.Combine(ElementalToolsEx.PathApplication, "License.txt")), new Encryptor.Views.OptionsWindow(), new Encryptor.Views.MessageBox("t", "p", "OK") };
+        foreach (var window in windows)
+        {
+            window.Show(owner);
+            Dispatcher.UIThread.RunJobs();
+            Assert.True(window.IsVisible);
+            window.Close();
+        }
+        Assert.Equal(File.ReadAllText(Path.Combine(ElementalToolsEx.PathApplication, "License.txt")), ((Encryptor.ViewModels.ReaderWindowVM)windows[1].DataContext!).Text);
+        owner.Close();
     }
 }
