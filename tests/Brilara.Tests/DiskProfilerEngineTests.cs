@@ -182,6 +182,7 @@ public class DiskProfilerEngineTests
         Assert.Null(await ExportModel.ExportToTextAsync(Path.Combine(folder, "out.txt"), items));
         Assert.Contains("ObjectName = " + Path.Combine(root, "sub1", "c.txt"), File.ReadAllText(Path.Combine(folder, "out.txt")));
         Assert.Null(await ExportModel.ExportToJsonAsync(Path.Combine(folder, "out.json"), items));
+        Assert.Equal((byte)'[', File.ReadAllBytes(Path.Combine(folder, "out.json"))[0]);
         using var json = JsonDocument.Parse(File.ReadAllText(Path.Combine(folder, "out.json")));
         Assert.Equal(items.Count, json.RootElement.GetArrayLength());
         Assert.Equal("1000", json.RootElement.EnumerateArray().Single(x => x.GetProperty("ObjectName").GetString()!.EndsWith("c.txt")).GetProperty("Size").GetString());

@@ -90,7 +90,8 @@ public static class ExportModel
 
 		try
 		{
-			File.WriteAllText(fileName, contents.ToString(), Encoding.UTF8);
+			// JSON text carries no byte order mark.
+			File.WriteAllText(fileName, contents.ToString(), new UTF8Encoding(false));
 			return null;
 		}
 		catch (Exception ex)
