@@ -30,6 +30,7 @@ public class DiskProfilerTests
             main = new MainWindow();
             main.Show();
         }
+        main.Show();
         main.Activate();
         Dispatcher.UIThread.RunJobs();
         return main;

@@ -51,8 +51,14 @@ public class EncryptorTests
         settings.AutoCheckUpdates = false;
         settings.SaveToFile();
         RegisterDialogs();
+        // Only the owner may be active; the DiskProfiler tests keep their main window, hidden.
         foreach (var window in Windows().ToList())
-            window.Close();
+        {
+            if (window is Brilara.DiskProfiler.Views.MainWindow)
+                window.Hide();
+            else
+                window.Close();
+        }
         var owner = new Window();
         owner.Show();
         owner.Activate();
