@@ -72,7 +72,9 @@ namespace Brilara.MVVM.Avalonia
         {
             // SingleOrDefault throws InvalidOperationException if more than one window reports
             // IsActive; with no active window the dialog is never shown.
-            Window? activeWindow = ((ClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!).Windows.OfType<Window>().SingleOrDefault(w => w.IsActive);
+            ClassicDesktopStyleApplicationLifetime lifetime = (ClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!;
+            // Without a window manager no window is ever active; the main window owns the dialog then.
+            Window? activeWindow = lifetime.Windows.OfType<Window>().SingleOrDefault(w => w.IsActive) ?? lifetime.MainWindow;
 
             return await ExecuteDialogAsync(name, activeWindow, parameters).ConfigureAwait(true);
         }
@@ -135,7 +137,9 @@ namespace Brilara.MVVM.Avalonia
 
         public static async Task<string[]> SelectFolderDialogAsync(string title, string? initialDirectory, bool allowMultiple)
         {
-            Window? activeWindow = ((ClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!).Windows.OfType<Window>().SingleOrDefault(w => w.IsActive);
+            ClassicDesktopStyleApplicationLifetime lifetime = (ClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!;
+            // Without a window manager no window is ever active; the main window owns the dialog then.
+            Window? activeWindow = lifetime.Windows.OfType<Window>().SingleOrDefault(w => w.IsActive) ?? lifetime.MainWindow;
 
             return await SelectFolderDialogAsync(activeWindow, title, initialDirectory, allowMultiple).ConfigureAwait(true);
         }
