@@ -285,3 +285,30 @@ public class DialogsOpenTests
         owner.Close();
     }
 }
+
+public class FilterDialogTests
+{
+    [Fact]
+    public void DatePresetsAndCustomDatesComeBackFromTheFilterDialog()
+    {
+        Assert.True(TimeZoneInfo.Local.BaseUtcOffset > TimeSpan.Zero);
+        var created = new FilterWindowVM(null!);
+        Assert.False(created.CmdOK.CanExecute(null));
+        created.SelectedFilterType = created.FilterTypes.Single(x => (FilterType)x.GenericValue! == FilterType.ModifyDateNewerThan);
+        created.SelectedSpecialDate = created.SpecialDates.Single(x => (DateTime)x.GenericValue! == Constants.Today);
+        created.CmdOK.Execute(null);
+        Assert.Equal(CobDialogResult.OK, created.Result.Result);
+        Assert.Equal((FilterType.ModifyDateNewerThan, Constants.Today), (((Filter)created.Result.Output[0]).FilterKind, ((Filter)created.Result.Output[0]).TimeStamp));
+
+        var edited = new FilterWindowVM(new Filter { FilterKind = FilterType.CreateDateEqualTo, Affinity = FilterAffinity.IncludeOnly, TimeStamp = Constants.LastYear });
+        Assert.Equal(Constants.LastYear, edited.SelectedSpecialDate.GenericValue);
+        edited.SelectedSpecialDate = edited.SpecialDates.Single(x => (DateTime)x.GenericValue! == Constants.CustomDate);
+        edited.TimeStamp = new DateTimeOffset(new DateTime(2024, 2, 29));
+        edited.CmdOK.Execute(null);
+        Assert.Equal(new DateTime(2024, 2, 29), ((Filter)edited.Result.Output[0]).TimeStamp);
+
+        var cancelled = new FilterWindowVM(null!);
+        cancelled.CmdCancel.Execute(null);
+        Assert.Equal((CobDialogResult.Cancel, 0), (cancelled.Result.Result, cancelled.Result.Output.Count));
+    }
+}

@@ -44,6 +44,9 @@ public class TestApp : Application
         string root = Path.Combine(Path.GetTempPath(), "brilara-tests-" + Environment.ProcessId);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "local"));
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "roaming"));
+        // East of UTC, where local dates near DateTime.MinValue can't be turned into UTC.
+        Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+        TimeZoneInfo.ClearCachedData();
     }
 
     /// <summary>
