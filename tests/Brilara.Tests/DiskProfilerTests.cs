@@ -312,3 +312,67 @@ public class FilterDialogTests
         Assert.Equal((CobDialogResult.Cancel, 0), (cancelled.Result.Result, cancelled.Result.Output.Count));
     }
 }
+
+public class WorkDialogFilterTests
+{
+    private static void AddMask(WorkWindow work, FilterAffinity affinity, string mask)
+    {
+        work.VM.CmdAddFilter.Execute(null);
+        var filter = (FilterWindowVM)TestApp.WaitForDialog<FilterWindow>(() => work.OwnedWindows).DataContext!;
+        filter.SelectedFilterType = filter.FilterTypes.Single(x => (FilterType)x.GenericValue! == FilterType.Mask);
+        filter.SelectedBehavior = filter.Behaviors.Single(x => (FilterAffinity)x.GenericValue! == affinity);
+        filter.Mask = mask;
+        filter.CmdOK.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+    }
+
+    [AvaloniaFact]
+    public void FiltersAreAddedEditedArrangedMovedDeletedAndCleared()
+    {
+        var owner = DiskProfilerTests.Main();
+        var work = new WorkWindow();
+        work.Show(owner);
+        work.VM.CmdClearFilters.Execute(null);
+        ((DialogBoxVM)TestApp.WaitForDialog<DialogBox>(() => work.OwnedWindows).DataContext!).CmdOK.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+
+        AddMask(work, FilterAffinity.Exclude, "*.tmp");
+        AddMask(work, FilterAffinity.IncludeOnly, "*.doc");
+        Assert.Equal([(int)FilterAffinity.Exclude, (int)FilterAffinity.IncludeOnly], work.VM.Filters.Select(x => x.Value));
+
+        work.VM.CmdArrangeFilters.Execute(null);
+        Assert.Equal(["*.doc", "*.tmp"], work.VM.Filters.Select(x => ((Filter)x.GenericValue!).Mask));
+
+        work.VM.SelectedFilters.Add(work.VM.Filters[1]);
+        Assert.False(work.VM.CmdFilterDown.CanExecute(null));
+        work.VM.CmdFilterUp.Execute(null);
+        Assert.Equal(["*.tmp", "*.doc"], work.VM.Filters.Select(x => ((Filter)x.GenericValue!).Mask));
+
+        work.VM.SelectedFilters.Clear();
+        work.VM.SelectedFilters.Add(work.VM.Filters[0]);
+        work.VM.CmdEditFilter.Execute(null);
+        var edit = (FilterWindowVM)TestApp.WaitForDialog<FilterWindow>(() => work.OwnedWindows).DataContext!;
+        Assert.Equal("*.tmp", edit.Mask);
+        edit.Mask = "*.bak";
+        edit.CmdOK.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+        Assert.EndsWith("*.bak", work.VM.Filters[0].Caption);
+
+        work.VM.SelectedFilters.Clear();
+        work.VM.SelectedFilters.Add(work.VM.Filters[0]);
+        work.VM.CmdDeleteFilters.Execute(null);
+        ((DialogBoxVM)TestApp.WaitForDialog<DialogBox>(() => work.OwnedWindows).DataContext!).CmdCancel.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal(2, work.VM.Filters.Count);
+        work.VM.CmdDeleteFilters.Execute(null);
+        ((DialogBoxVM)TestApp.WaitForDialog<DialogBox>(() => work.OwnedWindows).DataContext!).CmdOK.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal(["*.doc"], work.VM.Filters.Select(x => ((Filter)x.GenericValue!).Mask));
+
+        work.VM.CmdClearFilters.Execute(null);
+        ((DialogBoxVM)TestApp.WaitForDialog<DialogBox>(() => work.OwnedWindows).DataContext!).CmdOK.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+        Assert.Empty(work.VM.Filters);
+        work.VM.CmdCancel.Execute(null);
+    }
+}
