@@ -230,6 +230,31 @@ public class EncryptorTests
         owner.Close();
     }
 
+    [AvaloniaFact]
+    public async Task OptionsAreSavedAndAppliedWithTheKeysOfANewFolder()
+    {
+        var (vm, owner) = Start(TestApp.NewFolder());
+        await vm.LoadKeysAsync();
+        Assert.Empty(vm.Keys);
+        string other = TestApp.NewFolder();
+        CryptoTests.MakeKeyPair(other, "dave", null, 1024);
+        var changes = new List<Brilara.Encryptor.EventArgs.ThemeOrPaletteChangedEventArgs>();
+        vm.ThemeOrPaletteChanged += (_, e) => changes.Add(e);
+
+        owner.Activate();
+        Dispatcher.UIThread.RunJobs();
+        var options = vm.CmdOptions.ExecuteAsync(null);
+        var dialog = TestApp.WaitForDialog<OptionsWindow>(Windows, options).VM;
+        (dialog.KeyStorage, dialog.ThemeIndex, dialog.PaletteIndex) = (other, (int)UiTheme.Dark, (int)UiThemePalette.Lavender);
+        dialog.CmdOK.Execute(null);
+        await RunAsync(options);
+
+        Assert.Equal(2, vm.Keys.Count);
+        Assert.Contains(changes, e => e.NewTheme == UiTheme.Dark);
+        Assert.Contains(changes, e => e.NewPalette == UiThemePalette.Lavender);
+        owner.Close();
+    }
+
     [Fact]
     public void DialogsHandBackTheirOutputInTheOrderTheMainWindowReads()
     {
