@@ -70,13 +70,19 @@ namespace Brilara.MVVM.Avalonia
         /// <exception cref="CobDialogFailedException"></exception>
         public static async Task<CobOutputResult> ExecuteDialogAsync(string name, params object?[]? parameters)
         {
-            // SingleOrDefault throws InvalidOperationException if more than one window reports
-            // IsActive; with no active window the dialog is never shown.
-            ClassicDesktopStyleApplicationLifetime lifetime = (ClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!;
-            // Without a window manager no window is ever active; the main window owns the dialog then.
-            Window? activeWindow = lifetime.Windows.OfType<Window>().SingleOrDefault(w => w.IsActive) ?? lifetime.MainWindow;
+            return await ExecuteDialogAsync(name, ActiveWindow(), parameters).ConfigureAwait(true);
+        }
 
-            return await ExecuteDialogAsync(name, activeWindow, parameters).ConfigureAwait(true);
+        /// <summary>
+        /// The active window of the program, which owns the dialogs called without an owner.
+        /// SingleOrDefault throws InvalidOperationException if more than one window reports
+        /// IsActive. Without a window manager no window is ever active; the main window is used
+        /// then, and with neither the dialog is never shown.
+        /// </summary>
+        private static Window? ActiveWindow()
+        {
+            ClassicDesktopStyleApplicationLifetime lifetime = (ClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!;
+            return lifetime.Windows.OfType<Window>().SingleOrDefault(w => w.IsActive) ?? lifetime.MainWindow;
         }
 
         /// <summary>
@@ -137,11 +143,7 @@ namespace Brilara.MVVM.Avalonia
 
         public static async Task<string[]> SelectFolderDialogAsync(string title, string? initialDirectory, bool allowMultiple)
         {
-            ClassicDesktopStyleApplicationLifetime lifetime = (ClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!;
-            // Without a window manager no window is ever active; the main window owns the dialog then.
-            Window? activeWindow = lifetime.Windows.OfType<Window>().SingleOrDefault(w => w.IsActive) ?? lifetime.MainWindow;
-
-            return await SelectFolderDialogAsync(activeWindow, title, initialDirectory, allowMultiple).ConfigureAwait(true);
+            return await SelectFolderDialogAsync(ActiveWindow(), title, initialDirectory, allowMultiple).ConfigureAwait(true);
         }
 
         public static async Task<string[]> SelectFolderDialogAsync(Window? activeWindow, string title)

@@ -66,13 +66,15 @@ namespace Brilara.Common.Core.Elementals
                 currentTexts = texts;
         }
 
+        private static Dictionary<string, string> ReadLanguage(string name) => ReadLanguageFile(Path.Combine(ElementalTool.PathLanguages, name + ".txt"));
+
         /// <summary>
-        /// A missing file gives no texts; lines without '=' are skipped.
+        /// The texts of a language file, by key, in the order of the file. A missing file gives no
+        /// texts; lines without '=' are skipped.
         /// </summary>
-        private static Dictionary<string, string> ReadLanguage(string name)
+        public static Dictionary<string, string> ReadLanguageFile(string fileName)
         {
             var texts = new Dictionary<string, string>(StringComparer.Ordinal);
-            string fileName = Path.Combine(ElementalTool.PathLanguages, name + ".txt");
             if (!File.Exists(fileName))
                 return texts;
             var lines = new CobStringList();

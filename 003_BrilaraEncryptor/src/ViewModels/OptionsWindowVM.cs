@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Avalonia.Controls;
+using Brilara.Common.Core.Elementals;
 using Brilara.Encryptor.Classes;
 using Brilara.Encryptor.Enums;
 using Brilara.MVVM.Avalonia;
@@ -18,9 +19,9 @@ public class OptionsWindowVM : DialogVM
 	public OptionsWindowVM()
 	{
 		settings.LoadFromFile();
-		if (Directory.Exists(ElementalPaths.PathApplication) && Directory.Exists(Path.Combine(ElementalPaths.PathApplication, "Languages")))
+		if (Directory.Exists(ElementalTool.PathLanguages))
 		{
-			foreach (string file in Directory.EnumerateFiles(Path.Combine(ElementalPaths.PathApplication, "Languages"), "*.txt").Order())
+			foreach (string file in Directory.EnumerateFiles(ElementalTool.PathLanguages, "*.txt").Order())
 				Languages.Add(Path.GetFileNameWithoutExtension(file));
 		}
 		if (!Languages.Contains(settings.Language))

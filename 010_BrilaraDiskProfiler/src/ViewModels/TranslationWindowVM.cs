@@ -1,7 +1,6 @@
 using System.Text;
 using System.Windows.Input;
 using Brilara.Common.Core.Elementals;
-using Brilara.Common.Core.Lists;
 using Brilara.MVVM.Classes;
 
 namespace Brilara.DiskProfiler.ViewModels;
@@ -44,36 +43,20 @@ public class TranslationWindowVM : CobViewModel
 	{
 		var log = new StringBuilder();
 		string folder = ElementalToolsEx.PathLanguages;
-		var english = ReadKeys(Path.Combine(folder, Constants.DefaultLanguage + Constants.ExtLanguage));
+		var english = Translator.ReadLanguageFile(Path.Combine(folder, Constants.DefaultLanguage + Constants.ExtLanguage)).Keys;
 		foreach (string file in Directory.Exists(folder) ? Directory.EnumerateFiles(folder, Constants.MaskLanguages).Order() : Enumerable.Empty<string>())
 		{
 			string language = Path.GetFileNameWithoutExtension(file);
 			if (language == Constants.DefaultLanguage)
 				continue;
-			var keys = ReadKeys(file);
+			var keys = Translator.ReadLanguageFile(file);
 			log.AppendLine(translator.FormatString("CheckingLanguageS", language));
-			foreach (string key in english.Where(k => !keys.Contains(k)))
+			foreach (string key in english.Where(k => !keys.ContainsKey(k)))
 				log.AppendLine(translator.FormatString("MissingKeyS", key));
-			foreach (string key in keys.Where(k => !english.Contains(k)))
+			foreach (string key in keys.Keys.Where(k => !english.Contains(k)))
 				log.AppendLine(translator.FormatString("ExtraKeyS", key));
 		}
 		log.AppendLine(translator["TranslationCheckCompleted"]);
 		LogText = log.ToString();
-	}
-
-	private static List<string> ReadKeys(string file)
-	{
-		var keys = new List<string>();
-		if (!File.Exists(file))
-			return keys;
-		var lines = new CobStringList();
-		lines.LoadFromFile(file, Encoding.UTF8);
-		foreach (string line in lines)
-		{
-			int pos = line.IndexOf('=', StringComparison.Ordinal);
-			if (pos > 0)
-				keys.Add(line[..pos].Trim());
-		}
-		return keys;
 	}
 }
