@@ -299,7 +299,9 @@ public static class Crypto
 
     /// <summary>
     /// Tells the caller a file begins, runs the work with a progress report after each buffer,
-    /// and tells it the file ends. An output left half-written is removed.
+    /// and tells it the file ends. The work writes to a temporary file beside the destination,
+    /// which takes the destination's place only when the work finished; on an error or a cancel
+    /// only the temporary file is removed, and a file already at the destination stays as it was.
     /// </summary>
     private static bool Process(string source, string dest, int bufferSize, FileCallback cb, Func<Stream, Stream, Func<long, bool>, bool> work)
     {
@@ -313,22 +315,26 @@ public static class Crypto
         if (begins.Cancel)
             return false;
 
+        string temp = dest + "." + Path.GetRandomFileName() + ".tmp";
         bool done = false;
         try
         {
             using (var input = new FileStream(source, FileMode.Open, FileAccess.Read, FileShare.Read, 4096))
-            using (var output = new FileStream(dest, FileMode.Create, FileAccess.Write, FileShare.None, 4096))
+            using (var output = new FileStream(temp, FileMode.CreateNew, FileAccess.Write, FileShare.None, 4096))
             {
                 done = work(input, output, progress => Report(cb, source, dest, exists, size, progress));
             }
             if (done)
+            {
+                File.Move(temp, dest, true);
                 cb(new ActionClass(ActionOperation.FileEnds, source, dest, exists, size, size));
+            }
             return done;
         }
         finally
         {
-            if (!done && File.Exists(dest))
-                File.Delete(dest);
+            if (File.Exists(temp))
+                File.Delete(temp);
         }
     }
 

@@ -64,6 +64,15 @@ public class CryptoTests
         Assert.Equal(103, Assert.Throws<CryptoException>(() => Crypto.DecryptSymmetric(encrypted, back, "wrong", 4096, Overwrite)).ErrorCode);
         Assert.False(File.Exists(back));
 
+        // A file already at the destination stays as it was until the right password replaces it.
+        File.WriteAllText(back, "keep");
+        Assert.Equal(103, Assert.Throws<CryptoException>(() => Crypto.DecryptSymmetric(encrypted, back, "wrong", 4096, Overwrite)).ErrorCode);
+        Assert.Equal("keep", File.ReadAllText(back));
+        Assert.Equal(3, Directory.GetFiles(Path.GetDirectoryName(source)!).Length);
+        Assert.True(Crypto.DecryptSymmetric(encrypted, back, "secret", 4096, Overwrite));
+        Assert.Equal(Data, File.ReadAllBytes(back));
+        File.Delete(back);
+
         byte[] bytes = File.ReadAllBytes(encrypted);
         bytes[bytes.Length / 2] ^= 1;
         File.WriteAllBytes(encrypted, bytes);
@@ -140,5 +149,6 @@ public class CryptoTests
         }));
         Assert.Equal(3, reports);
         Assert.False(File.Exists(other));
+        Assert.Equal(2, Directory.GetFiles(Path.GetDirectoryName(source)!).Length);
     }
 }
