@@ -1,3 +1,4 @@
+using System.Globalization;
 using Avalonia.Controls;
 using Avalonia.Threading;
 using Avalonia.Headless.XUnit;
@@ -83,6 +84,10 @@ public class DiskProfilerTests
         Assert.Equal("6", vm.StatsFiles);
         Assert.Equal("4", vm.StatsSubdirectories);
         Assert.Equal(root, vm.StatsFolderName);
+        Assert.Equal(new DirectoryInfo(root).LastWriteTime.ToString(CultureInfo.CurrentCulture), vm.StatsModified);
+        Assert.NotEmpty(vm.StatsCreated);
+        Assert.NotEmpty(vm.StatsAttributes);
+        Assert.NotEmpty(vm.StatsAttributesLong);
         var tree = Assert.Single(vm.FoldersData.Items);
         Assert.Equal(3, tree.Children.Count);
         Assert.Equal([".txt", ".log"], vm.ExtensionsData.Items.Select(x => x.Name));

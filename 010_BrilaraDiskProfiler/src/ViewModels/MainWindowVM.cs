@@ -1282,6 +1282,10 @@ public class MainWindowVM : CobViewModel
                 StatsReparsePoints = reparse.ToString(CultureInfo.CurrentCulture);
                 var errors = model.FinalResult.Errors;
                 StatsErrors = errors.ToString(CultureInfo.CurrentCulture);
+                StatsCreated = model.FinalResult.CreationDate?.ToString(CultureInfo.CurrentCulture) ?? string.Empty;
+                StatsModified = model.FinalResult.LastModified?.ToString(CultureInfo.CurrentCulture) ?? string.Empty;
+                StatsAttributes = UICommon.AttributeToTextShort(model.FinalResult.Attributes);
+                StatsAttributesLong = UICommon.AttributeToTextLong(model.FinalResult.Attributes, polyglot);
             }
 
             // This drains the log once more after the loop, so that entries the model produced
