@@ -41,16 +41,3 @@ public class Positions(int screenWidth, int screenHeight)
 		dict.SaveToFile(fileName, Encoding.UTF8);
 	}
 }
-
-/// <summary>The size of the details window.</summary>
-public class PositionsDetails(int screenWidth, int screenHeight) : Positions(screenWidth, screenHeight);
-
-/// <summary>The size of the history window.</summary>
-public class PositionsHistory : Positions
-{
-	public PositionsHistory() : base(0, 0)
-	{
-		Width = Constants.DefaultWidthHistory;
-		Height = Constants.DefaultHeightHistory;
-	}
-}
