@@ -50,6 +50,10 @@ public static class Crypto
 
     #region Files with a password
 
+    /// <summary>
+    /// Encrypts a file with a password: the AES key of the chosen size and the HMAC key come from
+    /// PBKDF2. Returns false when the caller cancelled.
+    /// </summary>
     public static bool EncryptSymmetric(string source, string dest, SymmetricKeySize keySize, string password, int bufferSize, FileCallback cb)
     {
         if (string.IsNullOrEmpty(password))
@@ -74,6 +78,10 @@ public static class Crypto
         return Encrypt(source, dest, header.ToArray(), key, iv, macKey, bufferSize, cb);
     }
 
+    /// <summary>
+    /// Decrypts a file encrypted with a password; a wrong password or a damaged file gives error
+    /// 103. Returns false when the caller cancelled.
+    /// </summary>
     public static bool DecryptSymmetric(string source, string dest, string password, int bufferSize, FileCallback cb)
     {
         if (string.IsNullOrEmpty(password))

@@ -24,12 +24,25 @@ namespace Brilara.Common.Core.Elementals
 
         private Translator() { }
 
+        /// <summary>
+        /// Gets the one translator of the program
+        /// </summary>
         public static Translator Instance => instance.Value;
 
+        /// <summary>
+        /// Gets the text of the numeric id
+        /// </summary>
         public string this[int id] => GetString(id.ToString(CultureInfo.InvariantCulture));
 
+        /// <summary>
+        /// Gets the text of the key
+        /// </summary>
         public string this[string key] => GetString(key);
 
+        /// <summary>
+        /// Returns the text of the key in the current language, else in English, else an empty
+        /// string
+        /// </summary>
         public string GetString(string key)
         {
             if (string.IsNullOrEmpty(key))
@@ -45,10 +58,19 @@ namespace Brilara.Common.Core.Elementals
             return string.Empty;
         }
 
+        /// <summary>
+        /// Formats the text of the numeric id with the arguments
+        /// </summary>
         public string FormatString(int id, params string[] args) => FormatString(id.ToString(CultureInfo.InvariantCulture), args);
 
+        /// <summary>
+        /// Formats the text of the key with the arguments
+        /// </summary>
         public string FormatString(string key, params string[] args) => string.Format(CultureInfo.CurrentCulture, GetString(key), args);
 
+        /// <summary>
+        /// Loads English as both the default and the current language
+        /// </summary>
         public void LoadDefaultLanguage()
         {
             var texts = ReadLanguage(DefaultLanguage);
@@ -59,6 +81,9 @@ namespace Brilara.Common.Core.Elementals
             }
         }
 
+        /// <summary>
+        /// Loads the named language as the current one; English stays the fallback
+        /// </summary>
         public void LoadCurrentLanguage(string name)
         {
             var texts = ReadLanguage(string.IsNullOrWhiteSpace(name) ? DefaultLanguage : name);

@@ -9,10 +9,29 @@ namespace Brilara.Encryptor.ViewModels;
 /// </summary>
 public class CryptoWindowVM(bool symmetric) : FilesDialogVM(symmetric, "*.pub")
 {
+	/// <summary>
+	/// Gets the title of the dialog, for a password or for keys
+	/// </summary>
 	public string Title => translator[Symmetric ? "EncryptPasswordTitle" : "EncryptKeysTitle"];
+
+	/// <summary>
+	/// Gets or sets the password typed a second time
+	/// </summary>
 	public string? PasswordRepeat { get; set; }
+
+	/// <summary>
+	/// Gets the AES key sizes to choose from
+	/// </summary>
 	public string[] KeySizes { get; } = ["AES 128", "AES 192", "AES 256"];
+
+	/// <summary>
+	/// Gets or sets the index of the chosen AES key size
+	/// </summary>
 	public int KeySizeIndex { get; set; } = (int)SymmetricKeySize.Aes256;
+
+	/// <summary>
+	/// Gets or sets the name of the public key that the files are encrypted for
+	/// </summary>
 	public string? SelectedKey { get; set; }
 
 	protected override bool FillOutput()

@@ -8,7 +8,14 @@ namespace Brilara.Encryptor.ViewModels;
 /// </summary>
 public class DecryptoWindowVM(bool symmetric) : FilesDialogVM(symmetric, "*.prv")
 {
+	/// <summary>
+	/// Gets the title of the dialog, for a password or for keys
+	/// </summary>
 	public string Title => translator[Symmetric ? "DecryptPasswordTitle" : "DecryptKeysTitle"];
+
+	/// <summary>
+	/// Gets or sets the name of the private key that decrypts the files
+	/// </summary>
 	public string? SelectedKey { get; set; }
 
 	protected override bool FillOutput()

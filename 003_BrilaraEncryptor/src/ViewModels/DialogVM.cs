@@ -10,6 +10,9 @@ public abstract class DialogVM : CobViewModel
 {
 	protected readonly Translator translator = Translator.Instance;
 
+	/// <summary>
+	/// Gets the translated text of the key, for the captions of the view
+	/// </summary>
 	public string this[string key] => translator[key];
 
 	protected void CloseWith(CobDialogResult result)

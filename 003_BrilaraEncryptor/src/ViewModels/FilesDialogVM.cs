@@ -62,39 +62,106 @@ public abstract class FilesDialogVM : DialogVM
 		CmdCancel = new CobRelayCommand(_ => CloseWith(CobDialogResult.Cancel));
 	}
 
+	/// <summary>
+	/// Gets whether the dialog works with a password; otherwise it works with keys
+	/// </summary>
 	public bool Symmetric { get; }
+
+	/// <summary>
+	/// Gets whether the dialog works with keys
+	/// </summary>
 	public bool Asymmetric => !Symmetric;
+
+	/// <summary>
+	/// Gets the key folder of the settings
+	/// </summary>
 	public string KeyStorage { get; }
+
+	/// <summary>
+	/// Gets the files and folders to work on
+	/// </summary>
 	public ObservableCollection<string> Sources { get; } = [];
+
+	/// <summary>
+	/// Gets the names of the keys found in the key folder
+	/// </summary>
 	public ObservableCollection<string> Keys { get; } = [];
+
+	/// <summary>
+	/// Gets or sets the source selected in the list
+	/// </summary>
 	public string? SelectedSource { get; set; }
+
+	/// <summary>
+	/// Gets or sets whether files already at the destination are overwritten
+	/// </summary>
 	public bool Overwrite { get; set; }
+
+	/// <summary>
+	/// Gets or sets the password of the files, or of the private key when keys are used
+	/// </summary>
 	public string? Password { get; set; }
 
+	/// <summary>
+	/// Gets or sets the file or folder typed to be added to the sources
+	/// </summary>
 	public string NewSource
 	{
 		get => newSource;
 		set { newSource = value; OnPropertyChanged(); }
 	}
 
+	/// <summary>
+	/// Gets or sets the destination folder
+	/// </summary>
 	public string Destination
 	{
 		get => destination;
 		set { destination = value; OnPropertyChanged(); }
 	}
 
+	/// <summary>
+	/// Gets why the dialog can't be closed yet
+	/// </summary>
 	public string ErrorText
 	{
 		get => errorText;
 		protected set { errorText = value; OnPropertyChanged(); }
 	}
 
+	/// <summary>
+	/// Adds the typed file or folder to the sources
+	/// </summary>
 	public ICommand CmdAddSource { get; }
+
+	/// <summary>
+	/// Adds the files chosen in the system's file chooser
+	/// </summary>
 	public ICommand CmdAddFiles { get; }
+
+	/// <summary>
+	/// Adds the folders chosen in the system's folder chooser
+	/// </summary>
 	public ICommand CmdAddFolder { get; }
+
+	/// <summary>
+	/// Removes the selected source
+	/// </summary>
 	public ICommand CmdRemoveSource { get; }
+
+	/// <summary>
+	/// Chooses the destination folder in the system's folder chooser
+	/// </summary>
 	public ICommand CmdBrowseDestination { get; }
+
+	/// <summary>
+	/// Checks the input, hands it back and closes the dialog
+	/// </summary>
 	public ICommand CmdOK { get; }
+
+	/// <summary>
+	/// Closes the dialog without doing anything
+	/// </summary>
 	public ICommand CmdCancel { get; }
 
 	private void AddSource(string? path)

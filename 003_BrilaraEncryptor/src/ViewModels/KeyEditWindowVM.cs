@@ -10,6 +10,9 @@ public class KeyEditWindowVM : DialogVM
 {
 	private string errorText = string.Empty;
 
+	/// <summary>
+	/// Creates the dialog with its commands
+	/// </summary>
 	public KeyEditWindowVM()
 	{
 		CmdOK = new CobRelayCommand(_ =>
@@ -26,17 +29,42 @@ public class KeyEditWindowVM : DialogVM
 		CmdCancel = new CobRelayCommand(_ => CloseWith(CobDialogResult.Cancel));
 	}
 
+	/// <summary>
+	/// Gets the title of the dialog
+	/// </summary>
 	public string Title => translator["ChangePasswordTitle"];
+
+	/// <summary>
+	/// Gets or sets the present password of the keys
+	/// </summary>
 	public string? OldPassword { get; set; }
+
+	/// <summary>
+	/// Gets or sets the new password of the keys; empty leaves them unprotected
+	/// </summary>
 	public string? NewPassword { get; set; }
+
+	/// <summary>
+	/// Gets or sets the new password typed a second time
+	/// </summary>
 	public string? NewPasswordRepeat { get; set; }
 
+	/// <summary>
+	/// Gets why the passwords can't be taken
+	/// </summary>
 	public string ErrorText
 	{
 		get => errorText;
 		private set { errorText = value; OnPropertyChanged(); }
 	}
 
+	/// <summary>
+	/// Hands back the old and the new password and closes the dialog
+	/// </summary>
 	public ICommand CmdOK { get; }
+
+	/// <summary>
+	/// Closes the dialog without changing any password
+	/// </summary>
 	public ICommand CmdCancel { get; }
 }

@@ -14,6 +14,9 @@ public class KeyWindowVM : DialogVM
 	private string keyName = string.Empty;
 	private string errorText = string.Empty;
 
+	/// <summary>
+	/// Creates the dialog for the given key folder
+	/// </summary>
 	public KeyWindowVM(string keyFolder)
 	{
 		this.keyFolder = keyFolder;
@@ -21,25 +24,57 @@ public class KeyWindowVM : DialogVM
 		CmdCancel = new CobRelayCommand(_ => CloseWith(CobDialogResult.Cancel));
 	}
 
+	/// <summary>
+	/// Gets the title of the dialog
+	/// </summary>
 	public string Title => translator["CreateKeyPairTitle"];
+
+	/// <summary>
+	/// Gets the RSA key sizes, in bits, to choose from
+	/// </summary>
 	public int[] KeySizes { get; } = [1024, 2048, 3072, 4096];
+
+	/// <summary>
+	/// Gets or sets the chosen key size in bits
+	/// </summary>
 	public int KeySize { get; set; } = 2048;
+
+	/// <summary>
+	/// Gets or sets the password of the private key; empty leaves it unprotected
+	/// </summary>
 	public string? Password { get; set; }
+
+	/// <summary>
+	/// Gets or sets the password typed a second time
+	/// </summary>
 	public string? PasswordRepeat { get; set; }
 
+	/// <summary>
+	/// Gets or sets the name of the key pair, which names its two files
+	/// </summary>
 	public string KeyName
 	{
 		get => keyName;
 		set { keyName = value; OnPropertyChanged(); }
 	}
 
+	/// <summary>
+	/// Gets why the key pair can't be made, or that it is being made
+	/// </summary>
 	public string ErrorText
 	{
 		get => errorText;
 		private set { errorText = value; OnPropertyChanged(); }
 	}
 
+	/// <summary>
+	/// Makes the key pair and closes the dialog
+	/// </summary>
 	public ICommand CmdOK { get; }
+
+	/// <summary>
+	/// Closes the dialog without making a key pair
+	/// </summary>
 	public ICommand CmdCancel { get; }
 
 	private async Task CreateAsync(object? arg)

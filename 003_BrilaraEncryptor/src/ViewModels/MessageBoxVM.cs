@@ -6,14 +6,32 @@ namespace Brilara.Encryptor.ViewModels;
 /// <summary>A message with one button.</summary>
 public class MessageBoxVM : DialogVM
 {
+	/// <summary>
+	/// Creates the message with its title, its text and the caption of its button
+	/// </summary>
 	public MessageBoxVM(string title, string prompt, string buttonCaption)
 	{
 		(Title, Prompt, ButtonCaption) = (title, prompt, buttonCaption);
 		CmdClose = new CobRelayCommand(_ => CloseWith(CobDialogResult.OK));
 	}
 
+	/// <summary>
+	/// Gets the title of the message
+	/// </summary>
 	public string Title { get; }
+
+	/// <summary>
+	/// Gets the text of the message
+	/// </summary>
 	public string Prompt { get; }
+
+	/// <summary>
+	/// Gets the caption of the button
+	/// </summary>
 	public string ButtonCaption { get; }
+
+	/// <summary>
+	/// Closes the message with OK
+	/// </summary>
 	public ICommand CmdClose { get; }
 }

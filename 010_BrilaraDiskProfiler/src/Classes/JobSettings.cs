@@ -12,19 +12,53 @@ public class JobSettings
 {
 	private const string KeyIgnoreNonFSObjects = "Ignore non file system objects";
 
+	/// <summary>
+	/// Gets or sets the folder to scan
+	/// </summary>
 	public string? Folder { get; set; }
+
+	/// <summary>
+	/// Gets or sets whether subfolders are scanned
+	/// </summary>
 	public bool IncludeSubdirectories { get; set; } = true;
+
+	/// <summary>
+	/// Gets or sets whether the scan runs at low priority
+	/// </summary>
 	public bool LowPriority { get; set; }
+
+	/// <summary>
+	/// Gets or sets whether no record of single files is kept
+	/// </summary>
 	public bool IgnoreFileStats { get; set; }
+
+	/// <summary>
+	/// Gets or sets whether links and junctions are not followed
+	/// </summary>
 	public bool IgnoreReparsePoints { get; set; } = true;
+
+	/// <summary>
+	/// Gets or sets whether system folders are skipped
+	/// </summary>
 	public bool IgnoreNonFSObjects { get; set; } = true;
+
+	/// <summary>
+	/// Gets or sets whether the filters are kept for the next run
+	/// </summary>
 	public bool SaveAndLoadFilters { get; set; } = true;
 	/// <summary>
 	/// Zero, OsDependent, follows the system.
 	/// </summary>
 	public CaseSensitivity Case { get; set; }
+
+	/// <summary>
+	/// Gets the filters of the job
+	/// </summary>
 	public List<Filter> Filters { get; private set; } = [];
 
+	/// <summary>
+	/// Returns a copy of the job with copies of its filters
+	/// </summary>
 	public JobSettings Clone()
 	{
 		var clone = (JobSettings)MemberwiseClone();
@@ -64,6 +98,9 @@ public class JobSettings
 		return job;
 	}
 
+	/// <summary>
+	/// Saves the job to the .ini file; the filters only when they are kept
+	/// </summary>
 	public void SaveToFile(string fileName)
 	{
 		Directory.CreateDirectory(Path.GetDirectoryName(fileName)!);

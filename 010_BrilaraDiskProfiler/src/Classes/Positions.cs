@@ -10,12 +10,26 @@ namespace Brilara.DiskProfiler.Classes;
 /// </summary>
 public class Positions(int screenWidth, int screenHeight)
 {
+	/// <summary>
+	/// Gets or sets the width of the window
+	/// </summary>
 	public int Width { get; set; } = Fit(Constants.DefaultWidth, screenWidth);
+
+	/// <summary>
+	/// Gets or sets the height of the window
+	/// </summary>
 	public int Height { get; set; } = Fit(Constants.DefaultHeight, screenHeight);
+
+	/// <summary>
+	/// Gets or sets whether the window is maximized
+	/// </summary>
 	public bool IsMaximized { get; set; }
 
 	protected static int Fit(int size, int screen) => screen > 0 ? Math.Min(size, screen) : size;
 
+	/// <summary>
+	/// Loads the size from the file; a missing file or key keeps the default
+	/// </summary>
 	public void LoadFromFile(string fileName)
 	{
 		if (!File.Exists(fileName))
@@ -31,6 +45,9 @@ public class Positions(int screenWidth, int screenHeight)
 			IsMaximized = Convert.ToBoolean(dict.GetValue(Constants.InitialMaximized), CultureInfo.InvariantCulture);
 	}
 
+	/// <summary>
+	/// Saves the size to the file
+	/// </summary>
 	public void SaveToFile(string fileName)
 	{
 		Directory.CreateDirectory(Path.GetDirectoryName(fileName)!);

@@ -9,15 +9,41 @@ namespace Brilara.DiskProfiler.Classes;
 /// </summary>
 public class Settings
 {
+	/// <summary>
+	/// Gets or sets the light or dark look
+	/// </summary>
 	public ThemeMode Theme { get; set; }
+
+	/// <summary>
+	/// Gets or sets the colours of the theme
+	/// </summary>
 	public ThemePalette Palette { get; set; }
+
+	/// <summary>
+	/// Gets or sets the language of the user interface
+	/// </summary>
 	public string Language { get; set; } = Constants.DefaultLanguage;
+
+	/// <summary>
+	/// Gets or sets whether updates are checked at start
+	/// </summary>
 	public bool AutoCheckUpdates { get; set; } = true;
+
+	/// <summary>
+	/// Gets or sets whether the extension charts show their labels
+	/// </summary>
 	public bool ShowLabelsExtensions { get; set; } = true;
+
+	/// <summary>
+	/// Gets or sets whether the folder charts show their labels
+	/// </summary>
 	public bool ShowLabelsFolders { get; set; } = true;
 	/// <summary>Seconds between two refreshes of the tables and charts while a run works.</summary>
 	public int UpdateUIFrequency { get; set; } = 5;
 
+	/// <summary>
+	/// Returns a copy of the settings
+	/// </summary>
 	public Settings Clone() => (Settings)MemberwiseClone();
 
 	/// <summary>
@@ -46,6 +72,9 @@ public class Settings
 			UpdateUIFrequency = Convert.ToInt32(dict.GetValue(Constants.InitialUpdateFrequency), CultureInfo.InvariantCulture);
 	}
 
+	/// <summary>
+	/// Saves the settings to the .ini file
+	/// </summary>
 	public void SaveToFile(string fileName)
 	{
 		Directory.CreateDirectory(Path.GetDirectoryName(fileName)!);

@@ -11,6 +11,9 @@ public sealed class WorkingModel : IDisposable
 {
 	private readonly Engine engine;
 
+	/// <summary>
+	/// Prepares the Engine for the job, with copies of its filters
+	/// </summary>
 	public WorkingModel(JobSettings settings, CancellationToken cancellationToken)
 	{
 		var options = new EngineOptions
@@ -32,12 +35,24 @@ public sealed class WorkingModel : IDisposable
 	/// </summary>
 	public FolderStats TotalStats { get; private set; } = new();
 
+	/// <summary>
+	/// Gets the totals of the top folder gathered so far; complete once the run is over
+	/// </summary>
 	public FolderStats? FinalResult => engine.FinalResult;
 
+	/// <summary>
+	/// Gets the folder being scanned
+	/// </summary>
 	public string? CurrentDirectory => engine.CurrentDirectory;
 
+	/// <summary>
+	/// Gets whether the run is over
+	/// </summary>
 	public bool IsComplete => engine.IsCompleted;
 
+	/// <summary>
+	/// Runs the job; returns when the Engine is done or cancelled
+	/// </summary>
 	public void Work() => engine.Work();
 
 	/// <summary>
@@ -84,10 +99,19 @@ public sealed class WorkingModel : IDisposable
 		return items;
 	}
 
+	/// <summary>
+	/// Returns the biggest folders, by size or by number of files
+	/// </summary>
 	public Collection<StatItemFS> GetTopFolders(bool inSize, int topLimit) => engine.GetTopFolders(inSize, topLimit);
 
+	/// <summary>
+	/// Returns the biggest extensions, by size or by number of files
+	/// </summary>
 	public IEnumerable<StatItemExtensions> GetTopExtensions(bool inSize, int topLimit) => engine.GetTopExtensions(inSize, topLimit);
 
+	/// <summary>
+	/// Pauses the run, or resumes it
+	/// </summary>
 	public void SetPauseOrResume(bool pause)
 	{
 		if (pause)
@@ -96,5 +120,8 @@ public sealed class WorkingModel : IDisposable
 			engine.PauseResume.Set();
 	}
 
+	/// <summary>
+	/// Frees the Engine
+	/// </summary>
 	public void Dispose() => engine.Dispose();
 }

@@ -8,6 +8,9 @@ namespace Brilara.DiskProfiler.ViewModels;
 /// </summary>
 public class MessageBoxVM : CobViewModel
 {
+	/// <summary>
+	/// Creates the message with its title, its text and the caption of its button
+	/// </summary>
 	public MessageBoxVM(string title, string prompt, string buttonCaption)
 	{
 		Title = title;
@@ -20,8 +23,23 @@ public class MessageBoxVM : CobViewModel
 		});
 	}
 
+	/// <summary>
+	/// Gets the title of the message
+	/// </summary>
 	public string Title { get; }
+
+	/// <summary>
+	/// Gets the text of the message
+	/// </summary>
 	public string Prompt { get; }
+
+	/// <summary>
+	/// Gets the caption of the button
+	/// </summary>
 	public string ButtonCaption { get; }
+
+	/// <summary>
+	/// Closes the message with OK
+	/// </summary>
 	public ICommand CmdClose { get; }
 }

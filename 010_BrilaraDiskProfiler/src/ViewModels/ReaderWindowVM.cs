@@ -13,6 +13,10 @@ public class ReaderWindowVM : CobViewModel
 {
 	private readonly Translator translator = Translator.Instance;
 
+	/// <summary>
+	/// Reads the file; without a file the text is empty, and a file that can't be read gives the
+	/// reason
+	/// </summary>
 	public ReaderWindowVM(string? fileName)
 	{
 		Title = fileName is null ? Constants.AppName : string.Format(CultureInfo.InvariantCulture, "{0} - {1}", Constants.AppName, Path.GetFileName(fileName));
@@ -27,8 +31,23 @@ public class ReaderWindowVM : CobViewModel
 		CmdClose = new CobRelayCommand(_ => OnSignalizeClose(EventArgs.Empty));
 	}
 
+	/// <summary>
+	/// Gets the title: the program's name and the file's name
+	/// </summary>
 	public string Title { get; }
+
+	/// <summary>
+	/// Gets the text of the file
+	/// </summary>
 	public string Text { get; }
+
+	/// <summary>
+	/// Gets the caption of the close button
+	/// </summary>
 	public string CloseCaption => translator["Close"];
+
+	/// <summary>
+	/// Closes the window
+	/// </summary>
 	public ICommand CmdClose { get; }
 }

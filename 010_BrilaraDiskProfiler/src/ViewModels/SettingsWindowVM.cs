@@ -13,6 +13,9 @@ public class SettingsWindowVM : CobViewModel
 {
 	private readonly Translator translator = Translator.Instance;
 
+	/// <summary>
+	/// Edits a copy of the given settings
+	/// </summary>
 	public SettingsWindowVM(Settings settings)
 	{
 		ResultSetting = settings.Clone();
@@ -30,62 +33,105 @@ public class SettingsWindowVM : CobViewModel
 		CmdCancel = new CobRelayCommand(_ => CloseWith(CobDialogResult.Cancel));
 	}
 
+	/// <summary>
+	/// Gets the translated text of the key, for the captions of the view
+	/// </summary>
 	public string this[string key] => translator[key];
 
+	/// <summary>
+	/// Gets the title of the window
+	/// </summary>
 	public string Title => translator["Settings"];
 
 	/// <summary>The edited settings.</summary>
 	public Settings ResultSetting { get; }
 
+	/// <summary>
+	/// Gets the languages to choose from
+	/// </summary>
 	public ObservableCollection<string> Languages { get; } = [];
 
+	/// <summary>
+	/// Gets or sets the language of the user interface
+	/// </summary>
 	public string SelectedLanguage
 	{
 		get => ResultSetting.Language;
 		set { ResultSetting.Language = value; OnPropertyChanged(); }
 	}
 
+	/// <summary>
+	/// Gets the themes to choose from
+	/// </summary>
 	public Collection<CobListItem> Themes { get; }
 
+	/// <summary>
+	/// Gets or sets the chosen theme
+	/// </summary>
 	public CobListItem? SelectedTheme
 	{
 		get => Themes.FirstOrDefault(x => x.Value == (int)ResultSetting.Theme);
 		set { ResultSetting.Theme = (ThemeMode)(value?.Value ?? 0); OnPropertyChanged(); }
 	}
 
+	/// <summary>
+	/// Gets the palettes to choose from
+	/// </summary>
 	public Collection<CobListItem> Palettes { get; }
 
+	/// <summary>
+	/// Gets or sets the chosen palette
+	/// </summary>
 	public CobListItem? SelectedPalette
 	{
 		get => Palettes.FirstOrDefault(x => x.Value == (int)ResultSetting.Palette);
 		set { ResultSetting.Palette = (ThemePalette)(value?.Value ?? 0); OnPropertyChanged(); }
 	}
 
+	/// <summary>
+	/// Gets or sets whether updates are checked at start
+	/// </summary>
 	public bool AutoCheckUpdates
 	{
 		get => ResultSetting.AutoCheckUpdates;
 		set { ResultSetting.AutoCheckUpdates = value; OnPropertyChanged(); }
 	}
 
+	/// <summary>
+	/// Gets or sets whether the folder charts show their labels
+	/// </summary>
 	public bool ShowLabelsFolders
 	{
 		get => ResultSetting.ShowLabelsFolders;
 		set { ResultSetting.ShowLabelsFolders = value; OnPropertyChanged(); }
 	}
 
+	/// <summary>
+	/// Gets or sets whether the extension charts show their labels
+	/// </summary>
 	public bool ShowLabelsExtensions
 	{
 		get => ResultSetting.ShowLabelsExtensions;
 		set { ResultSetting.ShowLabelsExtensions = value; OnPropertyChanged(); }
 	}
 
+	/// <summary>
+	/// Gets or sets the seconds between two refreshes of the tables and charts while a run works
+	/// </summary>
 	public decimal UpdateUIFrequency
 	{
 		get => ResultSetting.UpdateUIFrequency;
 		set { ResultSetting.UpdateUIFrequency = (int)value; OnPropertyChanged(); }
 	}
 
+	/// <summary>
+	/// Closes the window with OK; the edited settings are in ResultSetting
+	/// </summary>
 	public ICommand CmdOK { get; }
+
+	/// <summary>
+	/// Closes the window without keeping the changes
+	/// </summary>
 	public ICommand CmdCancel { get; }
 
 	private void CloseWith(CobDialogResult result)

@@ -14,20 +14,52 @@ public class TranslationWindowVM : CobViewModel
 	private readonly Translator translator = Translator.Instance;
 	private string logText = string.Empty;
 
+	/// <summary>
+	/// Creates the window with its command
+	/// </summary>
 	public TranslationWindowVM()
 	{
 		CmdAction = new CobRelayCommand(_ => CheckTranslations());
 	}
 
+	/// <summary>
+	/// Raised when the log text changes
+	/// </summary>
 	public event EventHandler? LogArrived;
 
+	/// <summary>
+	/// Gets the title of the window
+	/// </summary>
 	public string Title => translator["TranslationCheck"];
+
+	/// <summary>
+	/// Gets the description of the check
+	/// </summary>
 	public string Description => translator["TranslationDescription"];
+
+	/// <summary>
+	/// Gets the instructions for translators
+	/// </summary>
 	public string Instructions => translator["TranslationInstructions"];
+
+	/// <summary>
+	/// Gets the note below the instructions
+	/// </summary>
 	public string Note => translator["TranslationNote"];
+
+	/// <summary>
+	/// Gets the caption of the check button
+	/// </summary>
 	public string ActionText => translator["CheckTranslations"];
+
+	/// <summary>
+	/// Runs the check of the translations
+	/// </summary>
 	public ICommand CmdAction { get; }
 
+	/// <summary>
+	/// Gets the log of the last check
+	/// </summary>
 	public string LogText
 	{
 		get => logText;
@@ -39,6 +71,10 @@ public class TranslationWindowVM : CobViewModel
 		}
 	}
 
+	/// <summary>
+	/// Checks every language file against English and logs the keys that each one misses or has in
+	/// excess
+	/// </summary>
 	public void CheckTranslations()
 	{
 		var log = new StringBuilder();
