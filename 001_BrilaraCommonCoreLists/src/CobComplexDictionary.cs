@@ -11,7 +11,8 @@ namespace Brilara.Common.Core.Lists;
 /// </summary>
 /// <remarks>
 ///     When querying a "complex value", the subdictionary can be requested indexed by name.
-///     Serialization requires unique names for all subdictionaries (including the root one).
+///     Serialization requires unique names for all subdictionaries (including the root one), so
+///     it gives a new name to a subdictionary whose name is blank or already taken.
 /// </remarks>
 public sealed class CobComplexDictionary : CobList, ICobDictionary
 {
@@ -691,8 +692,7 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
         CobComplexDictionary result = null;
         foreach (var comp in Objects)
         {
-            // The first match wins. Serialization needs names to be unique, or the wrong nested
-            // dictionary would be written.
+            // The first match wins.
             if (comp != null && comp.Name == name)
             {
                 result = comp;
@@ -764,15 +764,20 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
         {
             // A complex value is written as key, separator, then its pointer text. The nested
             // content is written as a separate block after this one.
-            builder.Add(obj.Keys[i] + obj.PairSeparator + obj.Values[i]);
             if (obj.IsKeyComplex(i))
             {
-                // The nested dictionary is found again by decoding the name in the pointer. If the
-                // stored object's Name changed after it was added, the lookup gives null, and the
-                // recursive call then throws.
-                string name = DecodeComplexPointer(obj.Values[i]);
-                complexValues.Add(obj.GetComplexElementByName(name));
+                // The nested dictionary is taken from its own slot and the pointer is written from
+                // its current Name. A blank name, or one that a header or pointer already written
+                // uses, is replaced, because the parser finds each block by a unique name.
+                CobComplexDictionary child = obj.GetComplexValue(i);
+                string pointer = EncodeComplexPointer(child.Name);
+                if (string.IsNullOrWhiteSpace(child.Name) || builder.Any(line => line == EncodeHeader(child.Name) || line.EndsWith(pointer, StringComparison.Ordinal)))
+                    child.Name = Guid.NewGuid().ToString();
+                builder.Add(obj.Keys[i] + obj.PairSeparator + EncodeComplexPointer(child.Name));
+                complexValues.Add(child);
             }
+            else
+                builder.Add(obj.Keys[i] + obj.PairSeparator + obj.Values[i]);
         }
 
         builder.Add(EncodeFooter(obj.Name));
@@ -1062,7 +1067,8 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
                 {
                     string wrkVal = list[i].TrimStart();
                     int pos = property.Length;
-                    retval = wrkVal[pos..].Trim();
+                    // The value is not trimmed: a tab or space pair separator is the value itself.
+                    retval = wrkVal[pos..];
                     break;
                 }
             }

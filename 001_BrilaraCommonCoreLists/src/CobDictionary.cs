@@ -245,10 +245,10 @@ public sealed class CobDictionary : CobList, ICobDictionary
     public void ReplacePair(string newPair, string oldKey)
     {
         var key = SeparateKeyValue(newPair, out var value);
-        // The value is replaced first. If ReplaceKey then fails, the pair is left with the new
-        // value and the old key.
-        ReplaceValue(oldKey, value);
-        ReplaceKey(key, oldKey);
+        int index = GetKeyIndex(oldKey);
+        // The key is checked and replaced first, so a refused key leaves the pair as it was.
+        ReplaceKey(key, index);
+        ReplaceValue(value, index);
     }
 
     /// <summary>
@@ -259,8 +259,8 @@ public sealed class CobDictionary : CobList, ICobDictionary
     public void ReplacePair(string newPair, int index)
     {
         var key = SeparateKeyValue(newPair, out var value);
-        ReplaceValue(value, index);
         ReplaceKey(key, index);
+        ReplaceValue(value, index);
     }
         
     /// <summary>

@@ -56,6 +56,13 @@ public class ListsTests
         var outer = new CobComplexDictionary();
         outer.AddPair("Top", "1");
         outer.AddPair("Child", inner);
+        inner.Name = "Renamed";
+        var tabbed = new CobComplexDictionary { PairSeparator = '\t', Name = "Same" };
+        tabbed.AddPair("Note", "a=b");
+        var twin = new CobComplexDictionary { Name = "Same" };
+        twin.AddPair("Depth", "3");
+        outer.AddPair("Tabbed", tabbed);
+        outer.AddPair("Twin", twin);
         string file = Path.Combine(TestApp.NewFolder(), "complex.cob");
         outer.SaveToFile(file);
         var back = new CobComplexDictionary();
@@ -66,5 +73,7 @@ public class ListsTests
         var fromText = new CobComplexDictionary();
         fromText.FromString(outer.ToString());
         Assert.Equal("2", fromText.GetComplexValue("Child").GetSimpleValue("Depth"));
+        Assert.Equal("a=b", fromText.GetComplexValue("Tabbed").GetSimpleValue("Note"));
+        Assert.Equal("3", fromText.GetComplexValue("Twin").GetSimpleValue("Depth"));
     }
 }
