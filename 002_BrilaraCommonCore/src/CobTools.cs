@@ -252,14 +252,6 @@ namespace Brilara.Common.Core
             {
                 //Get a character from the first string
                 char c = paths2[0][j];
-                //If it is a directory separator, update position
-                if ((c == Path.DirectorySeparatorChar) ||
-                    (c == Path.AltDirectorySeparatorChar))
-                {
-                    // The last separator seen before a mismatch marks the deepest folder shared by
-                    // all paths.
-                    lastDirSeparator = j;
-                }
                 //Compare the char with the rest of strings
                 for (int i = 1; i < paths2.Count; i++)
                 {
@@ -274,6 +266,14 @@ namespace Brilara.Common.Core
                 if (!allMatch)
                 {
                     break;
+                }
+                //If it is a directory separator, update position
+                if ((c == Path.DirectorySeparatorChar) ||
+                    (c == Path.AltDirectorySeparatorChar))
+                {
+                    // The last separator that all paths share marks the deepest folder shared by
+                    // all paths.
+                    lastDirSeparator = j;
                 }
 
                 //No, append it to builder to store position
