@@ -252,6 +252,17 @@ public class EncryptorTests
         Assert.Equal(2, vm.Keys.Count);
         Assert.Contains(changes, e => e.NewTheme == UiTheme.Dark);
         Assert.Contains(changes, e => e.NewPalette == UiThemePalette.Lavender);
+
+        string empty = TestApp.NewFolder();
+        owner.Activate();
+        options = vm.CmdOptions.ExecuteAsync(null);
+        dialog = TestApp.WaitForDialog<OptionsWindow>(Windows, options).VM;
+        dialog.KeyStorage = empty;
+        dialog.CmdOK.Execute(null);
+        await RunAsync(options);
+        Assert.True(Directory.Exists(Path.Combine(empty, "Private")) && Directory.Exists(Path.Combine(empty, "Public")));
+        Assert.Empty(vm.Keys);
+        Assert.DoesNotContain("ERR", vm.LogText);
         owner.Close();
     }
 

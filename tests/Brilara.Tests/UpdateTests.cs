@@ -1,6 +1,9 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Collections.Concurrent;
 using System.Text;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
 using Xunit;
 
 namespace Brilara.Tests;
@@ -102,6 +105,35 @@ public class UpdateTests
         finally
         {
             Environment.SetEnvironmentVariable("BRILARA_ENCRYPTOR_UPDATE_URL", null);
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task EncryptorWeeklyCheckAtStartLogsOnTheUiThread()
+    {
+        var settings = new Encryptor.Classes.Settings();
+        settings.LoadFromFile();
+        (settings.KeyStorage, settings.AutoCheckUpdates) = (TestApp.NewFolder(), true);
+        settings.SaveToFile();
+        File.Delete(Path.Combine(Encryptor.Classes.ElementalPaths.PathLocalSettings, Encryptor.AssemblyCore.ApplicationName + " Last Update.ini"));
+        Environment.SetEnvironmentVariable("BRILARA_ENCRYPTOR_UPDATE_URL", $"http://127.0.0.1:{FreePort()}/Version.txt");
+        try
+        {
+            using var vm = new Encryptor.ViewModels.MainWindowVM();
+            var onUiThread = new ConcurrentQueue<bool>();
+            vm.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(vm.LogText)) onUiThread.Enqueue(Dispatcher.UIThread.CheckAccess()); };
+            for (int i = 0; i < 1000 && onUiThread.Count < 2; i++)
+            {
+                Dispatcher.UIThread.RunJobs();
+                await Task.Delay(10);
+            }
+            Assert.Equal([true, true], onUiThread);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("BRILARA_ENCRYPTOR_UPDATE_URL", null);
+            settings.AutoCheckUpdates = false;
+            settings.SaveToFile();
         }
     }
 }

@@ -433,7 +433,8 @@ public class MainWindowVM : CobViewModel
         var d = UpdateFlag.GetLastUpdate();
         if (!d.HasValue || (DateTime.Now - d.Value).TotalDays > 7)
         {
-            await LogAsync(translator[269], false).ConfigureAwait(true);
+            // LogText raises change notifications, so the log is written on the UI thread.
+            await Dispatcher.UIThread.InvokeAsync(() => LogAsync(translator[269], false)).ConfigureAwait(true);
             var updater = new UpdateChecker();
             var r = await updater.CheckForUpdates().ConfigureAwait(true);
             // Logging and disposing the timer are moved to the UI thread because LogText raises
@@ -1322,8 +1323,10 @@ public class MainWindowVM : CobViewModel
         var puPath = Path.Combine(settings.KeyStorage, "Public");
         try
         {
-            // Runs off the UI thread; a missing Private or Public folder throws, is logged as 173
-            // and leaves the list empty.
+            // A new key folder has no Private or Public subfolder yet, so they are made first.
+            EnsureKeyDirectory();
+            // Runs off the UI thread; a subfolder that can't be made or read throws, is logged as
+            // 173 and leaves the list empty.
             IEnumerable<KeyToken>? found = await Task.Run(() => LoadKeys(prPath, puPath)).ConfigureAwait(true);
             if (found != null)
             {
@@ -1369,7 +1372,7 @@ public class MainWindowVM : CobViewModel
 
     /// <summary>
     /// LoadKeys needs both the Private and the Public subfolder; a failure here throws out of the
-    /// constructor.
+    /// constructor, and is logged when the keys are loaded.
     /// </summary>
     private void EnsureKeyDirectory()
     {

@@ -189,10 +189,10 @@ public partial class MainWindow : Window
     private async void EvWindowActivated(object? sender, System.EventArgs e)
     {
         // Keys load on the first activation rather than in the constructor. The flag is cleared
-        // only after the load completes.
+        // before the load, so an activation while it runs does not load them again.
         if (!firstTime) return;
-        await Vm.LoadKeysAsync();
         firstTime = false;
+        await Vm.LoadKeysAsync();
     }
 
     private void EvSelectionChanged(object? sender, SelectionChangedEventArgs e)
