@@ -389,6 +389,8 @@ public class Engine : IDisposable
     public void Work()
     {
         if (IsWorking) return;
+        // Set here and not only by the thread, so a second call before it starts does nothing.
+        IsWorking = true;
         IsCompleted = false;
         workingThread = new Thread(WorkingThread)
         {
@@ -424,9 +426,9 @@ public class Engine : IDisposable
             folderStats.CreationDate = di.CreationTime;
             folderStats.LastModified = di.LastWriteTime;
             folderStats.Attributes = di.Attributes;
-            // Enumeration is lazy; access errors met while iterating appear later in Count, not
-            // here.
-            var info = di.EnumerateFileSystemInfos("*", SearchOption.TopDirectoryOnly);
+            // The listing is read here in full, so an access error met while reading it, or a
+            // folder removed before Count walks it, is caught here and not in Count.
+            var info = di.EnumerateFileSystemInfos("*", SearchOption.TopDirectoryOnly).ToArray();
             return (folderStats, info);
         }
         catch (System.Security.SecurityException ex)
@@ -492,7 +494,7 @@ public class Engine : IDisposable
         catch (Exception ex)
         {
             Log(translator.FormatString(110, ex.Message), LogType.Error);
-            return result;
+            return null;
         }
         #pragma warning restore CA1416 // Validate platform compatibility
         return null;
@@ -782,7 +784,8 @@ public class Engine : IDisposable
             }
             else
             {
-                returnValue = FilterFileInRegEx(fileFileName, WildcardToRegex(maskFileName)) && FilterFileInRegEx(fileDir ?? string.Empty, WildcardToRegex(maskDir));
+                // A relative folder part, as in "temp\*.tmp", matches the last folders of the path.
+                returnValue = FilterFileInRegEx(fileFileName, WildcardToRegex(maskFileName)) && FilterFileInRegEx(fileDir ?? string.Empty, WildcardToRegex(Path.IsPathRooted(maskDir) ? maskDir : Path.Combine("*", maskDir)));
             }
 
             if (returnValue) break;
@@ -907,9 +910,8 @@ public class Engine : IDisposable
         if (_options.IncludeSubdirectories)
         {
             #pragma warning disable CA1416 // Validate platform compatibility
-            // The listing is walked twice: first for subfolders, then for files.
-            // DirectoryInfo.EnumerateFileSystemInfos is lazy, so each loop enumerates the disk
-            // again.
+            // The listing, read once when the folder was opened, is walked twice: first for
+            // subfolders, then for files.
             if (directory.files != null)
                 foreach (var file in directory.files)
                 {

@@ -86,6 +86,8 @@ public class DiskProfilerEngineTests
         Assert.Equal(4, await CountFilesAsync(root, new Filter { FilterKind = FilterType.Mask, Affinity = FilterAffinity.IncludeOnly, Mask = "?.txt" }));
         Assert.Equal(0, await CountFilesAsync(root, new Filter { FilterKind = FilterType.Mask, Affinity = FilterAffinity.IncludeOnly, Mask = "??.txt" }));
         Assert.Equal(2, await CountFilesAsync(root, new Filter { FilterKind = FilterType.RegularExpression, Affinity = FilterAffinity.IncludeOnly, Mask = @".*\.log" }));
+        // A relative folder part matches the last folders of the path.
+        Assert.Equal(1, await CountFilesAsync(root, new Filter { FilterKind = FilterType.Mask, Affinity = FilterAffinity.IncludeOnly, Mask = Path.Combine("deep", "*.txt") }));
     }
 
     [Fact]
@@ -131,6 +133,19 @@ public class DiskProfilerEngineTests
         for (int i = 0; i < 500 && !model.IsComplete; i++)
             await Task.Delay(20);
         Assert.Equal(7, model.FinalResult!.Files);
+
+        // A folder removed while the scan waits is counted as errors, and the scan ends.
+        string removed = MakeTree();
+        using var second = new WorkingModel(new JobSettings { Folder = removed }, CancellationToken.None);
+        second.SetPauseOrResume(true);
+        second.Work();
+        await Task.Delay(500);
+        Directory.Delete(removed, true);
+        second.SetPauseOrResume(false);
+        for (int i = 0; i < 500 && !second.IsComplete; i++)
+            await Task.Delay(20);
+        Assert.True(second.IsComplete);
+        Assert.Equal(3, second.FinalResult!.Errors);
     }
 
     [Fact]
