@@ -134,6 +134,16 @@ public class DiskProfilerTests
         await RunAsync(work);
         Assert.False(vm.Working);
         Assert.DoesNotContain(await HistoryModel.LoadHistoryListAsync(), x => x.Name == root);
+
+        // A run that ends while the cancel question is open leaves nothing to cancel.
+        new JobSettings { Folder = DiskProfilerEngineTests.MakeTree() }.SaveToFile(JobFile);
+        work = ((IAsyncCommand)vm.CmdWork).ExecuteAsync(null);
+        TestApp.WaitForDialog<WorkWindow>(Owned, work).VM.CmdOK.Execute(null);
+        cancel = ((IAsyncCommand)vm.CmdCancel).ExecuteAsync(null);
+        var question = (DialogBoxVM)TestApp.WaitForDialog<DialogBox>(Owned, cancel).DataContext!;
+        await RunAsync(work);
+        question.CmdOK.Execute(null);
+        await RunAsync(cancel);
     }
 
     [AvaloniaFact]
@@ -378,6 +388,16 @@ public class WorkDialogFilterTests
         ((DialogBoxVM)TestApp.WaitForDialog<DialogBox>(() => work.OwnedWindows).DataContext!).CmdOK.Execute(null);
         Dispatcher.UIThread.RunJobs();
         Assert.Empty(work.VM.Filters);
+
+        // Turning link skipping off asks first: Yes keeps it off, No turns it back on.
+        work.VM.IgnoreReparsePoints = false;
+        ((DialogBoxVM)TestApp.WaitForDialog<DialogBox>(() => work.OwnedWindows).DataContext!).CmdOK.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+        Assert.False(work.VM.IgnoreReparsePoints);
+        work.VM.IgnoreReparsePoints = false;
+        ((DialogBoxVM)TestApp.WaitForDialog<DialogBox>(() => work.OwnedWindows).DataContext!).CmdCancel.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+        Assert.True(work.VM.IgnoreReparsePoints);
         work.VM.CmdCancel.Execute(null);
     }
 }

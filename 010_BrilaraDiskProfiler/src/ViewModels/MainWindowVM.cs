@@ -1106,10 +1106,9 @@ public class MainWindowVM : CobViewModel
             return;
         }
 
-        // The builder starts from the LogText value at call time and is assigned back after the
-        // delay. If another LogAsync call finishes during that delay, its lines are replaced by
-        // this call's text.
-        StringBuilder sb = new StringBuilder(LogText);
+        // The builder holds only this call's lines, which are appended to LogText after the
+        // delay, so the lines of another call that finishes during that delay are kept.
+        StringBuilder sb = new StringBuilder();
         foreach (LogItem li in logItems)
         {
             string header;
@@ -1139,7 +1138,7 @@ public class MainWindowVM : CobViewModel
 
         // Each assignment raises LogArrived through the setter, once per call and not once per
         // item.
-        LogText = sb.ToString();
+        LogText += sb.ToString();
     }
     #endregion
 
@@ -1326,6 +1325,8 @@ public class MainWindowVM : CobViewModel
             // and nulled, because CanExecute re-enables Work, History and the exports as soon as
             // Working changes.
             _cancelSource.Dispose();
+            // Nulled so that a cancel confirmed after the run has nothing left to cancel.
+            _cancelSource = null;
             model.Dispose();
             model = null;
 

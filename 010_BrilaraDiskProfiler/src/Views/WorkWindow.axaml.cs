@@ -37,9 +37,9 @@ public partial class WorkWindow : BrilaraDialog
 																  translator[52], translator[53])
 											  .ConfigureAwait(true);
 
-		// A missing answer or Cancel leaves link skipping off; any other result switches it back
+		// Only a confirmation leaves link skipping off; No, or a missing answer, switches it back
 		// on.
-		if ((answer is not null) && (answer.Result != Brilara.MVVM.Classes.CobDialogResult.Cancel)) {
+		if ((answer is null) || (answer.Result != Brilara.MVVM.Classes.CobDialogResult.OK)) {
 			VM.IgnoreReparsePoints = true;
 		}
 	}
