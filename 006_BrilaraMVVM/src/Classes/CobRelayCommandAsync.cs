@@ -74,9 +74,9 @@ public class CobRelayCommandAsync(Func<object, Task> execute, Predicate<object>?
     /// <inheritdoc/>
     public async void Execute(object? parameter)
     {
-      // The task is discarded here; ObserveAsync catches its exceptions and passes them to
-      // OnError, if set.
-      _ = ObserveAsync(ExecuteAsync(parameter));
+      // ObserveAsync passes the command's exceptions to OnError, if set. Otherwise they are
+      // rethrown here, on the caller's context, so they are not lost.
+      await ObserveAsync(ExecuteAsync(parameter)).ConfigureAwait(true);
     }
 
     /// <inheritdoc/>
@@ -106,9 +106,9 @@ public class CobRelayCommandAsync(Func<object, Task> execute, Predicate<object>?
         {
             await task.ConfigureAwait(false);
         }
-        catch (Exception ex)
+        catch (Exception ex) when (this.OnError != null)
         {
-            this.OnError?.Invoke(ex);
+            this.OnError.Invoke(ex);
         }
     }
 
