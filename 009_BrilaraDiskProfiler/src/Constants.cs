@@ -419,7 +419,7 @@ namespace Brilara.DiskProfiler
         public const string StrEscapedU = @"\u";
         public const string StrUFormatted = "x4";
         public const string Indent = @"  ";
-        public const string DoubleIndent = "   ";
+        public const string DoubleIndent = "    ";
         public const string CommaSeparator = @",";
         /// <summary>
         /// Closes the key quote, adds colon and space, and opens the value quote: key Name and
