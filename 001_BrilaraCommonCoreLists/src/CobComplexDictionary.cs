@@ -770,10 +770,14 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
                 // its current Name. A blank name, or one that a header or pointer already written
                 // uses, is replaced, because the parser finds each block by a unique name.
                 CobComplexDictionary child = obj.GetComplexValue(i);
+                string header = EncodeHeader(child.Name);
                 string pointer = EncodeComplexPointer(child.Name);
-                if (string.IsNullOrWhiteSpace(child.Name) || builder.Any(line => line == EncodeHeader(child.Name) || line.EndsWith(pointer, StringComparison.Ordinal)))
+                if (string.IsNullOrWhiteSpace(child.Name) || builder.Any(line => line == header || line.EndsWith(pointer, StringComparison.Ordinal)))
+                {
                     child.Name = Guid.NewGuid().ToString();
-                builder.Add(obj.Keys[i] + obj.PairSeparator + EncodeComplexPointer(child.Name));
+                    pointer = EncodeComplexPointer(child.Name);
+                }
+                builder.Add(obj.Keys[i] + obj.PairSeparator + pointer);
                 complexValues.Add(child);
             }
             else
