@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
-using Brilara.Common.Core.Lists;
 
 namespace Brilara.Common.Core.Lists;
 
@@ -32,7 +31,7 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
     /// <summary>
     /// Maps each header name in the text being parsed to its line number, so that lookups can start
     /// scanning at that header and not at the top. It takes no duplicate names, so two dictionaries
-    /// with the same Name make Indexate throw.
+    /// with the same Name make IndexHeaders throw.
     /// </summary>
     private readonly CobDictionary indexer;
 
@@ -80,7 +79,7 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
         set {
             // § marks headers, footers, property lines and complex pointers in the serialized
             // text, so a separator equal to it would make those lines impossible to tell apart.
-            if (value == '§')
+            if (value == CobListConstants.ReservedChar)
                 throw new FormatException("The reserved character § cannot be used as a separator");
             dictionary.PairSeparator = value;
         } 
@@ -149,7 +148,7 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
 
         // This check is stricter than the one in CobDictionary. Any § in a key is refused, so a
         // key line can never look like a header, footer or property line.
-        if (key.IndexOf('§', StringComparison.Ordinal) > -1)
+        if (key.IndexOf(CobListConstants.ReservedChar, StringComparison.Ordinal) > -1)
             throw new ArgumentException("The key cannot contain the reserved character §", nameof(key));
     }
 
@@ -291,7 +290,7 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
         CheckKey(key);
 
         int indexInList = GetKeyIndex(key);
-        if (indexInList == -1) throw new ArgumentOutOfRangeException(nameof(key), "Key doesn't exist");
+        if (indexInList == CobListConstants.NoIndex) throw new ArgumentOutOfRangeException(nameof(key), "Key doesn't exist");
 
         // The objects slot is cleared before the value is replaced, so IsKeyComplex reports false
         // for the new simple value.
@@ -310,7 +309,7 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
         CheckKey(key);
 
         int indexInList = GetKeyIndex(key);
-        if (indexInList == -1) throw new ArgumentOutOfRangeException(nameof(key), "Key doesn't exist");
+        if (indexInList == CobListConstants.NoIndex) throw new ArgumentOutOfRangeException(nameof(key), "Key doesn't exist");
 
         // The null check runs before anything is written, so a null value leaves both lists
         // unchanged.
@@ -350,7 +349,7 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
     {
         // For example, the name "a" gives "{ *§* a *§* }". DecodeComplexPointer only accepts a
         // string with exactly this prefix at the start and this suffix at the very end.
-        return "{ *§* " + name + " *§* }";
+        return CobListConstants.ExternalBegin + name + CobListConstants.ExternalEnd;
     }
 
     /// <summary>
@@ -362,15 +361,15 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
     {
         if (string.IsNullOrEmpty(encoded))
             return null;
-        var startPos = encoded.IndexOf("{ *§* ", StringComparison.Ordinal);
-        var endPos = encoded.IndexOf(" *§* }", StringComparison.Ordinal);
+        var startPos = encoded.IndexOf(CobListConstants.ExternalBegin, StringComparison.Ordinal);
+        var endPos = encoded.IndexOf(CobListConstants.ExternalEnd, StringComparison.Ordinal);
         // The suffix check uses the first place the suffix occurs. A name that itself contains "
         // *§* }" therefore fails to decode, and the value is read back as a simple string.
-        if (startPos == 0 && endPos == encoded.Length - " *§* }".Length)
+        if (startPos == 0 && endPos == encoded.Length - CobListConstants.ExternalEnd.Length)
         {
             // For example, "{ *§* a *§* }" has length 13; taking away 6 for the prefix and 6 for
             // the suffix leaves 1 character, "a".
-            return encoded.Substring("{ *§* ".Length, encoded.Length - "{ *§* ".Length - " *§* }".Length);
+            return encoded.Substring(CobListConstants.ExternalBegin.Length, encoded.Length - CobListConstants.ExternalBegin.Length - CobListConstants.ExternalEnd.Length);
         }
 
         return null;
@@ -386,7 +385,7 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
     {
         // A footer uses two § marks and a header uses one, so a footer never matches the header
         // test.
-        return "<§§- " + name + " -§§>";
+        return CobListConstants.ObjectEndBegin + name + CobListConstants.ObjectEndEnd;
     }
 
     /// <summary>
@@ -398,11 +397,11 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
     {
         if (string.IsNullOrEmpty(encoded))
             return null;
-        var startPos = encoded.IndexOf("<§§- ", StringComparison.Ordinal);
-        var endPos = encoded.IndexOf(" -§§>", StringComparison.Ordinal);
-        if (startPos == 0 && endPos == encoded.Length - " -§§>".Length)
+        var startPos = encoded.IndexOf(CobListConstants.ObjectEndBegin, StringComparison.Ordinal);
+        var endPos = encoded.IndexOf(CobListConstants.ObjectEndEnd, StringComparison.Ordinal);
+        if (startPos == 0 && endPos == encoded.Length - CobListConstants.ObjectEndEnd.Length)
         {
-            return encoded.Substring("<§§- ".Length, encoded.Length - "<§§- ".Length - " -§§>".Length);
+            return encoded.Substring(CobListConstants.ObjectEndBegin.Length, encoded.Length - CobListConstants.ObjectEndBegin.Length - CobListConstants.ObjectEndEnd.Length);
         }
 
         return null;
@@ -416,7 +415,7 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
     /// <returns>The complex value header.</returns>
     private static string EncodeHeader(string name)
     {
-        return "<§- " + name + " -§>";
+        return CobListConstants.ObjectBegin + name + CobListConstants.ObjectEnd;
     }
 
     /// <summary>
@@ -428,11 +427,11 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
     {
         if (string.IsNullOrEmpty(encoded))
             return null;
-        var startPos = encoded.IndexOf("<§- ", StringComparison.Ordinal);
-        var endPos = encoded.IndexOf(" -§>", StringComparison.Ordinal);
-        if (startPos == 0 && endPos == encoded.Length - " -§>".Length)
+        var startPos = encoded.IndexOf(CobListConstants.ObjectBegin, StringComparison.Ordinal);
+        var endPos = encoded.IndexOf(CobListConstants.ObjectEnd, StringComparison.Ordinal);
+        if (startPos == 0 && endPos == encoded.Length - CobListConstants.ObjectEnd.Length)
         {
-            return encoded.Substring("<§- ".Length, encoded.Length - "<§- ".Length - " -§>".Length);
+            return encoded.Substring(CobListConstants.ObjectBegin.Length, encoded.Length - CobListConstants.ObjectBegin.Length - CobListConstants.ObjectEnd.Length);
         }
 
         return null;
@@ -447,11 +446,11 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
     {
         if (string.IsNullOrEmpty(value))
             return false;
-        var startPos = value.IndexOf("<§- ", StringComparison.Ordinal);
-        var endPos = value.IndexOf(" -§>", StringComparison.Ordinal);
+        var startPos = value.IndexOf(CobListConstants.ObjectBegin, StringComparison.Ordinal);
+        var endPos = value.IndexOf(CobListConstants.ObjectEnd, StringComparison.Ordinal);
         // This is the same pattern test as DecodeHeader. Both must stay in step, because the parse
         // uses IsHeader and DecodeHeader together.
-        return startPos == 0 && endPos == value.Length - " -§>".Length;
+        return startPos == 0 && endPos == value.Length - CobListConstants.ObjectEnd.Length;
     }
 
     /// <summary>
@@ -463,9 +462,9 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
     {
         if (string.IsNullOrEmpty(value))
             return false;
-        var startPos = value.IndexOf("<§§- ", StringComparison.Ordinal);
-        var endPos = value.IndexOf(" -§§>", StringComparison.Ordinal);
-        return startPos == 0 && endPos == value.Length - " -§§>".Length;
+        var startPos = value.IndexOf(CobListConstants.ObjectEndBegin, StringComparison.Ordinal);
+        var endPos = value.IndexOf(CobListConstants.ObjectEndEnd, StringComparison.Ordinal);
+        return startPos == 0 && endPos == value.Length - CobListConstants.ObjectEndEnd.Length;
     }
 
     /// <summary>
@@ -484,7 +483,7 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
             return false;
         // The separator must appear after position 0, so a line with an empty key is skipped. A
         // line starting with § is a property line, not a pair.
-        return encoded.IndexOf(pairSeparator, StringComparison.Ordinal) > 0 && encoded[0] != '§';
+        return encoded.IndexOf(pairSeparator, StringComparison.Ordinal) > 0 && encoded[0] != CobListConstants.ReservedChar;
     }
 
     /// <summary>
@@ -496,7 +495,7 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
     {
         int keyIndex = GetKeyIndex(key);
 
-        if (keyIndex == -1) throw new ArgumentOutOfRangeException(nameof(key), "Key doesn't exist");
+        if (keyIndex == CobListConstants.NoIndex) throw new ArgumentOutOfRangeException(nameof(key), "Key doesn't exist");
 
         // This is true only when a nested dictionary is stored at that index, whatever the value
         // string looks like.
@@ -511,7 +510,7 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
     public bool IsKeyComplex(int index)
     {
         // Only -1 is checked here. Other out-of-range values throw from the list indexer.
-        if (index == -1) throw new ArgumentOutOfRangeException(nameof(index), "The index is out of range.");
+        if (index == CobListConstants.NoIndex) throw new ArgumentOutOfRangeException(nameof(index), "The index is out of range.");
 
         return objects[index] != null;
     }
@@ -544,7 +543,7 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
     public void Delete(string key)
     {
         int index = GetKeyIndex(key);
-        if (index == -1) throw new ArgumentOutOfRangeException(nameof(key), "Key doesn't exist");
+        if (index == CobListConstants.NoIndex) throw new ArgumentOutOfRangeException(nameof(key), "Key doesn't exist");
 
         Delete(index);
     }
@@ -598,10 +597,10 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
     /// </summary>
     /// <param name="fileName">The file to load the data from.</param>
     /// <param name="encoding">The encoding to use.</param>
-    public override void LoadFromFile(string fileName, System.Text.Encoding encoding)
+    public override void LoadFromFile(string fileName, Encoding encoding)
     {
-        using var stream = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
-        using System.IO.TextReader reader = new System.IO.StreamReader(stream, encoding);
+        using var stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
+        using TextReader reader = new StreamReader(stream, encoding);
         Text = reader.ReadToEnd();
     }
 
@@ -610,11 +609,11 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
     /// </summary>
     /// <param name="fileName">The file to save the data into.</param>
     /// <param name="encoding">The encoding to use.</param>
-    public override void SaveToFile(string fileName, System.Text.Encoding encoding)
+    public override void SaveToFile(string fileName, Encoding encoding)
     {
         // Create truncates any existing file.
-        using var stream = new System.IO.FileStream(fileName, System.IO.FileMode.Create, System.IO.FileAccess.Write);
-        using System.IO.TextWriter writer = new System.IO.StreamWriter(stream, encoding);
+        using var stream = new FileStream(fileName, FileMode.Create, FileAccess.Write);
+        using TextWriter writer = new StreamWriter(stream, encoding);
         writer.Write(Text);
         writer.Flush();
     }
@@ -756,9 +755,9 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
         builder.Add(EncodeHeader(obj.Name));
         // The option lines come straight after the header. GetProperty finds them by their prefix
         // only while it is inside that block.
-        builder.Add("§DuplicatedKeys:" + Convert.ToString(obj.AllowDuplicatedKeys, CultureInfo.InvariantCulture));
-        builder.Add("§CaseSensitive:" + Convert.ToString(obj.CaseSensitiveKey, CultureInfo.InvariantCulture));
-        builder.Add("§PairSeparator:" + Convert.ToString(obj.PairSeparator, CultureInfo.InvariantCulture));
+        builder.Add(CobListConstants.MarkDuplicatedKeys + Convert.ToString(obj.AllowDuplicatedKeys, CultureInfo.InvariantCulture));
+        builder.Add(CobListConstants.MarkCaseSensitive + Convert.ToString(obj.CaseSensitiveKey, CultureInfo.InvariantCulture));
+        builder.Add(CobListConstants.MarkPairSeparator + Convert.ToString(obj.PairSeparator, CultureInfo.InvariantCulture));
 
         for (var i = 0; i < obj.Count; i++)
         {
@@ -802,7 +801,7 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
     ///     Sets an index on every header on the text list.
     /// </summary>
     /// <param name="list">The list of serialized values.</param>
-    private void Indexate(CobStringList list)
+    private void IndexHeaders(CobStringList list)
     {
         for (var i = 0; i < list.Count; i++)
         {
@@ -825,13 +824,13 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
         // The index from any earlier parse must be cleared, or stale names would clash or point to
         // the wrong lines.
         indexer.Clear();
-        Indexate(list);
+        IndexHeaders(list);
 
         // The first header is taken as the root. Text with no header gives null, and the parse
         // then finds no content.
-        string property = GetRootName(list);
+        string rootName = GetRootName(list);
 
-        PopulateObject(this, list, property);
+        PopulateObject(this, list, rootName);
     }
 
     /// <summary>
@@ -980,15 +979,15 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
     {
         try
         {
-            var separator = GetProperty(list, name, "§PairSeparator:");
+            var separator = GetProperty(list, name, CobListConstants.MarkPairSeparator);
             // An empty or missing value falls back to '='. Only the first character of the value
             // is used.
-            return string.IsNullOrEmpty(separator) ? '=' : separator[0];
+            return string.IsNullOrEmpty(separator) ? CobListConstants.DefaultKeyValueSeparator : separator[0];
         }
         catch (ArgumentException)
         {
             // GetProperty throws ArgumentException on this path for a null list.
-            return '=';
+            return CobListConstants.DefaultKeyValueSeparator;
         }
     }
 
@@ -1005,7 +1004,7 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
             // A missing property gives null, and Convert.ToBoolean(null) returns false, not the
             // default. Only text that is present but cannot be parsed falls back to true.
             return Convert.ToBoolean(
-                GetProperty(list, name, "§CaseSensitive:"), CultureInfo.InvariantCulture);
+                GetProperty(list, name, CobListConstants.MarkCaseSensitive), CultureInfo.InvariantCulture);
         }
         catch (FormatException)
         {
@@ -1024,7 +1023,7 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
         try
         {
             return Convert.ToBoolean(
-                GetProperty(list, name, "§DuplicatedKeys:"), CultureInfo.InvariantCulture);
+                GetProperty(list, name, CobListConstants.MarkDuplicatedKeys), CultureInfo.InvariantCulture);
         }
         catch (FormatException)
         {
@@ -1069,10 +1068,8 @@ public sealed class CobComplexDictionary : CobList, ICobDictionary
             {
                 if (found)
                 {
-                    string wrkVal = list[i].TrimStart();
-                    int pos = property.Length;
                     // The value is not trimmed: a tab or space pair separator is the value itself.
-                    retval = wrkVal[pos..];
+                    retval = list[i].TrimStart()[property.Length..];
                     break;
                 }
             }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using Brilara.Common.Core.Lists;
 
 namespace Brilara.Common.Core.Lists;
 
@@ -51,8 +50,8 @@ public sealed class CobDictionary : CobList, ICobDictionary
         CaseSensitiveKey = caseSensitiveKeys;
         AllowDuplicatedKeys = allowDuplicatedKeys;
 
-        PairSeparator = '=';
-        CommaSeparator = ',';
+        PairSeparator = CobListConstants.DefaultKeyValueSeparator;
+        CommaSeparator = CobListConstants.DefaultCommaSeparator;
     }
         
     /// <summary>
@@ -84,7 +83,7 @@ public sealed class CobDictionary : CobList, ICobDictionary
     /// <param name="key">The key to check for duplication.</param>
     /// <param name="index">The index to ignore.</param>
     /// <exception cref="ArgumentException">Raised when the dirctionary cannot contain duplicates.</exception>
-    private void CheckDuplicated(string key, int index = -1)
+    private void CheckDuplicated(string key, int index = CobListConstants.NoIndex)
     {
         if (AllowDuplicatedKeys)
             return;
@@ -149,7 +148,7 @@ public sealed class CobDictionary : CobList, ICobDictionary
     public void Delete(string key)
     {
         var index = GetKeyIndex(key);
-        if (index == -1) throw new ArgumentOutOfRangeException(nameof(key), "Key doesn't exist");
+        if (index == CobListConstants.NoIndex) throw new ArgumentOutOfRangeException(nameof(key), "Key doesn't exist");
 
         Delete(index);
     }
@@ -168,9 +167,9 @@ public sealed class CobDictionary : CobList, ICobDictionary
             throw new ArgumentException(@"A key cannot contain the character '" + PairSeparator + @"'!", nameof(key));
         // These parts of the header pattern are refused so that a key can never start a line that
         // the complex format would read as a header.
-        if (key.Contains("<§- ", StringComparison.Ordinal))
+        if (key.Contains(CobListConstants.ObjectBegin, StringComparison.Ordinal))
             throw new ArgumentException(@"A key cannot contain the character '<§- '!", nameof(key));
-        if (key.Contains(" -§>", StringComparison.Ordinal))
+        if (key.Contains(CobListConstants.ObjectEnd, StringComparison.Ordinal))
             throw new ArgumentException(@"A key cannot contain the character ' -§>'!", nameof(key));
         // Only a leading space is refused. Other whitespace is allowed.
         if (key.IndexOf(@" ", StringComparison.Ordinal) == 0)
@@ -315,14 +314,14 @@ public sealed class CobDictionary : CobList, ICobDictionary
     ///     Even if the key could be duplicated on the dictionary, it makes no
     ///     sense that the dictionary would handle this scenario.
     /// </remarks>
-    /// <param name="newValue">The key that will be placed instead of the existing one.</param>
+    /// <param name="newKey">The key that will be placed instead of the existing one.</param>
     /// <param name="index">The index of the key lookup.</param>
     /// <exception cref="ArgumentException">Raised when the key already exists.</exception>
-    public void ReplaceKey(string newValue, int index)
+    public void ReplaceKey(string newKey, int index)
     {
-        CheckKey(newValue);
-        CheckDuplicated(newValue, index);
-        keys[index] = newValue;
+        CheckKey(newKey);
+        CheckDuplicated(newKey, index);
+        keys[index] = newKey;
     }
 
     /// <summary>
@@ -332,15 +331,15 @@ public sealed class CobDictionary : CobList, ICobDictionary
     ///     Even if the key could be duplicated on the dictionary, it makes no
     ///     sense that the dictionary would handle this scenario.
     /// </remarks>
-    /// <param name="newValue">The key that will be placed instead of the existing one.</param>
+    /// <param name="newKey">The key that will be placed instead of the existing one.</param>
     /// <param name="oldKey">The key lookup.</param>
     /// <exception cref="ArgumentException">Raised when the key already exists.</exception>
-    public void ReplaceKey(string newValue, string oldKey)
+    public void ReplaceKey(string newKey, string oldKey)
     {
         int index = GetKeyIndex(oldKey);
         // A missing old key gives -1, which CheckDuplicated treats as "ignore none", and the write
         // then throws.
-        ReplaceKey(newValue, index);
+        ReplaceKey(newKey, index);
     }
 
     /// <summary>
@@ -389,7 +388,7 @@ public sealed class CobDictionary : CobList, ICobDictionary
     /// </summary>
     /// <param name="fileName">The file where the dictionary is.</param>
     /// <param name="encoding">The encoding used for loading.</param>
-    public override void LoadFromFile(string fileName, System.Text.Encoding encoding)
+    public override void LoadFromFile(string fileName, Encoding encoding)
     {
         Clear();
         // The file is opened with FileShare.None, so another open handle blocks the load. Clear
@@ -424,7 +423,7 @@ public sealed class CobDictionary : CobList, ICobDictionary
     /// </summary>
     /// <param name="fileName">The file where the dictionary will be saved.</param>
     /// <param name="encoding">The encoding used for saving.</param>
-    public override void SaveToFile(string fileName, System.Text.Encoding encoding)
+    public override void SaveToFile(string fileName, Encoding encoding)
     {
         using var stream = new FileStream(fileName, FileMode.Create, FileAccess.Write);
         using TextWriter writer = new StreamWriter(stream, encoding);
@@ -532,16 +531,16 @@ public sealed class CobDictionary : CobList, ICobDictionary
     /// <returns>List of key/value pairds using comma as separator char</returns>
     private string GetCommaText()
     {
-        var stringFormat = new StringBuilder();
+        var builder = new StringBuilder();
         for (var i = 0; i < Count; i++)
         {
             // Quotes are doubled first and then the whole item is wrapped in quotes. With a single
             // pair, an empty item is written as "" so it is not lost.
-            stringFormat.Append(SurroundByQuotes(DoubleQuotes(Dictionary[i]), Count == 1));
-            if (i < Count - 1) stringFormat.Append(CommaSeparator);
+            builder.Append(SurroundByQuotes(DoubleQuotes(Dictionary[i]), Count == 1));
+            if (i < Count - 1) builder.Append(CommaSeparator);
         }
 
-        return stringFormat.ToString();
+        return builder.ToString();
     }
 
     /// <summary>

@@ -46,11 +46,11 @@ public abstract class CobList : ICobList
                 quoteCount++;
             index++;
         }
-        int lenght = index - begin;
+        int length = index - begin;
         // The index moves past the separator, so the next call starts on the next item. At the end
         // of the string it ends one past Length, which ends the caller's loop.
         index += 1;
-        return value.Substring(begin, lenght);
+        return value.Substring(begin, length);
     }
 
     /// <summary>
@@ -67,7 +67,7 @@ public abstract class CobList : ICobList
     {
         if (string.IsNullOrEmpty(value))
         {
-            return forceQuotesOnEmpty ? "\"" + string.Empty + "\"" : string.Empty;
+            return forceQuotesOnEmpty ? "\"\"" : string.Empty;
         }
 
         // The value is quoted only when it holds the separator or a quote. Leading and trailing

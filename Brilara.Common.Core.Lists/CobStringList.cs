@@ -61,7 +61,7 @@ public sealed class CobStringList : CobList, IEnumerable<string> {
         this.list = [];
         // The base class supplies CommaSeparator. It is set here so that GetCommaText and
         // SetCommaText use a comma unless a caller changes it.
-        CommaSeparator = ',';
+        CommaSeparator = CobListConstants.DefaultCommaSeparator;
     }
 
     /// <summary>
@@ -95,16 +95,16 @@ public sealed class CobStringList : CobList, IEnumerable<string> {
     }
 
     private string GetText() {
-        StringBuilder leadText = new();
+        StringBuilder builder = new();
         for (int index = 0; index < this.list.Count; index++) {
-            leadText.Append(this.list[index]); // Coge la línea actual
+            builder.Append(this.list[index]); // Coge la línea actual
             // No line break goes after the last line, so ["a","b"] becomes "a" + NewLine + "b".
             // SetText turns this back into the same two lines.
             if (index < this.list.Count - 1) { // Si no es la última línea, le añade el salto de línea
-                leadText.Append(Environment.NewLine);
+                builder.Append(Environment.NewLine);
             }
         }
-        return leadText.ToString();
+        return builder.ToString();
     }
 
     private void SetText(string text) {
@@ -147,16 +147,16 @@ public sealed class CobStringList : CobList, IEnumerable<string> {
     }
 
     private string GetCommaText() {
-        StringBuilder leadText = new();
+        StringBuilder builder = new();
         for (int index = 0; index < this.list.Count; index++) {
             // The second argument is true only when the list has exactly one line. Inner quotes
             // are doubled before the line is surrounded.
-            leadText.Append(SurroundByQuotes(CobList.DoubleQuotes(this.list[index]), Count == 1));
+            builder.Append(SurroundByQuotes(DoubleQuotes(this.list[index]), Count == 1));
             if (index < this.list.Count - 1) { // Si no es la última línea, le añade el separador
-                leadText.Append(CommaSeparator);
+                builder.Append(CommaSeparator);
             }
         }
-        return leadText.ToString();
+        return builder.ToString();
     }
 
     private void SetCommaText(string text) {
@@ -257,7 +257,7 @@ public sealed class CobStringList : CobList, IEnumerable<string> {
     /// Obtiene un interator con los elementos de la lista.
     /// Es necesario para que funcionen objetos como foreach.
     /// </summary>
-    public new IEnumerator<string> GetEnumerator() {
+    public IEnumerator<string> GetEnumerator() {
         // This returns the List enumerator. Changing the list during a foreach throws
         // InvalidOperationException.
         return this.list.GetEnumerator();
