@@ -36,13 +36,13 @@ namespace Brilara.Common.Core
         /// </summary>
         public static bool IsLastDayOfWeekInMonth(DateTime now)
         {
-            int totDays = 7;
+            int daysInWeek = 7;
 
             // Calculating current month
             int totalDaysInMonth = DateTime.DaysInMonth(now.Year, now.Month);
 
             // Checking for last day of week in a month
-            return (now.Day + totDays > totalDaysInMonth);
+            return (now.Day + daysInWeek > totalDaysInMonth);
         }
 
         /// <summary>
@@ -50,19 +50,19 @@ namespace Brilara.Common.Core
         /// </summary>
         public static int OccurrenceOfDay(DateTime now)
         {
-            int dayofWeek = now.Day,
-                totDays = 7, towWeek = 0;
+            int dayOfMonth = now.Day,
+                daysInWeek = 7, week = 0;
 
             // Finding maximum period
-            while (dayofWeek >= (1 + (totDays * towWeek)) &&
-            dayofWeek > (totDays + (totDays * towWeek)))
+            while (dayOfMonth >= (1 + (daysInWeek * week)) &&
+            dayOfMonth > (daysInWeek + (daysInWeek * week)))
             {
                 // One week is over. So add to counter.
-                towWeek++;
+                week++;
             }
 
             // Selecting 1-5 from week 0-4
-            return (towWeek + 1);
+            return (week + 1);
         }
         #endregion
 
@@ -109,11 +109,11 @@ namespace Brilara.Common.Core
             // The size is rounded to the output precision before the comparison, so a value that
             // would print as 1000 or more moves up a unit. For example, 1023.999 with 2 places
             // rounds to 1024 and is shown as KB.
-            while (decimal.Round(decimalSize, decimalPlaces) >= new decimal(1000))
+            while (decimal.Round(decimalSize, decimalPlaces) >= 1000m)
             {
                 // The threshold is 1000 but each step divides by 1024. For example, 1000 bytes
                 // becomes 0.98 KB rather than "1000 bytes".
-                decimalSize /= new decimal(1024);
+                decimalSize /= 1024m;
                 sizeSuffixIndex++;
             }
 
@@ -221,22 +221,22 @@ namespace Brilara.Common.Core
                 allPathsToCompare[i] = RemoveTrailingDirSeparator(allPathsToCompare[i]);
             }
 
-            List<string> paths2;
+            List<string> comparisonPaths;
             if (caseSensitive)
             {
                 //If the comparison must be case sensitive, there is no need to
                 //uppercase anything
-                paths2 = allPathsToCompare;
+                comparisonPaths = allPathsToCompare;
             }
             else
             {
                 //Uppercase for comparison, this will eventually cause problems with
                 //certain foreign characters, it is assumed that foreign-named
                 //directories are rare
-                paths2 = [];
+                comparisonPaths = [];
                 for (int i = 0; i < allPathsToCompare.Count; i++)
                 {
-                    paths2.Add(allPathsToCompare[i].ToUpperInvariant());
+                    comparisonPaths.Add(allPathsToCompare[i].ToUpperInvariant());
                 }
             }
 
@@ -248,14 +248,14 @@ namespace Brilara.Common.Core
             bool allMatch = true;
             // Characters are compared in the comparison copy, which may be uppercased, but the
             // builder appends the original casing from allPathsToCompare.
-            for (int j = 0; j < paths2[0].Length; j++)
+            for (int j = 0; j < comparisonPaths[0].Length; j++)
             {
                 //Get a character from the first string
-                char c = paths2[0][j];
+                char c = comparisonPaths[0][j];
                 //Compare the char with the rest of strings
-                for (int i = 1; i < paths2.Count; i++)
+                for (int i = 1; i < comparisonPaths.Count; i++)
                 {
-                    if (paths2[i][j] != c)
+                    if (comparisonPaths[i][j] != c)
                     {
                         allMatch = false;
                         break;
@@ -284,8 +284,8 @@ namespace Brilara.Common.Core
             //in a directory boundary (which causes recurssion)
             string commonStr = sbCommon.ToString();
             //By default
-            int maxPos = paths2[0].Length;
-            bool pathRecurssion = false;
+            int maxPos = comparisonPaths[0].Length;
+            bool partialName = false;
             // If the whole first path matched, the other paths decide whether it ends on a folder
             // boundary.
             if (allMatch)
@@ -293,25 +293,25 @@ namespace Brilara.Common.Core
                 //If the whole first string matches, the directory recurssion level
                 //is only determined by other strings
                 //Find a string longer than max length (starts above)
-                for (int i = 1; i < paths2.Count; i++)
+                for (int i = 1; i < comparisonPaths.Count; i++)
                 {
-                    if (paths2[i].Length > maxPos)
+                    if (comparisonPaths[i].Length > maxPos)
                     {
                         //If char in this string position is not a directory separator,
                         //then the first string is only a partial name
-                        if ((paths2[i][maxPos] != Path.DirectorySeparatorChar) &&
-                            (paths2[i][maxPos] != Path.AltDirectorySeparatorChar))
+                        if ((comparisonPaths[i][maxPos] != Path.DirectorySeparatorChar) &&
+                            (comparisonPaths[i][maxPos] != Path.AltDirectorySeparatorChar))
                         {
                             // Here the first path is only a name prefix of another. For example,
                             // C:\DATA and C:\DATABASE would otherwise yield "C:\DATA", but
                             // truncation gives "C:\".
-                            pathRecurssion = true;
+                            partialName = true;
                             break;
                         }
                     }
                 }
             }
-            if ((!allMatch) || (allMatch && pathRecurssion))
+            if ((!allMatch) || (allMatch && partialName))
             {
                 //If not everything matches or recurssion, truncate at last matching.
                 //substring position to avoid having a file listed as path
@@ -372,8 +372,7 @@ namespace Brilara.Common.Core
             }
             // The platform's primary separator is always appended, even when the path uses the
             // alternate one elsewhere.
-            char separator = Path.DirectorySeparatorChar;
-            return string.Concat(directory.AsSpan(), new ReadOnlySpan<char>(in separator));
+            return directory + Path.DirectorySeparatorChar;
         }
 
         #endregion
@@ -396,7 +395,7 @@ namespace Brilara.Common.Core
             }
 
             //Check if it has a domain name
-            int slashPos = encoded.IndexOf(@"\", StringComparison.OrdinalIgnoreCase);
+            int slashPos = encoded.IndexOf(userDomainSeparator, StringComparison.OrdinalIgnoreCase);
             string userName;
             if (slashPos >= 0)
             {
