@@ -2,15 +2,22 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
+using System.Net.Http;
+using System.Reflection.PortableExecutable;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
+using Avalonia.Markup.Xaml;
+using Avalonia.Platform;
 using Avalonia.Styling;
 using Avalonia.Themes.Fluent;
 using Brilara.Encryptor.Classes;
 using Brilara.Encryptor.ViewModels;
 using Brilara.MVVM.Avalonia;
 using PaletteClasses = Brilara.Encryptor.Classes.PaletteClasses;
+using Window = Avalonia.Controls.Window;
 
 namespace Brilara.Encryptor.Views;
 
