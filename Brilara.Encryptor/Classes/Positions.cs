@@ -19,7 +19,7 @@ public class Positions
 	/// <summary>
 	/// The file is "&lt;ApplicationName&gt; Positions.ini" in the local settings folder.
 	/// </summary>
-	private readonly string fileName = Path.Combine(ElementalPaths.PathLocalSettings, Path.ChangeExtension(string.Format(CultureInfo.InvariantCulture, "{0} Positions", Brilara.Encryptor.AssemblyCore.ApplicationName), ".ini"));
+	private readonly string fileName = Path.Combine(ElementalPaths.PathLocalSettings, Path.ChangeExtension(string.Format(CultureInfo.InvariantCulture, "{0} Positions", AssemblyCore.ApplicationName), ".ini"));
 
 	public Positions(int? screenWidth, int? screenHeight)
 	{
@@ -44,7 +44,7 @@ public class Positions
 			if (dict.KeyExists("Height"))
 				this.Height = Convert.ToInt32(dict.GetValue("Height"), CultureInfo.InvariantCulture);
 			else
-				this.Height = DefaultHeigth;
+				this.Height = DefaultHeight;
 
 			if (dict.KeyExists("IsMaximized"))
 				this.IsMaximized = Convert.ToBoolean(dict.GetValue("IsMaximized"), CultureInfo.InvariantCulture);
@@ -86,7 +86,7 @@ public class Positions
 	/// This is the screen height minus 120, so 1080 gives 960. It is 600 when the height is
 	/// unknown.
 	/// </summary>
-	public int DefaultHeigth
+	public int DefaultHeight
 	{
 		get
 		{
@@ -104,7 +104,7 @@ public class Positions
 	public void SetDefault()
 	{
 		this.Width = this.DefaultWidth;
-		this.Height = this.DefaultHeigth;
+		this.Height = this.DefaultHeight;
 		this.IsMaximized = false;
 	}
 

@@ -35,7 +35,7 @@ public class Settings
 	public Settings()
 	{
 		// The file is "<ApplicationName>.ini" in the local settings folder.
-		fileName = Path.Combine(ElementalPaths.PathLocalSettings, Path.ChangeExtension(Brilara.Encryptor.AssemblyCore.ApplicationName, ".ini"));
+		fileName = Path.Combine(ElementalPaths.PathLocalSettings, Path.ChangeExtension(AssemblyCore.ApplicationName, ".ini"));
 		SetDefault();
 	}
 

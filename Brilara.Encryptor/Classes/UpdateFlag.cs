@@ -12,7 +12,7 @@ public static class UpdateFlag
 	/// <summary>
 	/// The file is "&lt;ApplicationName&gt; Last Update.ini" in the local settings folder.
 	/// </summary>
-	private static string fileName = Path.ChangeExtension(Path.Combine(ElementalPaths.PathLocalSettings, string.Format(CultureInfo.InvariantCulture, "{0} Last Update", Brilara.Encryptor.AssemblyCore.ApplicationName)), ".ini");
+	private static string fileName = Path.ChangeExtension(Path.Combine(ElementalPaths.PathLocalSettings, string.Format(CultureInfo.InvariantCulture, "{0} Last Update", AssemblyCore.ApplicationName)), ".ini");
 
 	/// <summary>
 	/// Returns null when the file is missing, empty, or its first line fails to parse.
@@ -25,8 +25,7 @@ public static class UpdateFlag
 		list.LoadFromFile(fileName, Encoding.UTF8);
 		try
 		{
-			DateTime retVal = DateTime.ParseExact(list[0], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
-			return retVal;
+			return DateTime.ParseExact(list[0], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 		}
 		catch
 		{

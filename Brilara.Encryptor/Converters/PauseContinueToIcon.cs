@@ -29,7 +29,7 @@ public class PauseContinueToIcon : IValueConverter
 		if (string.IsNullOrEmpty(resourceKey)) return null;
 
 		// This returns null when no resource has the key. It throws if no application is running.
-		Application.Current!.TryFindResource((object)resourceKey, out object? resourceValue);
+		Application.Current!.TryFindResource(resourceKey, out object? resourceValue);
 		return resourceValue;
 	}
 

@@ -60,7 +60,7 @@ public class MainWindowVM : CobViewModel
     /// <summary>
     /// Title of the application
     /// </summary>
-    public string Title { get; } = "Brilara Encryptor";
+    public string Title { get; } = AssemblyCore.ApplicationName;
 
     /// <summary>
     /// True while the keys tab is shown
@@ -128,12 +128,11 @@ public class MainWindowVM : CobViewModel
                 working = value;
                 OnPropertyChanged(nameof(Working));
                 OnPropertyChanged(nameof(Status));
-                ((CobRelayCommandAsync)CmdCancel).OnRaiseCanExecuteChanged();
-                ((CobRelayCommandAsync)CmdCancel).OnRaiseCanExecuteChanged();
-                ((CobRelayCommandAsync)CmdEncryptionAsymmetric).OnRaiseCanExecuteChanged();
-                ((CobRelayCommandAsync)CmdEncryptionSymmetric).OnRaiseCanExecuteChanged();
-                ((CobRelayCommandAsync)CmdDecryptionAsymmetric).OnRaiseCanExecuteChanged();
-                ((CobRelayCommandAsync)CmdDecryptionSymmetric).OnRaiseCanExecuteChanged();
+                CmdCancel.OnRaiseCanExecuteChanged();
+                CmdEncryptionAsymmetric.OnRaiseCanExecuteChanged();
+                CmdEncryptionSymmetric.OnRaiseCanExecuteChanged();
+                CmdDecryptionAsymmetric.OnRaiseCanExecuteChanged();
+                CmdDecryptionSymmetric.OnRaiseCanExecuteChanged();
             }
         }
     }
@@ -202,9 +201,9 @@ public class MainWindowVM : CobViewModel
         }
     }
 
-    public string this[string e]
+    public string this[string key]
     {
-        get => translator[e];
+        get => translator[key];
         private set => OnPropertyChanged("Item");
     }
 
@@ -355,8 +354,8 @@ public class MainWindowVM : CobViewModel
         // all keys needs only tab 1.
         CmdKeyDelete = new CobRelayCommandAsync(DeleteKeysAsync, _ => SelectedTab == 1 && SelectedKeys.Count > 0);
         CmdBackupSelected =
-            new CobRelayCommandAsync(BacklupSelectedKeys, _ => SelectedTab == 1 && SelectedKeys.Count > 0);
-        CmdBackupAll = new CobRelayCommandAsync(BacklupAllKeys, _ => SelectedTab == 1);
+            new CobRelayCommandAsync(BackupSelectedKeys, _ => SelectedTab == 1 && SelectedKeys.Count > 0);
+        CmdBackupAll = new CobRelayCommandAsync(BackupAllKeys, _ => SelectedTab == 1);
         CmdClearLog = new CobRelayCommandAsync(ClearLogAsync);
         CmdChangePassword =
             new CobRelayCommandAsync(ChangePasswordAsync, _ => SelectedTab == 1 && SelectedKeys.Count > 0);
@@ -371,7 +370,7 @@ public class MainWindowVM : CobViewModel
         CmdLicense =
             new CobRelayCommandAsync(_ => ShowTextFile(Path.Combine(ElementalPaths.PathApplication, "License.txt")));
         CmdUpdate = new CobRelayCommandAsync(CheckForUpdatesAsync);
-        CmdWebSite = new CobRelayCommandAsync(_ => ShowSiteAsync("https://www.vendor.example/product.html"));
+        CmdWebSite = new CobRelayCommandAsync(_ => ShowSiteAsync(AboutWindowVM.WebSite));
         CmdSupportForum =
             new CobRelayCommandAsync(_ => ShowSiteAsync("https://forum.vendor.example"));
         CmdDonations = new CobRelayCommandAsync(_ => ShowSiteAsync("https://www.vendor.example/donations.html"));
@@ -400,7 +399,7 @@ public class MainWindowVM : CobViewModel
     {
         var r = await BrilaraDialogManager.ExecuteDialogAsync(
             "MessageDialogDialog",
-            "Brilara Encryptor",
+            AssemblyCore.ApplicationName,
             translator[289],
             translator[52],
             translator[53]).ConfigureAwait(true);
@@ -414,11 +413,10 @@ public class MainWindowVM : CobViewModel
     {
         if (site != null)
         {
-            string s = (string)site;
             // Nothing is launched unless Owner resolves to a top level.
             if (TopLevel.GetTopLevel(Owner!) is {} topLevel)
             {
-                await topLevel.Launcher.LaunchUriAsync(new Uri(s)).ConfigureAwait(true);
+                await topLevel.Launcher.LaunchUriAsync(new Uri((string)site)).ConfigureAwait(true);
             }
         }
     }
@@ -430,8 +428,8 @@ public class MainWindowVM : CobViewModel
     private async void TimerCallback(object? _)
     {
         // Once per week
-        var d = UpdateFlag.GetLastUpdate();
-        if (!d.HasValue || (DateTime.Now - d.Value).TotalDays > 7)
+        var lastUpdate = UpdateFlag.GetLastUpdate();
+        if (!lastUpdate.HasValue || (DateTime.Now - lastUpdate.Value).TotalDays > 7)
         {
             // LogText raises change notifications, so the log is written on the UI thread.
             await Dispatcher.UIThread.InvokeAsync(() => LogAsync(translator[269], false)).ConfigureAwait(true);
@@ -464,11 +462,11 @@ public class MainWindowVM : CobViewModel
         await BrilaraDialogManager.ExecuteDialogAsync("UpdateDialog", true).ConfigureAwait(true);
     }
 
-    private static async Task ShowTextFile(object? e)
+    private static async Task ShowTextFile(object? fileName)
     {
-        if (e != null)
+        if (fileName != null)
         {
-            await BrilaraDialogManager.ExecuteDialogAsync("ReaderDialog", e).ConfigureAwait(true);
+            await BrilaraDialogManager.ExecuteDialogAsync("ReaderDialog", fileName).ConfigureAwait(true);
         }
     }
 
@@ -545,11 +543,11 @@ public class MainWindowVM : CobViewModel
                 await LogAsync(translator[overwrite ? 311 : 310], false).ConfigureAwait(true);
                 // Parameter order is read back by DecryptFileAsync: symmetric [password],
                 // asymmetric [publicKey, privateKey].
-                object[] e;
+                object[] keyArgs;
                 if (symmetric)
-                    e = [password];
+                    keyArgs = [password];
                 else
-                    e = [publicKey, privateKey];
+                    keyArgs = [publicKey, privateKey];
                 // Anything that is not an existing file goes to the directory branch; a missing
                 // path ends there with message 291.
                 foreach (string s in sources)
@@ -560,12 +558,12 @@ public class MainWindowVM : CobViewModel
                         // file without an extension keeps its name.
                         string d = Path.Combine(destination, Path.ChangeExtension(Path.GetFileName(s), null));
                         await LogAsync(translator.FormatString(325, s), false).ConfigureAwait(true);
-                        await DecryptFileAsync(s, d, symmetric, e).ConfigureAwait(true);
+                        await DecryptFileAsync(s, d, symmetric, keyArgs).ConfigureAwait(true);
                     }
                     else
                     {
                         await LogAsync(translator.FormatString(326, s), false).ConfigureAwait(true);
-                        await DecryptDirectoryAsync(s, destination, symmetric, e)
+                        await DecryptDirectoryAsync(s, destination, symmetric, keyArgs)
                             .ConfigureAwait(true);
                     }
                 }
@@ -598,9 +596,9 @@ public class MainWindowVM : CobViewModel
     /// <summary>
     /// A path that is neither an existing file nor an existing directory adds nothing to the total.
     /// </summary>
-    private void CountFiles(IEnumerable<string> e)
+    private void CountFiles(IEnumerable<string> sources)
     {
-        foreach (string s in e)
+        foreach (string s in sources)
         {
             if (File.Exists(s))
                 totalFiles++;
@@ -614,13 +612,13 @@ public class MainWindowVM : CobViewModel
     /// counted too, although processing may skip them, so the total can exceed the files actually
     /// handled. Any read error ends the count for this branch and keeps what was counted so far.
     /// </summary>
-    private void CountDirectory(string e)
+    private void CountDirectory(string directory)
     {
         if (cancel)
             return;
         try
         {
-            foreach (string s in Directory.EnumerateDirectories(e, "*", SearchOption.TopDirectoryOnly))
+            foreach (string s in Directory.EnumerateDirectories(directory, "*", SearchOption.TopDirectoryOnly))
             {
                 CountDirectory(s);
                 if (cancel)
@@ -629,7 +627,7 @@ public class MainWindowVM : CobViewModel
 
             if (cancel)
                 return;
-            var files = Directory.EnumerateFiles(e, "*", SearchOption.TopDirectoryOnly);
+            var files = Directory.EnumerateFiles(directory, "*", SearchOption.TopDirectoryOnly);
             // This local files shadows the field; the result goes to totalFiles, not to files.
             totalFiles += files.Count();
         }
@@ -656,12 +654,12 @@ public class MainWindowVM : CobViewModel
             }
         }
 
-        IEnumerable<FileSystemInfo> e;
+        IEnumerable<FileSystemInfo> entries;
         try
         {
             var dirInfo = new DirectoryInfo(source);
             // The result is enumerated by both loops below, so the directory is read twice.
-            e = dirInfo.EnumerateFileSystemInfos("*", SearchOption.TopDirectoryOnly);
+            entries = dirInfo.EnumerateFileSystemInfos("*", SearchOption.TopDirectoryOnly);
         }
         catch (Exception ex)
         {
@@ -671,7 +669,7 @@ public class MainWindowVM : CobViewModel
 
         // The destination tree mirrors the source: subdirectories are processed first, then the
         // files of this folder.
-        foreach (FileSystemInfo file in e)
+        foreach (FileSystemInfo file in entries)
         {
             if (cancel)
                 return;
@@ -692,7 +690,7 @@ public class MainWindowVM : CobViewModel
 
         if (cancel)
             return;
-        foreach (FileSystemInfo file in e)
+        foreach (FileSystemInfo file in entries)
         {
             if (cancel)
                 return;
@@ -882,11 +880,11 @@ public class MainWindowVM : CobViewModel
                 await LogAsync(translator[overwrite ? 311 : 310], false).ConfigureAwait(true);
                 // Read back by EncryptFileAsync: symmetric [keySize, password], asymmetric
                 // [privateKey].
-                object?[] e;
+                object?[] keyArgs;
                 if (symmetric)
-                    e = [keySize, password];
+                    keyArgs = [keySize, password];
                 else
-                    e = [privateKey];
+                    keyArgs = [privateKey];
                 foreach (string s in sources)
                 {
                     if (File.Exists(s))
@@ -895,12 +893,12 @@ public class MainWindowVM : CobViewModel
                         // "report.pdf.enc".
                         string d = Path.Combine(destination, Path.GetFileName(s) + ".enc");
                         await LogAsync(translator.FormatString(295, s), false).ConfigureAwait(true);
-                        await EncryptFileAsync(s, d, symmetric, e).ConfigureAwait(true);
+                        await EncryptFileAsync(s, d, symmetric, keyArgs).ConfigureAwait(true);
                     }
                     else
                     {
                         await LogAsync(translator.FormatString(296, s), false).ConfigureAwait(true);
-                        await EncryptDirectoryAsync(s, destination, symmetric, e)
+                        await EncryptDirectoryAsync(s, destination, symmetric, keyArgs)
                             .ConfigureAwait(true);
                     }
                 }
@@ -946,11 +944,11 @@ public class MainWindowVM : CobViewModel
             }
         }
 
-        IEnumerable<FileSystemInfo> e;
+        IEnumerable<FileSystemInfo> entries;
         try
         {
             var dirInfo = new DirectoryInfo(source);
-            e = dirInfo.EnumerateFileSystemInfos("*", SearchOption.TopDirectoryOnly);
+            entries = dirInfo.EnumerateFileSystemInfos("*", SearchOption.TopDirectoryOnly);
         }
         catch (Exception ex)
         {
@@ -960,7 +958,7 @@ public class MainWindowVM : CobViewModel
 
         // Same ordering and skip rules as DecryptDirectoryAsync, with ".enc" appended instead of
         // removed.
-        foreach (FileSystemInfo file in e)
+        foreach (FileSystemInfo file in entries)
         {
             if (cancel)
                 return;
@@ -978,7 +976,7 @@ public class MainWindowVM : CobViewModel
 
         if (cancel)
             return;
-        foreach (FileSystemInfo file in e)
+        foreach (FileSystemInfo file in entries)
         {
             if (cancel)
                 return;
@@ -1097,30 +1095,30 @@ public class MainWindowVM : CobViewModel
 
         // 0 means loaded, 1 a CryptographicException, 2 any other exception; each failure logs and
         // returns before the key is saved.
-        int e = 0;
+        int failure = 0;
         byte[]? keyRaw = null;
         bool loadedPassword;
         int? rounds = null;
-        object? errobj = null;
+        object? loadError = null;
         try
         {
             keyRaw = Crypto.LoadKey(privateKey, oldPassword, out loadedPassword, out rounds);
         }
         catch (CryptographicException ex)
         {
-            errobj = ex;
-            e = 1;
+            loadError = ex;
+            failure = 1;
         }
         catch (Exception ex)
         {
-            errobj = ex;
-            e = 2;
+            loadError = ex;
+            failure = 2;
         }
 
-        switch (e)
+        switch (failure)
         {
             case 1:
-                var cex = (CryptographicException)errobj!;
+                var cex = (CryptographicException)loadError!;
                 string error = string.Empty;
                 // HResult values 100 to 105 select the message; any other value shares the text of
                 // 105.
@@ -1152,7 +1150,7 @@ public class MainWindowVM : CobViewModel
                 await LogAsync(translator.FormatString(200, error), true).ConfigureAwait(true);
                 return;
             case 2:
-                var oex = (Exception)errobj!;
+                var oex = (Exception)loadError!;
                 await LogAsync(translator.FormatString(201, shortName, oex.Message), true).ConfigureAwait(true);
                 return;
 
@@ -1190,7 +1188,7 @@ public class MainWindowVM : CobViewModel
 
     private async Task ClearLogAsync(object? args)
     {
-        var r = await BrilaraDialogManager.ExecuteDialogAsync("MessageDialogDialog", "Brilara Encryptor",
+        var r = await BrilaraDialogManager.ExecuteDialogAsync("MessageDialogDialog", AssemblyCore.ApplicationName,
             translator[174], translator[52], translator[53]).ConfigureAwait(true);
         if (r is { Result: CobDialogResult.Yes })
             ClearLog();
@@ -1218,12 +1216,12 @@ public class MainWindowVM : CobViewModel
         LogText += s + "\r\n";
     }
 
-    private async Task BacklupSelectedKeys(object? arg)
+    private async Task BackupSelectedKeys(object? arg)
     {
         await BackupKeys(false).ConfigureAwait(true);
     }
 
-    private async Task BacklupAllKeys(object? arg)
+    private async Task BackupAllKeys(object? arg)
     {
         await BackupKeys(true).ConfigureAwait(true);
     }
@@ -1236,17 +1234,17 @@ public class MainWindowVM : CobViewModel
     {
         // Backing up all keys uses the full list; otherwise only the current selection is copied.
         var keys = all ? Keys : SelectedKeys;
-        string[]? e = await BrilaraDialogManager.SelectFolderDialogAsync(translator[168]).ConfigureAwait(true);
+        string[]? folders = await BrilaraDialogManager.SelectFolderDialogAsync(translator[168]).ConfigureAwait(true);
         int gotten = 0;
-        if (e is { Length: > 0 })
+        if (folders is { Length: > 0 })
         {
             foreach (KeyToken t in keys)
             {
-                string s = Path.Combine(e[0], Path.GetFileName(t.FullName));
+                string s = Path.Combine(folders[0], Path.GetFileName(t.FullName));
                 if (File.Exists(s))
                 {
                     CobOutputResult? result = await BrilaraDialogManager.ExecuteDialogAsync("MessageDialogDialog",
-                            "Brilara Encryptor", translator.FormatString(171, s), translator[52], translator[53]).ConfigureAwait(true);
+                            AssemblyCore.ApplicationName, translator.FormatString(171, s), translator[52], translator[53]).ConfigureAwait(true);
                     if (result is not {Result: CobDialogResult.Yes})
                     {
                         continue;
@@ -1259,9 +1257,9 @@ public class MainWindowVM : CobViewModel
                     File.Copy(t.FullName, s, true);
                     gotten++;
                 }
-                catch (Exception ec)
+                catch (Exception ex)
                 {
-                    await LogAsync(translator.FormatString(169, t.FullName, ec.Message), true).ConfigureAwait(true);
+                    await LogAsync(translator.FormatString(169, t.FullName, ex.Message), true).ConfigureAwait(true);
                 }
             }
         }
@@ -1273,7 +1271,7 @@ public class MainWindowVM : CobViewModel
 
     private async Task DeleteKeysAsync(object? arg)
     {
-        var r = await BrilaraDialogManager.ExecuteDialogAsync("MessageDialogDialog", "Brilara Encryptor",
+        var r = await BrilaraDialogManager.ExecuteDialogAsync("MessageDialogDialog", AssemblyCore.ApplicationName,
             translator[165], translator[52], translator[53]).ConfigureAwait(true);
         if (r is { Result: CobDialogResult.Yes })
         {
@@ -1406,17 +1404,13 @@ public class MainWindowVM : CobViewModel
             theme = settings.Theme;
             // Theme and palette raise separate events; the part that did not change is passed as
             // null.
-            var e = ThemeOrPaletteChanged;
-            if (e != null)
-                e.Invoke(this, new ThemeOrPaletteChangedEventArgs(theme, null));
+            ThemeOrPaletteChanged?.Invoke(this, new ThemeOrPaletteChangedEventArgs(theme, null));
         }
 
         if (palette != settings.Palette)
         {
             palette = settings.Palette;
-            var e = ThemeOrPaletteChanged;
-            if (e != null)
-                e.Invoke(this, new ThemeOrPaletteChangedEventArgs(null, palette));
+            ThemeOrPaletteChanged?.Invoke(this, new ThemeOrPaletteChangedEventArgs(null, palette));
         }
 
 

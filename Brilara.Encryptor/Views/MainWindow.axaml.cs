@@ -75,7 +75,7 @@ public partial class MainWindow : Window
         // reuse the saved size.
         if (!positions.IsMaximized) return;
         Width = positions.DefaultWidth;
-        Height = positions.DefaultHeigth;
+        Height = positions.DefaultHeight;
         WindowState = WindowState.Maximized;
     }
 
