@@ -19,8 +19,8 @@ public static class ElementalPaths
 	/// Static initializers run in textual order, so these must stay below PathKeysDirectory; moved
 	/// above it, they would combine a null path and throw.
 	/// </summary>
-	private static readonly string StrPathPublicKeysDirectory = Path.Combine(ElementalPaths.PathKeysDirectory, "Public");
-	private static readonly string StrPathPrivateKeysDirectory = Path.Combine(ElementalPaths.PathKeysDirectory, "Private");
+	private static readonly string StrPathPublicKeysDirectory = Path.Combine(PathKeysDirectory, "Public");
+	private static readonly string StrPathPrivateKeysDirectory = Path.Combine(PathKeysDirectory, "Private");
 	/// <summary>
 	/// This is the roaming root, kept apart from the local settings path above.
 	/// </summary>
