@@ -1,10 +1,10 @@
 using System;
 namespace Brilara.Encryptor.Cryptography.Exceptions;
 
-public class CryptoException(int err) : Exception
+public class CryptoException(int errorCode) : Exception
 {
     /// <summary>
     /// No message reaches the base Exception, so callers must read this code to tell errors apart.
     /// </summary>
-    public int ErrorCode { get; private set; } = err;
+    public int ErrorCode { get; private set; } = errorCode;
 }
