@@ -74,9 +74,9 @@ public class CobRelayCommandAsync(Func<object, Task> execute, Predicate<object>?
     /// <inheritdoc/>
     public async void Execute(object? parameter)
     {
-      // ObserveAsync passes the command's exceptions to OnError, if set. Otherwise they are
-      // rethrown here, on the caller's context, so they are not lost.
-      await ObserveAsync(ExecuteAsync(parameter)).ConfigureAwait(true);
+        // ObserveAsync passes the command's exceptions to OnError, if set. Otherwise they are
+        // rethrown here, on the caller's context, so they are not lost.
+        await ObserveAsync(ExecuteAsync(parameter)).ConfigureAwait(true);
     }
 
     /// <inheritdoc/>
