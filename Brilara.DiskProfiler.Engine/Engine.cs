@@ -80,7 +80,7 @@ public class Engine : IDisposable
     /// Single reader and single writer: only the scan thread writes, and one consumer should read.
     /// </summary>
     public Channel<FolderStats> PartialStats { get; private set; } = Channel.CreateBounded<FolderStats>(
-        new BoundedChannelOptions(10)
+        new BoundedChannelOptions(Constants.ChannelCapacity)
         {
             FullMode = BoundedChannelFullMode.DropOldest,
             SingleReader = true,
@@ -162,7 +162,6 @@ public class Engine : IDisposable
         // value.
         if (_options.CaseType == CaseSensitivity.OsDependent)
         {
-            var isWindows = RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
             var isMacOs = RuntimeInformation.IsOSPlatform(OSPlatform.OSX);
             if (isWindows || isMacOs)
             {
@@ -396,7 +395,7 @@ public class Engine : IDisposable
         {
             IsBackground = false,
             Priority = _options.LowPriority ? ThreadPriority.BelowNormal : ThreadPriority.Normal,
-            Name = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} Working Thread", "Brilara DiskProfiler")
+            Name = string.Format(System.Globalization.CultureInfo.InvariantCulture, Constants.WorkingThreadName, Constants.AppName)
         };
         workingThread.Start();
     }
@@ -428,7 +427,7 @@ public class Engine : IDisposable
             folderStats.Attributes = di.Attributes;
             // The listing is read here in full, so an access error met while reading it, or a
             // folder removed before Count walks it, is caught here and not in Count.
-            var info = di.EnumerateFileSystemInfos("*", SearchOption.TopDirectoryOnly).ToArray();
+            var info = di.EnumerateFileSystemInfos(Constants.AllFiles, SearchOption.TopDirectoryOnly).ToArray();
             return (folderStats, info);
         }
         catch (System.Security.SecurityException ex)
@@ -505,7 +504,7 @@ public class Engine : IDisposable
         IsWorking = true;
         try
         {
-            Log(translator["115"], LogType.Info);
+            Log(translator[115], LogType.Info);
             // Ids restart for every run, so ids are unique only within one scan.
             _id = -1;
             var result = GetDirectoryProperties(_initialDirectory, null);
@@ -594,7 +593,7 @@ public class Engine : IDisposable
             CaseSensitive = _options.CaseType == CaseSensitivity.CaseSensitive
         };
 
-        var historyFileName = Path.Combine(ElementalToolsEx.PathLocalHistory, "history.history");
+        var historyFileName = Path.Combine(ElementalToolsEx.PathLocalHistory, Constants.FnHistory);
         
         CobStringList list = new();
         // The whole history file is loaded and rewritten to add one line.
@@ -618,7 +617,7 @@ public class Engine : IDisposable
             list.Add(item.ToString());
         }
 
-        list.SaveToFile(Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, ".ddata")), Encoding.UTF8);
+        list.SaveToFile(Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataDirectories)), Encoding.UTF8);
     }
 
     private void SaveFiles(string id)
@@ -629,7 +628,7 @@ public class Engine : IDisposable
             list.Add(item.ToString());
         }
 
-        list.SaveToFile(Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, ".fdata")), Encoding.UTF8);
+        list.SaveToFile(Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataFiles)), Encoding.UTF8);
     }
 
     private void SaveExtensions(string id)
@@ -640,7 +639,7 @@ public class Engine : IDisposable
             list.Add(item.ToString());
         }
 
-        list.SaveToFile(Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, ".edata")), Encoding.UTF8);
+        list.SaveToFile(Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataExtensions)), Encoding.UTF8);
     }
 
     /// <summary>
@@ -746,7 +745,7 @@ public class Engine : IDisposable
 
         var maskList = new CobStringList
         {
-            CommaSeparator = ',',
+            CommaSeparator = Constants.SeparatorComma,
             CommaText = mask
         };
         for (var i = 0; i < maskList.Count; i++)
@@ -845,10 +844,9 @@ public class Engine : IDisposable
     /// </summary>
     private bool IsInFilterWholeDirectory(string folder)
     {
-        var returnValue = true;
         if (_inclusionsDirs.Length == 0 && _exclusionsDirs.Length == 0) return true;
         var value = false;
-        if (_inclusionsDirs.Any() == true)
+        if (_inclusionsDirs.Any())
         {
             foreach (var item in _inclusionsDirs)
             {
@@ -866,8 +864,7 @@ public class Engine : IDisposable
             return value;
         }
 
-        value = false;
-        if (_exclusionsDirs.Any() == true)
+        if (_exclusionsDirs.Any())
         {
             foreach (var item in _exclusionsDirs)
             {
@@ -877,7 +874,7 @@ public class Engine : IDisposable
                 // never reached because the parent is skipped before recursion.
                 if (folderTxt.Equals(maskTxt, _sensitivity))
                 {
-                    value |= returnValue;
+                    value = true;
                     break;
                 }
             }
@@ -892,9 +889,9 @@ public class Engine : IDisposable
     {
         return RuntimeInformation.IsOSPlatform(OSPlatform.Linux) switch
         {
-            true when Path.TrimEndingDirectorySeparator(directory).Equals(Path.TrimEndingDirectorySeparator("/proc"), _sensitivity) => true,
-            true when Path.TrimEndingDirectorySeparator(directory).Equals(Path.TrimEndingDirectorySeparator("/sys"), _sensitivity) => true,
-            true when Path.TrimEndingDirectorySeparator(directory).Equals(Path.TrimEndingDirectorySeparator("/dev"), _sensitivity) => true,
+            true when Path.TrimEndingDirectorySeparator(directory).Equals(Path.TrimEndingDirectorySeparator(Constants.LinuxSpecialDirProc), _sensitivity) => true,
+            true when Path.TrimEndingDirectorySeparator(directory).Equals(Path.TrimEndingDirectorySeparator(Constants.LinuxSpecialDirSys), _sensitivity) => true,
+            true when Path.TrimEndingDirectorySeparator(directory).Equals(Path.TrimEndingDirectorySeparator(Constants.LinuxSpecialDirDev), _sensitivity) => true,
             _ => false
         };
     }
@@ -939,10 +936,10 @@ public class Engine : IDisposable
                             }
                             
                             
-                            var dd = GetDirectoryProperties(file.FullName, directory.folder.Id);
+                            var subfolder = GetDirectoryProperties(file.FullName, directory.folder.Id);
                             // A folder that cannot be opened counts as one error in its parent and
                             // in the running totals, and it is not added to Directories.
-                            if (dd.folder == null)
+                            if (subfolder.folder == null)
                             {
                                 directory.folder.Errors++;
                                 partialStats.Errors++;
@@ -952,13 +949,13 @@ public class Engine : IDisposable
                             // A reparse point is counted as a link even when it is then traversed;
                             // with IgnoreLinks it is counted but never entered, so its contents
                             // add nothing.
-                            if (dd.folder.Attributes.HasFlag(FileAttributes.ReparsePoint))
+                            if (subfolder.folder.Attributes.HasFlag(FileAttributes.ReparsePoint))
                             {
                                 directory.folder.Links++;
                                 partialStats.Links++;
                                 if (_options.IgnoreLinks)
                                 {
-                                    Log(translator.FormatString(108, dd.folder.Name ?? string.Empty), LogType.Warning);
+                                    Log(translator.FormatString(108, subfolder.folder.Name ?? string.Empty), LogType.Warning);
                                     continue;
                                 }
                             }
@@ -971,12 +968,12 @@ public class Engine : IDisposable
                             // Recursion happens before the totals are added, so the child's
                             // Directories, Files, Errors, Links and Size already include its whole
                             // subtree when folded into this folder.
-                            Count(dd);
-                            directory.folder.Directories += dd.folder.Directories;
-                            directory.folder.Files += dd.folder.Files;
-                            directory.folder.Errors += dd.folder.Errors;
-                            directory.folder.Links += dd.folder.Links;
-                            directory.folder.Size += dd.folder.Size;
+                            Count(subfolder);
+                            directory.folder.Directories += subfolder.folder.Directories;
+                            directory.folder.Files += subfolder.folder.Files;
+                            directory.folder.Errors += subfolder.folder.Errors;
+                            directory.folder.Links += subfolder.folder.Links;
+                            directory.folder.Size += subfolder.folder.Size;
                         }
                     }
                     catch (Exception ex)
@@ -988,7 +985,7 @@ public class Engine : IDisposable
                     // A snapshot is published at most about once a second. The channel keeps 10
                     // items and drops the oldest, so TryWrite never blocks the scan when the
                     // reader is slow.
-                    if (sw.ElapsedMilliseconds > 1000)
+                    if (sw.ElapsedMilliseconds > Constants.TransmissionInfoMs)
                     {
                         // A clone is sent so the reader never sees partialStats while this thread
                         // is still changing it.
@@ -997,7 +994,7 @@ public class Engine : IDisposable
                         {
                             // In low-priority mode the scan yields 100 ms after each snapshot to
                             // leave more time to other work.
-                            Thread.Sleep(100);
+                            Thread.Sleep(Constants.SleepMs);
                         }
                         sw.Restart();
                     }
@@ -1018,8 +1015,8 @@ public class Engine : IDisposable
                         #pragma warning disable CA1416 // Validate platform compatibility
                         if ((file.Attributes & FileAttributes.Directory) == 0)
                         {
-                            var fd = GetFileProperties(file, directory.folder.Id);
-                            if (fd == null)
+                            var fileStats = GetFileProperties(file, directory.folder.Id);
+                            if (fileStats == null)
                             {
                                 directory.folder.Errors++;
                                 partialStats.Errors++;
@@ -1031,20 +1028,20 @@ public class Engine : IDisposable
                             // Filters are applied only after the file's properties are read,
                             // because size and timestamps are needed. A filtered-out file adds
                             // nothing, not even to Links.
-                            if (!CheckFilters(fd.Name ?? string.Empty,
-                                    fd.Size,
-                                    fd.CreationDate,
-                                    fd.LastModified))
+                            if (!CheckFilters(fileStats.Name ?? string.Empty,
+                                    fileStats.Size,
+                                    fileStats.CreationDate,
+                                    fileStats.LastModified))
                                 continue;
 
                             #pragma warning disable CA1416 // Validate platform compatibility
-                            if (fd.Attributes.HasFlag(FileAttributes.ReparsePoint))
+                            if (fileStats.Attributes.HasFlag(FileAttributes.ReparsePoint))
                             {
                                 directory.folder.Links++;
                                 partialStats.Links++;
                                 if (_options.IgnoreLinks)
                                 {
-                                    Log(translator.FormatString(113, fd.Name ?? string.Empty), LogType.Warning);
+                                    Log(translator.FormatString(113, fileStats.Name ?? string.Empty), LogType.Warning);
                                     continue;
                                 }
                             }
@@ -1055,19 +1052,19 @@ public class Engine : IDisposable
                             // after recursion, so the two never double count.
                             directory.folder.Files += 1;
                             partialStats.Files += 1;
-                            directory.folder.Size += fd.Size;
-                            partialStats.Size += fd.Size;
+                            directory.folder.Size += fileStats.Size;
+                            partialStats.Size += fileStats.Size;
                             var extensionInfo = new ExtensionStats
                             {
-                                Extension = fd.Extension,
-                                Size = fd.Size
+                                Extension = fileStats.Extension,
+                                Size = fileStats.Size
                             };
 
                             // Extension totals are kept even when IgnoreFileStats drops the
                             // per-file records.
                             Extensions.Add(extensionInfo);
                             if (!_options.IgnoreFileStats)
-                                Files.Add(fd);
+                                Files.Add(fileStats);
                         }
 
                     }
@@ -1077,12 +1074,12 @@ public class Engine : IDisposable
                         continue;
                     }
 
-                    if (sw.ElapsedMilliseconds > 1000)
+                    if (sw.ElapsedMilliseconds > Constants.TransmissionInfoMs)
                     {
                         PartialStats.Writer.TryWrite((FolderStats)partialStats.Clone());
                         if (_options.LowPriority)
                         {
-                            Thread.Sleep(100);
+                            Thread.Sleep(Constants.SleepMs);
                         }
                         sw.Restart();
                     }
