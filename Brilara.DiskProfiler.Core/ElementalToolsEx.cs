@@ -18,7 +18,7 @@ namespace Brilara.DiskProfiler
         public static string PathLocalSettings
         {
             get;
-        } = Path.Combine(ElementalTool.PathRootLocalSettings, "ZalraVel", "Brilara DiskProfiler");
+        } = Path.Combine(ElementalTool.PathRootLocalSettings, Constants.AuthorShort, Constants.AppName);
 
         // Local history settings application storage
         public static string PathLocalHistory
@@ -26,13 +26,13 @@ namespace Brilara.DiskProfiler
             // History and its Data folder nest under the local settings folder: local, then
             // History, then Data.
             get;
-        } = Path.Combine(ElementalTool.PathRootLocalSettings, "ZalraVel", "Brilara DiskProfiler", "History");
+        } = Path.Combine(ElementalTool.PathRootLocalSettings, Constants.AuthorShort, Constants.AppName, Constants.DirHistory);
 
         // Local history settings data application storage
         public static string PathLocalHistoryData
         {
             get;
-        } = Path.Combine(ElementalTool.PathRootLocalSettings, "ZalraVel", "Brilara DiskProfiler", "History", "Data");
+        } = Path.Combine(ElementalTool.PathRootLocalSettings, Constants.AuthorShort, Constants.AppName, Constants.DirHistory, Constants.DirData);
 
         // Roaming settings application storage
         public static string PathRoamingSettings
@@ -40,7 +40,7 @@ namespace Brilara.DiskProfiler
             // The same vendor and product folders, but under the roaming root instead of the local
             // one.
             get;
-        } = Path.Combine(ElementalTool.PathRootLocalSettingsRoaming, "ZalraVel", "Brilara DiskProfiler");
+        } = Path.Combine(ElementalTool.PathRootLocalSettingsRoaming, Constants.AuthorShort, Constants.AppName);
 
         // Tools directory
         public static string PathTools

@@ -1,5 +1,4 @@
 using System;
-using Brilara.DiskProfiler;
 
 // This structure holds each filter for the engine. The engine must be populated
 // with once by the type and a comparing string. At least condition must be satisfied.

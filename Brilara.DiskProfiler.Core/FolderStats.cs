@@ -199,11 +199,10 @@ namespace Brilara.DiskProfiler
 
         public virtual void FromString(string value)
         {
-            CobStringList list = new CobStringList
+            CobStringList parts = new CobStringList
             {
                 CommaText = value
             };
-            CobStringList parts = list;
 
             // Any count but twelve leaves the object unchanged, without error.
             if (parts.Count != 12)

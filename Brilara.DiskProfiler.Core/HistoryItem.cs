@@ -93,9 +93,9 @@ namespace Brilara.DiskProfiler
                 HistoryId,
                 HistoryTimeStamp
                     .ToString(
-                        "yyyy-MM-dd HH:mm:ss",
+                        Constants.DateTimeParseFormat,
                         CultureInfo.InvariantCulture),
-                Name ?? "{A1078CE5-55E9-4D0B-9152-798C2FACC3BA}",
+                Name ?? Constants.NullValue,
                 Id.ToString(CultureInfo.InvariantCulture),
                 Size.ToString(CultureInfo.InvariantCulture),
                 Files.ToString(CultureInfo.InvariantCulture),
@@ -106,26 +106,26 @@ namespace Brilara.DiskProfiler
                     ? CreationDate
                         .Value
                         .ToString(
-                            "yyyy-MM-dd HH:mm:ss",
+                            Constants.DateTimeParseFormat,
                             CultureInfo.InvariantCulture)
-                    : "{A1078CE5-55E9-4D0B-9152-798C2FACC3BA}",
+                    : Constants.NullValue,
                 LastModified.HasValue
                     ? LastModified
                         .Value
                         .ToString(
-                            "yyyy-MM-dd HH:mm:ss",
+                            Constants.DateTimeParseFormat,
                             CultureInfo.InvariantCulture)
-                    : "{A1078CE5-55E9-4D0B-9152-798C2FACC3BA}",
+                    : Constants.NullValue,
                 ((int)Attributes).ToString(CultureInfo.InvariantCulture),
                 ParentId.HasValue
                     ? ParentId.Value.ToString(CultureInfo.InvariantCulture)
-                    : "{A1078CE5-55E9-4D0B-9152-798C2FACC3BA}",
+                    : Constants.NullValue,
                 DriveSize.HasValue
                     ? DriveSize.Value.ToString(CultureInfo.InvariantCulture)
-                    : "{A1078CE5-55E9-4D0B-9152-798C2FACC3BA}",
+                    : Constants.NullValue,
                 DriveFreeSize.HasValue
                     ? DriveFreeSize.Value.ToString(CultureInfo.InvariantCulture)
-                    : "{A1078CE5-55E9-4D0B-9152-798C2FACC3BA}",
+                    : Constants.NullValue,
                 CaseSensitive.ToString(CultureInfo.InvariantCulture)
             };
             return args.CommaText;
@@ -153,39 +153,39 @@ namespace Brilara.DiskProfiler
             // failing one keep their new values.
             HistoryTimeStamp = DateTime.ParseExact(
                 args[1],
-                "yyyy-MM-dd HH:mm:ss",
+                Constants.DateTimeParseFormat,
                 CultureInfo.InvariantCulture);
             // A Name equal to the marker string reads back as null.
-            Name = args[2] == "{A1078CE5-55E9-4D0B-9152-798C2FACC3BA}" ? null : args[2];
+            Name = args[2] == Constants.NullValue ? null : args[2];
             Id = Convert.ToInt64(args[3], CultureInfo.InvariantCulture);
             Size = Convert.ToInt64(args[4], CultureInfo.InvariantCulture);
             Files = Convert.ToInt64(args[5], CultureInfo.InvariantCulture);
             Directories = Convert.ToInt64(args[6], CultureInfo.InvariantCulture);
             Errors = Convert.ToInt64(args[7], CultureInfo.InvariantCulture);
             Links = Convert.ToInt64(args[8], CultureInfo.InvariantCulture);
-            CreationDate = args[9] == "{A1078CE5-55E9-4D0B-9152-798C2FACC3BA}"
+            CreationDate = args[9] == Constants.NullValue
                 ? null
                 : DateTime.ParseExact(
                     args[9],
-                    "yyyy-MM-dd HH:mm:ss",
+                    Constants.DateTimeParseFormat,
                     CultureInfo.InvariantCulture);
-            LastModified = args[10] == "{A1078CE5-55E9-4D0B-9152-798C2FACC3BA}"
+            LastModified = args[10] == Constants.NullValue
                 ? null
                 : DateTime.ParseExact(
                     args[10],
-                    "yyyy-MM-dd HH:mm:ss",
+                    Constants.DateTimeParseFormat,
                     CultureInfo.InvariantCulture);
             // This reads back the integer that ToString wrote for the attribute flags.
             Attributes = (FileAttributes)Convert.ToInt32(
                 args[11],
                 CultureInfo.InvariantCulture);
-            ParentId = args[12] == "{A1078CE5-55E9-4D0B-9152-798C2FACC3BA}"
+            ParentId = args[12] == Constants.NullValue
                 ? null
                 : Convert.ToInt64(args[12], CultureInfo.InvariantCulture);
-            DriveSize = args[13] == "{A1078CE5-55E9-4D0B-9152-798C2FACC3BA}"
+            DriveSize = args[13] == Constants.NullValue
                 ? null
                 : Convert.ToInt64(args[13], CultureInfo.InvariantCulture);
-            DriveFreeSize = args[14] == "{A1078CE5-55E9-4D0B-9152-798C2FACC3BA}"
+            DriveFreeSize = args[14] == Constants.NullValue
                 ? null
                 : Convert.ToInt64(args[14], CultureInfo.InvariantCulture);
             CaseSensitive = args.Count > 15 && Convert.ToBoolean(args[15], CultureInfo.InvariantCulture);
@@ -235,23 +235,23 @@ namespace Brilara.DiskProfiler
 
             // The cast throws InvalidCastException when stats is not a HistoryItem, including when
             // it is a plain FolderStats.
-            HistoryItem i = (HistoryItem)stats;
-            HistoryId = i.HistoryId;
-            HistoryTimeStamp = i.HistoryTimeStamp;
-            Name = i.Name;
-            Id = i.Id;
-            Size = i.Size;
-            Files = i.Files;
-            Directories = i.Directories;
-            Errors = i.Errors;
-            Links = i.Links;
-            CreationDate = i.CreationDate;
-            LastModified = i.LastModified;
-            Attributes = i.Attributes;
-            ParentId = i.ParentId;
-            DriveSize = i.DriveSize;
-            DriveFreeSize = i.DriveFreeSize;
-            CaseSensitive = i.CaseSensitive;
+            HistoryItem source = (HistoryItem)stats;
+            HistoryId = source.HistoryId;
+            HistoryTimeStamp = source.HistoryTimeStamp;
+            Name = source.Name;
+            Id = source.Id;
+            Size = source.Size;
+            Files = source.Files;
+            Directories = source.Directories;
+            Errors = source.Errors;
+            Links = source.Links;
+            CreationDate = source.CreationDate;
+            LastModified = source.LastModified;
+            Attributes = source.Attributes;
+            ParentId = source.ParentId;
+            DriveSize = source.DriveSize;
+            DriveFreeSize = source.DriveFreeSize;
+            CaseSensitive = source.CaseSensitive;
         }
     }
 }

@@ -119,7 +119,7 @@ namespace Brilara.DiskProfiler
         private static string EncodeTextValue(string name, string value) =>
             string.Format(
                 CultureInfo.InvariantCulture,
-                "{0} = {1}",
+                Constants.TextValueEncode,
                 name,
                 value);
 
@@ -133,69 +133,69 @@ namespace Brilara.DiskProfiler
                 capacity: 2 * 1024);
             // The text block is bracketed, with one "key = value" line per property. Keys and
             // order match ExportAsJson. Values are written as is.
-            _ = sb.AppendLine("[");
+            _ = sb.AppendLine(Constants.TextBegin);
 
             // A null Name is written as the text null.
             _ = sb.AppendLine(
-                EncodeTextValue("ObjectName", Name ?? "null"));
+                EncodeTextValue(Constants.TextNameHeader, Name ?? Constants.StrNull));
             _ = sb.AppendLine(
-                EncodeTextValue("Size", Size.ToString(CultureInfo.InvariantCulture)));
+                EncodeTextValue(Constants.TextSizeHeader, Size.ToString(CultureInfo.InvariantCulture)));
             _ = sb.AppendLine(
                 EncodeTextValue(
-                    "CreationDate",
+                    Constants.TextCreationDateHeader,
                     CreationDate == null
-                    ? "null"
+                    ? Constants.StrNull
                     : CreationDate.Value
                         .ToString(
-                            "yyyy-MM-dd HH:mm:ss",
+                            Constants.DateTimeParseFormat,
                             CultureInfo.InvariantCulture)));
             _ = sb.AppendLine(
                 EncodeTextValue(
-                    "LastModified",
+                    Constants.TextLastModifiedHeader,
                     !LastModified.HasValue
-                    ? "null"
+                    ? Constants.StrNull
                     : LastModified.Value
                         .ToString(
-                            "yyyy-MM-dd HH:mm:ss",
+                            Constants.DateTimeParseFormat,
                             CultureInfo.InvariantCulture)));
             _ = sb.AppendLine(
-                EncodeTextValue("Attributes", UICommon.AttributeToTextShort(Attributes)));
+                EncodeTextValue(Constants.TextAttributesHeader, UICommon.AttributeToTextShort(Attributes)));
             _ = sb.AppendLine(
-                EncodeTextValue("IsDirectory", IsDirectory.ToString(CultureInfo.InvariantCulture)));
+                EncodeTextValue(Constants.TextIsDirectoryHeader, IsDirectory.ToString(CultureInfo.InvariantCulture)));
             // Counts are written only for directories. A file gets null whatever its counters
             // hold.
             _ = sb.AppendLine(
                 EncodeTextValue(
-                    "Subdirectories",
+                    Constants.TextDirectoriesHeader,
                     IsDirectory
                     ? Directories.ToString(CultureInfo.InvariantCulture)
-                    : "null"));
+                    : Constants.StrNull));
             _ = sb.AppendLine(
                 EncodeTextValue(
-                    "Files",
+                    Constants.TextFilesHeader,
                     IsDirectory
                     ? Files.ToString(CultureInfo.InvariantCulture)
-                    : "null"));
+                    : Constants.StrNull));
             _ = sb.AppendLine(
                 EncodeTextValue(
-                    "ReparsePoints",
+                    Constants.TextLinksHeader,
                     IsDirectory
                     ? Links.ToString(CultureInfo.InvariantCulture)
-                    : "null"));
+                    : Constants.StrNull));
             _ = sb.AppendLine(
                 EncodeTextValue(
-                    "Errors",
+                    Constants.TextErrorsHeader,
                     IsDirectory
                     ? Errors.ToString(CultureInfo.InvariantCulture)
-                    : "null"));
+                    : Constants.StrNull));
             _ = sb.AppendLine(
-                EncodeTextValue("Id", Id.ToString(CultureInfo.InvariantCulture)));
+                EncodeTextValue(Constants.TextIdHeader, Id.ToString(CultureInfo.InvariantCulture)));
             _ = sb.AppendLine(
-                EncodeTextValue("ParentId",
+                EncodeTextValue(Constants.TextParentIdHeader,
                 !ParentId.HasValue
-                ? "null"
+                ? Constants.StrNull
                 : ParentId.Value.ToString(CultureInfo.InvariantCulture)));
-            _ = sb.AppendLine("]");
+            _ = sb.AppendLine(Constants.TextEnd);
 
             return sb.ToString();
         }
@@ -221,33 +221,33 @@ namespace Brilara.DiskProfiler
             {
                 switch (c)
                 {
-                    case '"':
-                        _ = sb.Append("\\\"");
+                    case Constants.CharQuotes:
+                        _ = sb.Append(Constants.StrEscapedQuotes);
                         break;
-                    case '\\':
-                        _ = sb.Append("\\\\");
+                    case Constants.CharBackSlash:
+                        _ = sb.Append(Constants.StrEscapedBackSlash);
                         break;
-                    case '\b':
-                        _ = sb.Append("\\b");
+                    case Constants.CharSlashB:
+                        _ = sb.Append(Constants.StrEscapedSlashB);
                         break;
-                    case '\f':
-                        _ = sb.Append("\\f");
+                    case Constants.CharSlashF:
+                        _ = sb.Append(Constants.StrEscapedSlashF);
                         break;
-                    case '\n':
-                        _ = sb.Append("\\n");
+                    case Constants.CharSlashN:
+                        _ = sb.Append(Constants.StrEscapedSlashN);
                         break;
-                    case '\r':
-                        _ = sb.Append("\\r");
+                    case Constants.CharSlashR:
+                        _ = sb.Append(Constants.StrEscapedSlashR);
                         break;
-                    case '\t':
-                        _ = sb.Append("\\t");
+                    case Constants.CharSlashT:
+                        _ = sb.Append(Constants.StrEscapedSlashT);
                         break;
                     default:
                         if (c < ' ')
                         {
-                            _ = sb.Append("\\u");
+                            _ = sb.Append(Constants.StrEscapedU);
                             _ = sb.Append(((int)c)
-                                .ToString("x4", CultureInfo.InvariantCulture));
+                                .ToString(Constants.StrUFormatted, CultureInfo.InvariantCulture));
                         }
                         else
                         {
@@ -281,7 +281,7 @@ namespace Brilara.DiskProfiler
             {
                 if (!first)
                 {
-                    _ = sb.AppendLine(",");
+                    _ = sb.AppendLine(Constants.CommaSeparator);
                 }
                 _ = sb.Append("   ").Append('"').Append(EscapeJson(key))
                       .Append("\": ")
@@ -294,7 +294,7 @@ namespace Brilara.DiskProfiler
             {
                 if (!first)
                 {
-                    _ = sb.AppendLine(",");
+                    _ = sb.AppendLine(Constants.CommaSeparator);
                 }
                 _ = sb.Append("   ").Append('"').Append(EscapeJson(key))
                       .Append("\": ")
@@ -304,48 +304,48 @@ namespace Brilara.DiskProfiler
 
             _ = sb.AppendLine("  {");
 
-            AppendStr("ObjectName", Name);
-            AppendRaw("Size", Size.ToString(CultureInfo.InvariantCulture));
+            AppendStr(Constants.TextNameHeader, Name);
+            AppendRaw(Constants.TextSizeHeader, Size.ToString(CultureInfo.InvariantCulture));
 
             if (CreationDate.HasValue)
             {
-                AppendStr("CreationDate", CreationDate.Value.ToString(
-                    "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
+                AppendStr(Constants.TextCreationDateHeader, CreationDate.Value.ToString(
+                    Constants.DateTimeParseFormat, CultureInfo.InvariantCulture));
             }
             else
             {
-                AppendRaw("CreationDate", "null");
+                AppendRaw(Constants.TextCreationDateHeader, Constants.StrNull);
             }
 
             if (LastModified.HasValue)
             {
-                AppendStr("LastModified", LastModified.Value.ToString(
-                    "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
+                AppendStr(Constants.TextLastModifiedHeader, LastModified.Value.ToString(
+                    Constants.DateTimeParseFormat, CultureInfo.InvariantCulture));
             }
             else
             {
-                AppendRaw("LastModified", "null");
+                AppendRaw(Constants.TextLastModifiedHeader, Constants.StrNull);
             }
 
-            AppendStr("Attributes", UICommon.AttributeToTextShort(Attributes));
-            AppendRaw("IsDirectory", IsDirectory ? "true" : "false");
-            AppendRaw("Subdirectories", IsDirectory
+            AppendStr(Constants.TextAttributesHeader, UICommon.AttributeToTextShort(Attributes));
+            AppendRaw(Constants.TextIsDirectoryHeader, IsDirectory ? Constants.StrTrue : Constants.StrFalse);
+            AppendRaw(Constants.TextDirectoriesHeader, IsDirectory
                 ? Directories.ToString(CultureInfo.InvariantCulture)
-                : "null");
-            AppendRaw("Files", IsDirectory
+                : Constants.StrNull);
+            AppendRaw(Constants.TextFilesHeader, IsDirectory
                 ? Files.ToString(CultureInfo.InvariantCulture)
-                : "null");
-            AppendRaw("ReparsePoints", IsDirectory
+                : Constants.StrNull);
+            AppendRaw(Constants.TextLinksHeader, IsDirectory
                 ? Links.ToString(CultureInfo.InvariantCulture)
-                : "null");
-            AppendRaw("Errors", IsDirectory
+                : Constants.StrNull);
+            AppendRaw(Constants.TextErrorsHeader, IsDirectory
                 ? Errors.ToString(CultureInfo.InvariantCulture)
-                : "null");
-            AppendRaw("Id", Id.ToString(CultureInfo.InvariantCulture));
-            AppendRaw("ParentId",
+                : Constants.StrNull);
+            AppendRaw(Constants.TextIdHeader, Id.ToString(CultureInfo.InvariantCulture));
+            AppendRaw(Constants.TextParentIdHeader,
                 ParentId.HasValue
                     ? ParentId.Value.ToString(CultureInfo.InvariantCulture)
-                    : "null");
+                    : Constants.StrNull);
 
             // The helpers never end a line, so this closes the last property line. Unlike
             // ExportAsText, no newline follows the closing brace.

@@ -18,15 +18,15 @@ namespace Brilara.DiskProfiler
         /// The path is built once, giving "Brilara DiskProfiler Latest Update Check.ini" in the
         /// local settings folder. The name has no extension, so ChangeExtension appends ".ini".
         /// </summary>
-        private static readonly string fn = Path
+        private static readonly string fileName = Path
             .Combine(
                 ElementalToolsEx.PathLocalSettings,
                 Path.ChangeExtension(
                     string.Format(
                         CultureInfo.InvariantCulture,
-                        "{0} Latest Update Check",
-                        "Brilara DiskProfiler"),
-                    ".ini"));
+                        Constants.LatestAutoCheckFn,
+                        Constants.AppName),
+                    Constants.ExtSettings));
 
         /// <summary>
         /// Checks for available updates asynchronously.
@@ -43,15 +43,15 @@ namespace Brilara.DiskProfiler
                 // BRILARA_DISKPROFILER_UPDATE_URL points the check at another server.
                 Uri url = new(Environment.GetEnvironmentVariable("BRILARA_DISKPROFILER_UPDATE_URL") ?? Constants.WebSiteUpdate);
                 using HttpClient client = new();
-                using Stream s = await client.GetStreamAsync(url).ConfigureAwait(true);
-                using MemoryStream fs = new();
-                using TextReader reader = new StreamReader(fs, Encoding.UTF8);
+                using Stream stream = await client.GetStreamAsync(url).ConfigureAwait(true);
+                using MemoryStream buffer = new();
+                using TextReader reader = new StreamReader(buffer, Encoding.UTF8);
 
                 // The response is buffered in memory, and Position is reset so the reader starts
                 // from the first byte.
-                await s.CopyToAsync(fs).ConfigureAwait(false);
-                await s.FlushAsync().ConfigureAwait(false);
-                fs.Position = 0;
+                await stream.CopyToAsync(buffer).ConfigureAwait(false);
+                await stream.FlushAsync().ConfigureAwait(false);
+                buffer.Position = 0;
                 string[]? data = reader
                     .ReadToEnd()
                     .ReplaceLineEndings()
@@ -68,13 +68,13 @@ namespace Brilara.DiskProfiler
                 // update, not only a higher number.
                 result.Result = !string.Equals(
                     Constants.Version,
-                    data[1],
+                    data[Constants.IndexUpdateVersion],
                     StringComparison.OrdinalIgnoreCase);
-                result.CurrentVersion = data[1];
+                result.CurrentVersion = data[Constants.IndexUpdateVersion];
                 result.TimeStamp = Convert.ToDateTime(
-                    data[2],
+                    data[Constants.IndexUpdateDate],
                     CultureInfo.InvariantCulture);
-                result.Description = string.Join(Environment.NewLine, data[4..]);
+                result.Description = string.Join(Environment.NewLine, data[Constants.IndexUpdateInfo..]);
                 result.Error = null;
 
                 return result;
@@ -97,14 +97,14 @@ namespace Brilara.DiskProfiler
         public static DateTime? CheckLastAutoCheck()
         {
             // A missing file, an empty file or an unparsable first line all yield null.
-            if (!File.Exists(fn))
+            if (!File.Exists(fileName))
             {
                 return null;
             }
-            CobStringList l = [];
-            l.LoadFromFile(fn, Encoding.UTF8);
+            CobStringList lines = [];
+            lines.LoadFromFile(fileName, Encoding.UTF8);
 
-            if (l.Count <= 0)
+            if (lines.Count <= 0)
             {
                 return null;
             }
@@ -113,8 +113,8 @@ namespace Brilara.DiskProfiler
             {
                 // This format must match the one written by SaveLastAutoCheck.
                 result = DateTime.ParseExact(
-                    l[0],
-                    "yyyy-MM-dd HH:mm:ss",
+                    lines[0],
+                    Constants.DateTimeParseFormat,
                     CultureInfo.InvariantCulture);
             }
             catch (ArgumentNullException)
@@ -134,52 +134,21 @@ namespace Brilara.DiskProfiler
         /// </summary>
         public static void SaveLastAutoCheck()
         {
-            CobStringList l = [];
+            CobStringList lines = [];
             // Local time is stored without a zone, so the parsed value has an unspecified
             // DateTimeKind.
-            l.Add(
+            lines.Add(
                 DateTime
                     .Now
                     .ToString(
-                        "yyyy-MM-dd HH:mm:ss",
+                        Constants.DateTimeParseFormat,
                         CultureInfo.InvariantCulture));
             // The settings folder may not exist yet on first use.
             if (!Directory.Exists(ElementalToolsEx.PathLocalSettings))
             {
                 _ = Directory.CreateDirectory(ElementalToolsEx.PathLocalSettings);
             }
-            l.SaveToFile(fn, Encoding.UTF8);
+            lines.SaveToFile(fileName, Encoding.UTF8);
         }
-    }
-
-    /// <summary>
-    /// Represents the result of an update check.
-    /// </summary>
-    public class UpdateResult
-    {
-        /// <summary>
-        /// Gets or sets a value indicating whether an update is available.
-        /// </summary>
-        public bool? Result { get; set; }
-
-        /// <summary>
-        /// Gets or sets an error message if the update check failed.
-        /// </summary>
-        public string? Error { get; set; }
-
-        /// <summary>
-        /// Gets or sets the current application version.
-        /// </summary>
-        public string? CurrentVersion { get; set; }
-
-        /// <summary>
-        /// Gets or sets the timestamp when the update information was generated.
-        /// </summary>
-        public DateTime? TimeStamp { get; set; }
-
-        /// <summary>
-        /// Gets or sets a description of the update or release notes.
-        /// </summary>
-        public string? Description { get; set; }
     }
 }

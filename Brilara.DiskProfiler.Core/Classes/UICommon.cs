@@ -25,67 +25,67 @@ namespace Brilara.DiskProfiler.Classes {
 				return String.Empty;
 			}
 
-			List<String> Lines = new List<string>();
+			List<String> lines = new List<string>();
 
 			// The first entry is always present: a value without the Directory flag is listed as a
 			// file, even if no other flag is set.
 			if (attributes.HasFlag(FileAttributes.Directory)) {
 				// The directory and file entries look up the translator with string keys, while
 				// every other entry uses an integer key.
-				Lines.Add(polyglot["423"]);
+				lines.Add(polyglot["423"]);
 			} else {
-				Lines.Add(polyglot["424"]);
+				lines.Add(polyglot["424"]);
 			}
 			if (attributes.HasFlag(FileAttributes.ReadOnly)) {
-				Lines.Add(polyglot[425]);
+				lines.Add(polyglot[425]);
 			}
 			if (attributes.HasFlag(FileAttributes.Hidden)) {
-				Lines.Add(polyglot[426]);
+				lines.Add(polyglot[426]);
 			}
 			if (attributes.HasFlag(FileAttributes.System)) {
-				Lines.Add(polyglot[427]);
+				lines.Add(polyglot[427]);
 			}
 			if (attributes.HasFlag(FileAttributes.Archive)) {
-				Lines.Add(polyglot[428]);
+				lines.Add(polyglot[428]);
 			}
 			if (attributes.HasFlag(FileAttributes.Device)) {
-				Lines.Add(polyglot[429]);
+				lines.Add(polyglot[429]);
 			}
 			// Normal is listed like any other flag, so it still shows up if it is combined with
 			// other bits.
 			if (attributes.HasFlag(FileAttributes.Normal)) {
-				Lines.Add(polyglot[430]);
+				lines.Add(polyglot[430]);
 			}
 			if (attributes.HasFlag(FileAttributes.Temporary)) {
-				Lines.Add(polyglot[431]);
+				lines.Add(polyglot[431]);
 			}
 			if (attributes.HasFlag(FileAttributes.SparseFile)) {
-				Lines.Add(polyglot[432]);
+				lines.Add(polyglot[432]);
 			}
 			if (attributes.HasFlag(FileAttributes.ReparsePoint)) {
-				Lines.Add(polyglot[433]);
+				lines.Add(polyglot[433]);
 			}
 			if (attributes.HasFlag(FileAttributes.Compressed)) {
-				Lines.Add(polyglot[434]);
+				lines.Add(polyglot[434]);
 			}
 			if (attributes.HasFlag(FileAttributes.Offline)) {
-				Lines.Add(polyglot[435]);
+				lines.Add(polyglot[435]);
 			}
 			if (attributes.HasFlag(FileAttributes.NotContentIndexed)) {
-				Lines.Add(polyglot[436]);
+				lines.Add(polyglot[436]);
 			}
 			if (attributes.HasFlag(FileAttributes.Encrypted)) {
-				Lines.Add(polyglot[437]);
+				lines.Add(polyglot[437]);
 			}
 			if (attributes.HasFlag(FileAttributes.IntegrityStream)) {
-				Lines.Add(polyglot[438]);
+				lines.Add(polyglot[438]);
 			}
 			if (attributes.HasFlag(FileAttributes.NoScrubData)) {
-				Lines.Add(polyglot[439]);
+				lines.Add(polyglot[439]);
 			}
 
-			if (Lines.Count > 0) {
-				return String.Join(Environment.NewLine, Lines);
+			if (lines.Count > 0) {
+				return String.Join(Environment.NewLine, lines);
 			}
 
 			// Only reachable for a nonzero value: the first entry (directory or file) is always
@@ -103,65 +103,65 @@ namespace Brilara.DiskProfiler.Classes {
 				return String.Empty;
 			}
 
-			List<String> Lines = new List<string>();
+			List<String> lines = new List<string>();
 
 			if (attributes.HasFlag(FileAttributes.Directory)) {
-				Lines.Add("d");
+				lines.Add(Constants.AttrDirectory);
 			} else {
-				Lines.Add("f");
+				lines.Add(Constants.AttrFile);
 			}
 			if (attributes.HasFlag(FileAttributes.ReadOnly)) {
-				Lines.Add("r");
+				lines.Add(Constants.AttrReadOnly);
 			}
 			if (attributes.HasFlag(FileAttributes.Hidden)) {
-				Lines.Add("h");
+				lines.Add(Constants.AttrHidden);
 			}
 			if (attributes.HasFlag(FileAttributes.System)) {
-				Lines.Add("s");
+				lines.Add(Constants.AttrSystem);
 			}
 			if (attributes.HasFlag(FileAttributes.Archive)) {
-				Lines.Add("a");
+				lines.Add(Constants.AttrArchive);
 			}
 			if (attributes.HasFlag(FileAttributes.Device)) {
 				// Multi-letter codes keep single flags apart, so "dv" for Device cannot be
 				// mistaken for "d" followed by "v".
-				Lines.Add("dv");
+				lines.Add(Constants.AttrDevice);
 			}
 			if (attributes.HasFlag(FileAttributes.Normal)) {
-				Lines.Add("n");
+				lines.Add(Constants.AttrNormal);
 			}
 			if (attributes.HasFlag(FileAttributes.Temporary)) {
-				Lines.Add("t");
+				lines.Add(Constants.AttrTemp);
 			}
 			if (attributes.HasFlag(FileAttributes.SparseFile)) {
-				Lines.Add("sf");
+				lines.Add(Constants.AttrSparseFile);
 			}
 			if (attributes.HasFlag(FileAttributes.ReparsePoint)) {
-				Lines.Add("rp");
+				lines.Add(Constants.AttrReparsePoint);
 			}
 			if (attributes.HasFlag(FileAttributes.Compressed)) {
-				Lines.Add("c");
+				lines.Add(Constants.AttrCompressed);
 			}
 			if (attributes.HasFlag(FileAttributes.Offline)) {
-				Lines.Add("o");
+				lines.Add(Constants.AttrOffline);
 			}
 			if (attributes.HasFlag(FileAttributes.NotContentIndexed)) {
-				Lines.Add("ni");
+				lines.Add(Constants.AttrNotIndexed);
 			}
 			if (attributes.HasFlag(FileAttributes.Encrypted)) {
-				Lines.Add("e");
+				lines.Add(Constants.AttrEncrypted);
 			}
 			if (attributes.HasFlag(FileAttributes.IntegrityStream)) {
-				Lines.Add("is");
+				lines.Add(Constants.AttrIntegrityStream);
 			}
 			if (attributes.HasFlag(FileAttributes.NoScrubData)) {
-				Lines.Add("ns");
+				lines.Add(Constants.AttrNoScrubData);
 			}
 
-			if (Lines.Count > 0) {
+			if (lines.Count > 0) {
 				// Codes are joined with hyphens in a fixed order, for example Directory with
 				// Hidden and System gives "d-h-s".
-				return String.Join("-", Lines);
+				return String.Join(Constants.AttrJoiner, lines);
 			}
 
 			return "-";
