@@ -24,7 +24,7 @@ public class TestApp : Application
         Styles.Add(new FluentTheme());
         // The icons the DiskProfiler's views name, and the lifetime the dialog manager looks in
         // for the active window.
-        Resources.MergedDictionaries.Add(new ResourceInclude(new Uri("avares://Brilara.DiskProfiler/")) { Source = new Uri("avares://Brilara.DiskProfiler/src/Icons.axaml") });
+        Resources.MergedDictionaries.Add(new ResourceInclude(new Uri("avares://Brilara.DiskProfiler/")) { Source = new Uri("avares://Brilara.DiskProfiler/Icons.axaml") });
     }
 
     public override void RegisterServices()
