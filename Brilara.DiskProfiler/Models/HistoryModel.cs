@@ -36,7 +36,7 @@ public static class HistoryModel
 
 		// The index file lists every history entry, one per line. It is rewritten below without
 		// the deleted ids.
-		var localFile = Path.Combine(ElementalToolsEx.PathLocalHistory, "history.history");
+		var localFile = Path.Combine(ElementalToolsEx.PathLocalHistory, Constants.FnHistory);
 		if (File.Exists(localFile))
 		{
 			var list = new CobStringList();
@@ -59,19 +59,19 @@ public static class HistoryModel
 			{
 				// Path.ChangeExtension replaces anything after the last dot in the id, so an id
 				// containing a dot maps to a different file name.
-				var s = Path.Combine(ElementalToolsEx.PathLocalHistory, Path.ChangeExtension(id, ".history"));
+				var s = Path.Combine(ElementalToolsEx.PathLocalHistory, Path.ChangeExtension(id, Constants.ExtHistory));
 				if (File.Exists(s))
 					File.Delete(s);
 
-				s = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, ".ddata"));
+				s = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataDirectories));
 				if (File.Exists(s))
 					File.Delete(s);
 
-				s = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, ".fdata"));
+				s = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataFiles));
 				if (File.Exists(s))
 					File.Delete(s);
 
-				s = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, ".edata"));
+				s = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataExtensions));
 				if (File.Exists(s))
 					File.Delete(s);
 
@@ -109,7 +109,7 @@ public static class HistoryModel
     {
 	    var LE = new Collection<ExtensionStats>();
 
-	    var eFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, ".edata"));
+	    var eFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataExtensions));
 	    if (File.Exists(eFile))
 	    {
 		    var list = new CobStringList();
@@ -154,7 +154,7 @@ public static class HistoryModel
     {
 	    var LE = new Collection<ExtensionStats>();
 
-	    var eFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, ".edata"));
+	    var eFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataExtensions));
 	    if (File.Exists(eFile))
 	    {
 		    var list = new CobStringList();
@@ -217,7 +217,7 @@ public static class HistoryModel
 	{
 		var LB = new Collection<FolderStats>();
 
-		var dFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, ".ddata"));
+		var dFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataDirectories));
 		if (File.Exists(dFile))
 		{
 			var list = new CobStringList();
@@ -285,7 +285,7 @@ public static class HistoryModel
 	/// <returns>Enumeration of <see cref="StatItemFS"/> to represent the folders/directories list.</returns>
 	public static Collection<StatItemFS> GetFSChartItems(string id, bool bySize)
 	{
-		var dFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, ".ddata"));
+		var dFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataDirectories));
 
 		var LB = new Collection<FolderStats>();
 		if (File.Exists(dFile))
@@ -345,8 +345,8 @@ public static class HistoryModel
 	/// <returns>Enumeration of <see cref="StatItemFS"/> to represent the folders/directories list.</returns>
 	public static Collection<StatItemFS> GetFSItems(string id, long? dc, long? dfc)
 	{
-		var dFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, ".ddata"));
-		var fFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, ".fdata"));
+		var dFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataDirectories));
+		var fFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataFiles));
 
 		var LB = new Collection<FolderStats>();
 		if (File.Exists(dFile))
@@ -502,16 +502,16 @@ public static class HistoryModel
 
 	    // The index file history.history matches this pattern too, so the list of entries is
 	    // removed together with the data files.
-	    foreach (var file in Directory.EnumerateFiles(ElementalToolsEx.PathLocalHistory, "*.history"))
+	    foreach (var file in Directory.EnumerateFiles(ElementalToolsEx.PathLocalHistory, Constants.MaskHistory))
 		    File.Delete(file);
 
-	    foreach (var file in Directory.EnumerateFiles(ElementalToolsEx.PathLocalHistoryData, "*.ddata"))
+	    foreach (var file in Directory.EnumerateFiles(ElementalToolsEx.PathLocalHistoryData, Constants.MaskDirectories))
 		    File.Delete(file);
 
-	    foreach (var file in Directory.EnumerateFiles(ElementalToolsEx.PathLocalHistoryData, "*.fdata"))
+	    foreach (var file in Directory.EnumerateFiles(ElementalToolsEx.PathLocalHistoryData, Constants.MaskFiles))
 		    File.Delete(file);
 
-	    foreach (var file in Directory.EnumerateFiles(ElementalToolsEx.PathLocalHistoryData, "*.edata"))
+	    foreach (var file in Directory.EnumerateFiles(ElementalToolsEx.PathLocalHistoryData, Constants.MaskExtensions))
 		    File.Delete(file);
     }
 
@@ -526,7 +526,7 @@ public static class HistoryModel
     /// </summary>
     private static Collection<HistoryItem> LoadHistoryList()
     {
-	    var localFile = Path.Combine(ElementalToolsEx.PathLocalHistory, "history.history");
+	    var localFile = Path.Combine(ElementalToolsEx.PathLocalHistory, Constants.FnHistory);
 		var list = new List<HistoryItem>();
 		if (File.Exists(localFile))
 		{
@@ -566,7 +566,7 @@ public static class HistoryModel
 	/// </summary>
 	private static Collection<FolderStats> LoadDirectories(string id)
 	{
-		var fData = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, ".ddata"));
+		var fData = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataDirectories));
 		if (File.Exists(fData))
 		{
 			var LB = new List<FolderStats>();
@@ -610,7 +610,7 @@ public static class HistoryModel
 	/// </summary>
 	private static Collection<FileStats> LoadFiles(string id)
 	{
-		var fData = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, ".fdata"));
+		var fData = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataFiles));
 		if (File.Exists(fData))
 		{
 			var LB = new List<FileStats>();
@@ -651,7 +651,7 @@ public static class HistoryModel
 	/// </summary>
 	private static Collection<ExtensionStats> LoadExtensions(string id)
 	{
-		var fData = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, ".edata"));
+		var fData = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataExtensions));
 		if (File.Exists(fData))
 		{
 			var LB = new List<ExtensionStats>();

@@ -40,13 +40,13 @@ namespace Brilara.DiskProfiler.ViewModels
         public string Title => this.translator.FormatString(
             ((int)TransStrings.tsTitle).ToString(CultureInfo.InvariantCulture), AppName);
 
-        public static string AppName => "Brilara DiskProfiler";
+        public static string AppName => Constants.AppName;
 
         public string Version => this.translator.FormatString((int)TransStrings.tsVersion,
-            "1.0.5");
+            Constants.Version);
 
         public string Copyright => this.translator.FormatString((int)TransStrings.tsCopyright, [
-            "2025", "Jane Doe, Example Software"
+            Constants.Year, "Jane Doe, Example Software"
         ]);
 
         public static string WebSite => "https://www.diskprofiler.example/diskprofiler.html";
@@ -93,7 +93,7 @@ namespace Brilara.DiskProfiler.ViewModels
 
             if (topLevel != null)
                 await topLevel.Launcher
-                    .LaunchUriAsync(new Uri(string.Format(CultureInfo.InvariantCulture, "mailto:{0}", EMail)))
+                    .LaunchUriAsync(new Uri(string.Format(CultureInfo.InvariantCulture, Constants.EmailMailTo, EMail)))
                     .ConfigureAwait(true);
         }
 

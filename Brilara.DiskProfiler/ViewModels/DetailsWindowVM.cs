@@ -133,7 +133,7 @@ public class DetailsWindowVM : CobViewModel
 
     private void CreateColumns()
     {
-        this._nameTemplateCol = new TemplateColumn<StatItemFS>(translator[(int)Strings.STR_NAME], "NameColumnCellTemplate",
+        this._nameTemplateCol = new TemplateColumn<StatItemFS>(translator[(int)Strings.STR_NAME], Constants.TreeTemplateName,
 			null, new GridLength(400), new TemplateColumnOptions<StatItemFS>
             {
                 CanUserSortColumn = true,

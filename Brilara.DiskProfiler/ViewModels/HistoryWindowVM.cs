@@ -124,9 +124,9 @@ public class HistoryWindowVM : CobViewModel
     private async Task DeleteSelectedAsync(object? args)
     {
         string? caption = this.polyglot[506];
-        var res = await BrilaraDialogManager.ExecuteDialogAsync("DialogBox",
+        var res = await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgDialogBox,
                                                                 this.Owner,
-                                                                "Brilara DiskProfiler",
+                                                                Constants.AppName,
                                                                 caption,
                                                                 this.polyglot[52], this.polyglot[53]).ConfigureAwait(true);
 
@@ -156,9 +156,9 @@ public class HistoryWindowVM : CobViewModel
         }
 
         string? caption = this.polyglot[508];
-        var res = await BrilaraDialogManager.ExecuteDialogAsync("DialogBox",
+        var res = await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgDialogBox,
                                                                 this.Owner,
-                                                                "Brilara DiskProfiler",
+                                                                Constants.AppName,
                                                                 caption,
                                                                 this.polyglot[52], this.polyglot[53]).ConfigureAwait(true);
 
@@ -180,9 +180,9 @@ public class HistoryWindowVM : CobViewModel
     private async Task ClearHistory(object? args)
     {
         string? caption = this.polyglot[505];
-        var res = await BrilaraDialogManager.ExecuteDialogAsync("DialogBox",
+        var res = await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgDialogBox,
                                                                     this.Owner,
-                                                                   "Brilara DiskProfiler",
+                                                                   Constants.AppName,
                                                                    caption,
                                                                    this.polyglot[52], this.polyglot[53]).ConfigureAwait(true);
 

@@ -222,7 +222,7 @@ public class MainWindowVM : CobViewModel
     private readonly ObservableCollection<StatItemFS> foldersData = [];
     private readonly Translator polyglot = Translator.Instance;
     private readonly Settings settings = new();
-    private string currentLanguage = "English";
+    private string currentLanguage = Constants.DefaultLanguage;
 
     /// <summary>Status line text</summary>
     public string StatusText
@@ -236,7 +236,7 @@ public class MainWindowVM : CobViewModel
     }
 
     /// <summary>Application title</summary>
-    public string Title { get; } = "Brilara DiskProfiler";
+    public string Title { get; } = Constants.AppName;
 
     private string statusText = string.Empty;
     private string statsTimeStamp = string.Empty;
@@ -496,7 +496,7 @@ public class MainWindowVM : CobViewModel
         {
             // The Global\ prefix makes the name visible across sessions on Windows. The mutex is
             // only created there, and Dispose releases it under the same check.
-            mutex = new Mutex(false, string.Format(CultureInfo.InvariantCulture, @"Global\{0} Global Mutex", "Brilara DiskProfiler"));
+            mutex = new Mutex(false, string.Format(CultureInfo.InvariantCulture, Constants.MutexName, Constants.AppName));
         }
 
         // Load English language initially and settings from previous run
@@ -527,8 +527,8 @@ public class MainWindowVM : CobViewModel
         CmdSaveText = new CobRelayCommandAsync(SaveAsTextAsync, _ => !Working);
         CmdSaveJson = new CobRelayCommandAsync(SaveAsJsonAsync, _ => !Working);
         CmdTranslate = new CobRelayCommandAsync(CheckTranslation);
-        CmdReadme = new CobRelayCommandAsync(_ => ShowTextFileAsync(Path.Combine(ElementalToolsEx.PathApplication, "Readme.txt")));
-        CmdLicense = new CobRelayCommandAsync(_ => ShowTextFileAsync(Path.Combine(ElementalToolsEx.PathApplication, "License.txt")));
+        CmdReadme = new CobRelayCommandAsync(_ => ShowTextFileAsync(Path.Combine(ElementalToolsEx.PathApplication, Constants.FnReadme)));
+        CmdLicense = new CobRelayCommandAsync(_ => ShowTextFileAsync(Path.Combine(ElementalToolsEx.PathApplication, Constants.FnLicense)));
 
         CreateTreeColumnsFolders();
         CreateTreeColumnsExtensions();
@@ -537,7 +537,7 @@ public class MainWindowVM : CobViewModel
         {
             // The timer fires once, five seconds after start-up, so the update check does not slow
             // down the first display.
-            autoCheckTimer = new(TimerCallbackAsync, null, new TimeSpan(0, 0, 5), new TimeSpan(-1));
+            autoCheckTimer = new(TimerCallbackAsync, null, new TimeSpan(0, 0, Constants.AutoCheckUpdatesDelaySec), new TimeSpan(-1));
         }
     }
 
@@ -554,7 +554,7 @@ public class MainWindowVM : CobViewModel
             return;
         }
 
-        await BrilaraDialogManager.ExecuteDialogAsync("DialogTextReader", Owner, fileName).ConfigureAwait(true);
+        await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgTextReader, Owner, fileName).ConfigureAwait(true);
     }
 
     #region Initialization of the data table
@@ -582,7 +582,7 @@ public class MainWindowVM : CobViewModel
     {
         // Nulls sort last when ascending and first when descending, so descending is the exact
         // mirror of ascending. Names compare with the current culture and ignore case.
-        _nameTemplateColExt = new TemplateColumn<StatItemExtensions>(polyglot["NameOfTheExtension"], "NameColumnCellTemplateExt", width: new GridLength(200),
+        _nameTemplateColExt = new TemplateColumn<StatItemExtensions>(polyglot["NameOfTheExtension"], Constants.TreeTemplateNameExt, width: new GridLength(200),
             options: new TemplateColumnOptions<StatItemExtensions>()
             {
                 CanUserSortColumn = true,
@@ -698,7 +698,7 @@ public class MainWindowVM : CobViewModel
     /// <summary>Create the columns of the folder tree</summary>
     private void CreateTreeColumnsFolders()
     {
-        _nameTemplateCol = new TemplateColumn<StatItemFS>(polyglot["NameOfTheFolderOrFile"], "NameColumnCellTemplate", width: new GridLength(400));
+        _nameTemplateCol = new TemplateColumn<StatItemFS>(polyglot["NameOfTheFolderOrFile"], Constants.TreeTemplateName, width: new GridLength(400));
         // A row can be expanded only when it has children, so files and empty folders show no
         // expander.
         var expanderCol = new HierarchicalExpanderColumn<StatItemFS>(_nameTemplateCol,
@@ -839,8 +839,8 @@ public class MainWindowVM : CobViewModel
         {
             // While working, the titles are posted to the UI thread, so this may be called from a
             // non-UI context. When not working, they are set directly.
-            Dispatcher.UIThread.Post(() => ExtensionsTitle = polyglot.FormatString("TheBiggest10ExtensionsSoFar", [10.ToString(CultureInfo.CurrentCulture)]));
-            Dispatcher.UIThread.Post(() => FoldersTitle = polyglot.FormatString("TheBiggest10FoldersSoFar", [10.ToString(CultureInfo.CurrentCulture)]));
+            Dispatcher.UIThread.Post(() => ExtensionsTitle = polyglot.FormatString("TheBiggest10ExtensionsSoFar", [Constants.TopLimitWorkingStats.ToString(CultureInfo.CurrentCulture)]));
+            Dispatcher.UIThread.Post(() => FoldersTitle = polyglot.FormatString("TheBiggest10FoldersSoFar", [Constants.TopLimitWorkingStats.ToString(CultureInfo.CurrentCulture)]));
         }
     }
 
@@ -851,14 +851,14 @@ public class MainWindowVM : CobViewModel
     /// <summary>Shows the translation box</summary>
     private async Task CheckTranslation(object? args)
     {
-        await BrilaraDialogManager.ExecuteDialogAsync("DialogTranslation", Owner).ConfigureAwait(true);
+        await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgTranslation, Owner).ConfigureAwait(true);
     }
 
     /// <summary>Export to text file</summary>
     private async Task SaveAsTextAsync(object? args)
     {
         // The extension is passed without its leading dot.
-        string? res = await BrilaraDialogManager.FileSaveDialogAsync(Owner, polyglot["ExportTextFileDialog"], null, ".txt".Replace(".", null, StringComparison.OrdinalIgnoreCase), true).ConfigureAwait(true);
+        string? res = await BrilaraDialogManager.FileSaveDialogAsync(Owner, polyglot["ExportTextFileDialog"], null, Constants.ExtText.Replace(".", null, StringComparison.OrdinalIgnoreCase), true).ConfigureAwait(true);
         if (res != null)
         {
             ClearLog();
@@ -879,7 +879,7 @@ public class MainWindowVM : CobViewModel
     /// <summary>Export to JSON file</summary>
     private async Task SaveAsJsonAsync(object? args)
     {
-        string? res = await BrilaraDialogManager.FileSaveDialogAsync(Owner, polyglot["ExportJsonFileDialog"], null, ".json".Replace(".", null, StringComparison.OrdinalIgnoreCase), true).ConfigureAwait(true);
+        string? res = await BrilaraDialogManager.FileSaveDialogAsync(Owner, polyglot["ExportJsonFileDialog"], null, Constants.ExtJson.Replace(".", null, StringComparison.OrdinalIgnoreCase), true).ConfigureAwait(true);
         if (res != null)
         {
             ClearLog();
@@ -901,7 +901,7 @@ public class MainWindowVM : CobViewModel
     private async Task ShowHistoryAsync(object? args)
     {
         // On OK, the history dialog returns the chosen HistoryItem as its first output item.
-        CobOutputResult? res = await BrilaraDialogManager.ExecuteDialogAsync("DialogHistory", Owner).ConfigureAwait(true);
+        CobOutputResult? res = await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgHistory, Owner).ConfigureAwait(true);
         if (res?.Result == CobDialogResult.OK)
         {
             HistoryItem item = (HistoryItem)res.Output[0]!;
@@ -1031,7 +1031,7 @@ public class MainWindowVM : CobViewModel
     /// <summary>Checks for new versions</summary>
     private async Task CheckUpdatesAsync(object? args)
     {
-        await BrilaraDialogManager.ExecuteDialogAsync("DialogUpdate", Owner, new object?[] { null }).ConfigureAwait(true);
+        await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgUpdateWindow, Owner, new object?[] { null }).ConfigureAwait(true);
     }
 
     /// <summary>Called in intervals, checks for updates without shoving a window</summary>
@@ -1063,7 +1063,7 @@ public class MainWindowVM : CobViewModel
                     // When the server sends no time stamp, today's date is shown.
                     await LogAsync(new LogItem(polyglot.FormatString("NewUpdateAvailable", [v.CurrentVersion ?? string.Empty, (v.TimeStamp ?? DateTime.Now).Date.ToString(CultureInfo.CurrentCulture)]), LogType.Warning)).ConfigureAwait(true);
                     await LogAsync(new LogItem(polyglot.FormatString("VisitURLForMoreInformation", [@"https://www.diskprofiler-vendor.example/diskprofiler.html"]), LogType.Info)).ConfigureAwait(true);
-                    await BrilaraDialogManager.ExecuteDialogAsync("DialogUpdate", Owner, v).ConfigureAwait(true);
+                    await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgUpdateWindow, Owner, v).ConfigureAwait(true);
                 }
             }
         }
@@ -1125,16 +1125,16 @@ public class MainWindowVM : CobViewModel
                 default:
                     // Info entries get blank padding in place of a marker, so their text lines up
                     // with the warning and error markers.
-                    header = "      ";
+                    header = Constants.LSInfo;
                     break;
             }
 
-            sb.AppendLine(string.Format(CultureInfo.CurrentCulture, "{0} {1}", header, li.Message));
+            sb.AppendLine(string.Format(CultureInfo.CurrentCulture, Constants.FormattedLog, header, li.Message));
         }
 
         // 50 ms of cool down time to allow the dispatcher to put some other stuff in the UI
         // thread and attend it
-        await Task.Delay(50).ConfigureAwait(true);
+        await Task.Delay(Constants.DelayLog).ConfigureAwait(true);
 
         // Each assignment raises LogArrived through the setter, once per call and not once per
         // item.
@@ -1149,7 +1149,7 @@ public class MainWindowVM : CobViewModel
     /// <summary>Starts or restarts operations</summary>
     private async Task WorkAsync(object? arg)
     {
-        var result = await BrilaraDialogManager.ExecuteDialogAsync("DialogWork", Owner, null).ConfigureAwait(true);
+        var result = await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgWorkWindow, Owner, null).ConfigureAwait(true);
         if (result.Result != CobDialogResult.OK)
         {
             return;
@@ -1256,7 +1256,7 @@ public class MainWindowVM : CobViewModel
                 }
 
                 // Work every 1 second
-                await Task.Delay(1000).ConfigureAwait(true);
+                await Task.Delay(Constants.DelayUI).ConfigureAwait(true);
 
                 SetStatusText();
                 // The counter wraps to zero after UpdateUIFrequency passes of the loop, and the
@@ -1308,7 +1308,7 @@ public class MainWindowVM : CobViewModel
             // Get the tree section from the dataset retrieved
             fileSystemItems = model.GetFSItems();
             // This switches to the tab at index 1 once results are complete.
-            SelectedTabIndex = 1;
+            SelectedTabIndex = Constants.MainTabFileDistribution;
 
             await LogAsync(new LogItem(polyglot["WorkingCompleted"],  LogType.Info)).ConfigureAwait(true);
             DirectoryDataArrived?.Invoke(this, EventArgs.Empty);
@@ -1374,8 +1374,8 @@ public class MainWindowVM : CobViewModel
 
         // Both top-ten lists are always fetched, so that switching between size and file-count
         // views needs no new query.
-        var xsize = model.GetTopFolders(true, 10);
-        var xfiles = model.GetTopFolders(false, 10);
+        var xsize = model.GetTopFolders(true, Constants.TopLimitWorkingStats);
+        var xfiles = model.GetTopFolders(false, Constants.TopLimitWorkingStats);
 
         // The early null only applies to the list for the current mode. The size chart loop below
         // reads xsize directly.
@@ -1488,8 +1488,8 @@ public class MainWindowVM : CobViewModel
 
         // This mirrors the folder version. Both top-ten lists are fetched and the current mode
         // decides which one is returned.
-        var xsize = model.GetTopExtensions(true, 10);
-        var xfiles = model.GetTopExtensions(false, 10);
+        var xsize = model.GetTopExtensions(true, Constants.TopLimitWorkingStats);
+        var xfiles = model.GetTopExtensions(false, Constants.TopLimitWorkingStats);
 
         if (ShowExtensionsInSize && xsize == null)
         {
@@ -1611,7 +1611,7 @@ public class MainWindowVM : CobViewModel
     /// <summary>Show the about dialog</summary>
     private async Task ShowAboutAsync(object? arg)
     {
-        await BrilaraDialogManager.ExecuteDialogAsync("AboutDialog", Owner, null).ConfigureAwait(true);
+        await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgAbout, Owner, null).ConfigureAwait(true);
     }
 
     /// <summary>Shows a details dialog</summary>
@@ -1628,13 +1628,13 @@ public class MainWindowVM : CobViewModel
         }
         // Details are refused while working, because fileSystemItems still belongs to the previous
         // result until the run ends.
-        await BrilaraDialogManager.ExecuteDialogAsync("DialogDetails", Owner, new object?[] { item, fileSystemItems }).ConfigureAwait(true);
+        await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgDetailsWindow, Owner, new object?[] { item, fileSystemItems }).ConfigureAwait(true);
     }
 
     /// <summary>Shows the settings dialog</summary>
     private async Task ShowSettingsAsync(object? arg)
     {
-        var res = await BrilaraDialogManager.ExecuteDialogAsync("SettingsDialog", Owner, settings).ConfigureAwait(true);
+        var res = await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgSettings, Owner, settings).ConfigureAwait(true);
         if (res.Result == CobDialogResult.OK)
         {
             // The settings object is updated field by field and not replaced, because closures in
@@ -1678,14 +1678,14 @@ public class MainWindowVM : CobViewModel
     /// <summary>Loads settings from INI file</summary>
     private void LoadSettings()
     {
-        string fileName = Path.Combine(ElementalToolsEx.PathLocalSettings, Path.ChangeExtension("Brilara DiskProfiler", ".ini"));
+        string fileName = Path.Combine(ElementalToolsEx.PathLocalSettings, Path.ChangeExtension(Constants.AppName, Constants.ExtSettings));
         settings.LoadFromFile(fileName);
     }
 
     /// <summary>Saves settings to INI file</summary>
     private void SaveSettings()
     {
-        string fileName = Path.Combine(ElementalToolsEx.PathLocalSettings, Path.ChangeExtension("Brilara DiskProfiler", ".ini"));
+        string fileName = Path.Combine(ElementalToolsEx.PathLocalSettings, Path.ChangeExtension(Constants.AppName, Constants.ExtSettings));
         settings.SaveToFile(fileName);
     }
 
@@ -1708,8 +1708,8 @@ public class MainWindowVM : CobViewModel
     {
         // The dialog takes a title, the prompt and two captions. Yes/No mode puts Yes first, on
         // the button that answers OK, and the caller checks for an OK result.
-        return await BrilaraDialogManager.ExecuteDialogAsync("DialogBox", Owner, [
-                "Brilara DiskProfiler",
+        return await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgDialogBox, Owner, [
+                Constants.AppName,
                 prompt,
                 yesNo?polyglot["Yes"]:polyglot["OK"],
                 yesNo?polyglot["No"]:polyglot["Cancel"]

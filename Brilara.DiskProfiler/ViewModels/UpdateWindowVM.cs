@@ -374,8 +374,8 @@ public class UpdateWindowVM : CobViewModel
 				.ConfigureAwait(true))
 			{
 				// Launch not possible, show info message
-				await BrilaraDialogManager.ExecuteDialogAsync("MessageBox", (Window)Owner,
-					"Brilara DiskProfiler",
+				await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgMessageBox, (Window)Owner,
+					Constants.AppName,
 					polyglot.FormatString(473,
 						"https://www.softhouse.example/diskprofiler.html"),
 					polyglot[50]).ConfigureAwait(true);

@@ -21,8 +21,8 @@ public class WorkWindowVM : CobViewModel
 	// Fields
 	private readonly string fileName = Path.Combine(ElementalToolsEx.PathLocalSettings,
 		Path.ChangeExtension(string.Format(CultureInfo.InvariantCulture,
-			"{0} Latest Job", "Brilara DiskProfiler"),
-			".ini"));
+			Constants.LatestSettingsFn, Constants.AppName),
+			Constants.ExtSettings));
 	private readonly Translator translator = Translator.Instance;
 	/// <summary>
 	/// The properties write straight into this object. Cancel neither saves nor returns it, so
@@ -362,8 +362,8 @@ public class WorkWindowVM : CobViewModel
 	/// <param name="arg">An object to differentiate between calls</param>
 	private async void ClearFiltersAsync(object? arg)
 	{
-		var output = await BrilaraDialogManager.ExecuteDialogAsync("DialogBox",
-			(Window)Owner, "Brilara DiskProfiler", translator[390],
+		var output = await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgDialogBox,
+			(Window)Owner, Constants.AppName, translator[390],
 			translator[52], translator[53]).ConfigureAwait(true);
 
 		if (output.Result == CobDialogResult.OK)
@@ -378,8 +378,8 @@ public class WorkWindowVM : CobViewModel
 	/// <param name="arg">An object to differentiate between calls</param>
 	private async void DeleteFiltersAsync(object? arg)
 	{
-		var output = await BrilaraDialogManager.ExecuteDialogAsync("DialogBox",
-			(Window)Owner, "Brilara DiskProfiler", translator[388],
+		var output = await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgDialogBox,
+			(Window)Owner, Constants.AppName, translator[388],
 			translator[52], translator[53]).ConfigureAwait(true);
 
 		if (output.Result == CobDialogResult.OK)
@@ -416,7 +416,7 @@ public class WorkWindowVM : CobViewModel
 		int index = Filters.IndexOf(template);
 		var filter = (Filter)template.GenericValue!;
 
-		var output = await BrilaraDialogManager.ExecuteDialogAsync("DialogFilter", (Window)Owner,
+		var output = await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgFilterWindow, (Window)Owner,
 			filter).ConfigureAwait(true);
 
 		if (output.Result == CobDialogResult.OK)
@@ -450,7 +450,7 @@ public class WorkWindowVM : CobViewModel
 	private async void AddFilterAsync(object? args)
 	{
 		// An array holding a single null asks the dialog for a new, empty filter.
-		var output = await BrilaraDialogManager.ExecuteDialogAsync("DialogFilter", (Window)Owner,
+		var output = await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgFilterWindow, (Window)Owner,
 			new object?[1]).ConfigureAwait(true);
 
 		if (output.Result == CobDialogResult.OK)
@@ -473,7 +473,7 @@ public class WorkWindowVM : CobViewModel
 	/// <param name="filter">The filter to convert</param>
 	/// <returns>A string with the desired presentation</returns>
 	private string GetFilterCaption(Filter filter) => string.Format(CultureInfo.InvariantCulture,
-		"{0}: {1}", GetFilterType(filter), GetFilterArgument(filter));
+		Constants.FilterCaption, GetFilterType(filter), GetFilterArgument(filter));
 
 	/// <summary>
 	/// Closes the window accepting all the new settings applied

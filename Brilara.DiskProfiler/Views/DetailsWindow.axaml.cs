@@ -45,7 +45,7 @@ public partial class DetailsWindow : BrilaraDialog
     {
         string fullPath = Path.Combine(
             ElementalToolsEx.PathLocalSettings,
-            Path.ChangeExtension(string.Format(CultureInfo.InvariantCulture, "{0} Positions Browser", "Brilara DiskProfiler"), ".ini")
+            Path.ChangeExtension(string.Format(CultureInfo.InvariantCulture, Constants.LatestPositionsDetailsFn, Constants.AppName), Constants.ExtSettings)
         );
         // The primary screen size is passed in, or 0x0 when no screen is reported.
         PositionsDetails Positions = new(size?.Width ?? 0, size?.Height ?? 0);
@@ -63,7 +63,7 @@ public partial class DetailsWindow : BrilaraDialog
             // Must match the path built in LoadPositions, or saved sizes are never read back.
             string fullPath = Path.Combine(
                 ElementalToolsEx.PathLocalSettings,
-                Path.ChangeExtension(string.Format(CultureInfo.InvariantCulture, "{0} Positions Browser", "Brilara DiskProfiler"), ".ini")
+                Path.ChangeExtension(string.Format(CultureInfo.InvariantCulture, Constants.LatestPositionsDetailsFn, Constants.AppName), Constants.ExtSettings)
             );
             PositionsDetails Positions = new(0, 0)
             {

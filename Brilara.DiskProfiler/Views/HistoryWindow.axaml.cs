@@ -64,7 +64,7 @@ namespace Brilara.DiskProfiler.Views
 			string				loadPath;
 
 			// Try to load positions custom file
-			loadPath	= Path.Combine(ElementalToolsEx.PathLocalSettings, Path.ChangeExtension(string.Format(CultureInfo.InvariantCulture, "{0} Positions History", "Brilara DiskProfiler"), ".ini"));
+			loadPath	= Path.Combine(ElementalToolsEx.PathLocalSettings, Path.ChangeExtension(string.Format(CultureInfo.InvariantCulture, Constants.LatestPositionsHistoryFn, Constants.AppName), Constants.ExtSettings));
 			ph			= new();
 			ph.LoadFromFile(loadPath);
 
@@ -87,7 +87,7 @@ namespace Brilara.DiskProfiler.Views
 				PositionsHistory	ph;
 				string				savePath;
 
-				savePath	= Path.Combine(ElementalToolsEx.PathLocalSettings, Path.ChangeExtension(string.Format(CultureInfo.InvariantCulture, "{0} Positions History", "Brilara DiskProfiler"), ".ini"));
+				savePath	= Path.Combine(ElementalToolsEx.PathLocalSettings, Path.ChangeExtension(string.Format(CultureInfo.InvariantCulture, Constants.LatestPositionsHistoryFn, Constants.AppName), Constants.ExtSettings));
 				ph = new()
 				{
 					Width			= (int)Width,

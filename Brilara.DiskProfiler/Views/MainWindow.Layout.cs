@@ -47,7 +47,7 @@ namespace Brilara.DiskProfiler.Views
                 icon.Data = geometry;
             // Bound through a resource observable so the fill follows theme changes instead of
             // keeping the colour at creation time.
-            icon.Bind(Shape.FillProperty, icon.GetResourceObservable("TextControlForeground"));
+            icon.Bind(Shape.FillProperty, icon.GetResourceObservable(Constants.ForegroundColor));
             panel.Children.Add(icon);
 
             var text = new TextBlock

@@ -90,7 +90,7 @@ public partial class MainWindow : Window {
   /// Recuperates the Window Position.
   /// </summary>
   private void LoadPositions() {
-    String FilePath = System.IO.Path.Combine(ElementalToolsEx.PathLocalSettings, Path.ChangeExtension(String.Format(CultureInfo.InvariantCulture, "{0} Positions", "Brilara DiskProfiler"), ".ini"));
+    String FilePath = System.IO.Path.Combine(ElementalToolsEx.PathLocalSettings, Path.ChangeExtension(String.Format(CultureInfo.InvariantCulture, Constants.LatestPositionsFn, Constants.AppName), Constants.ExtSettings));
     // The primary screen size is passed as the default when no settings file exists; without a
     // primary screen both values are 0.
     Classes.Positions pos = new(size.HasValue ? size.Value.Width : 0, size.HasValue ? size.Value.Height : 0);
@@ -108,7 +108,7 @@ public partial class MainWindow : Window {
   private void SavePositions() {
     // A minimized window is not saved, so the last saved size stays in place.
     if (WindowState != WindowState.Minimized) {
-      String FilePath = System.IO.Path.Combine(ElementalToolsEx.PathLocalSettings, Path.ChangeExtension(String.Format(CultureInfo.InvariantCulture, "{0} Positions", "Brilara DiskProfiler"), ".ini"));
+      String FilePath = System.IO.Path.Combine(ElementalToolsEx.PathLocalSettings, Path.ChangeExtension(String.Format(CultureInfo.InvariantCulture, Constants.LatestPositionsFn, Constants.AppName), Constants.ExtSettings));
       Classes.Positions pos = new(0, 0) { Width = (Int32)Width, Height = (Int32)Height, IsMaximized = (WindowState == WindowState.Maximized) };
 
       // While maximized the stored size is shrunk, e.g. 1920x1080 becomes 1820x920, so restoring
@@ -138,17 +138,17 @@ public partial class MainWindow : Window {
   /// Register the dialogs allowed by the application
   /// </summary>
   private static void RegisterDialogs() {
-    BrilaraDialogManager.RegisterDialog("SettingsDialog", typeof(SettingsWindow));
-    BrilaraDialogManager.RegisterDialog("AboutDialog", typeof(AboutWindow));
-    BrilaraDialogManager.RegisterDialog("DialogBox", typeof(DialogBox));
-    BrilaraDialogManager.RegisterDialog("MessageBox", typeof(MessageBox));
-    BrilaraDialogManager.RegisterDialog("DialogWork", typeof(WorkWindow));
-    BrilaraDialogManager.RegisterDialog("DialogFilter", typeof(FilterWindow));
-    BrilaraDialogManager.RegisterDialog("DialogDetails", typeof(DetailsWindow));
-    BrilaraDialogManager.RegisterDialog("DialogUpdate", typeof(UpdateWindow));
-    BrilaraDialogManager.RegisterDialog("DialogHistory", typeof(HistoryWindow));
-    BrilaraDialogManager.RegisterDialog("DialogTranslation", typeof(TranslationWindow));
-    BrilaraDialogManager.RegisterDialog("DialogTextReader", typeof(ReaderWindow));
+    BrilaraDialogManager.RegisterDialog(Constants.DlgSettings, typeof(SettingsWindow));
+    BrilaraDialogManager.RegisterDialog(Constants.DlgAbout, typeof(AboutWindow));
+    BrilaraDialogManager.RegisterDialog(Constants.DlgDialogBox, typeof(DialogBox));
+    BrilaraDialogManager.RegisterDialog(Constants.DlgMessageBox, typeof(MessageBox));
+    BrilaraDialogManager.RegisterDialog(Constants.DlgWorkWindow, typeof(WorkWindow));
+    BrilaraDialogManager.RegisterDialog(Constants.DlgFilterWindow, typeof(FilterWindow));
+    BrilaraDialogManager.RegisterDialog(Constants.DlgDetailsWindow, typeof(DetailsWindow));
+    BrilaraDialogManager.RegisterDialog(Constants.DlgUpdateWindow, typeof(UpdateWindow));
+    BrilaraDialogManager.RegisterDialog(Constants.DlgHistory, typeof(HistoryWindow));
+    BrilaraDialogManager.RegisterDialog(Constants.DlgTranslation, typeof(TranslationWindow));
+    BrilaraDialogManager.RegisterDialog(Constants.DlgTextReader, typeof(ReaderWindow));
   }
 
   /// <summary>
@@ -171,11 +171,11 @@ public partial class MainWindow : Window {
   /// </summary>
   private void SetVmColors() {
     // Change the ViewModel controls colors
-    if (Application.Current.TryGetResource("TextControlForeground", Application.Current.ActualThemeVariant, out var obj1)) {
+    if (Application.Current.TryGetResource(Constants.ForegroundColor, Application.Current.ActualThemeVariant, out var obj1)) {
       // Only solid brushes are copied; any other brush type leaves the view model color unchanged.
       if (obj1 is ISolidColorBrush color) Vm.ForegroundColor = (SolidColorBrush)color;
     }
-    if (Application.Current.TryGetResource("TextControlBackground", Application.Current.ActualThemeVariant, out var obj2)) {
+    if (Application.Current.TryGetResource(Constants.BackgroundColor, Application.Current.ActualThemeVariant, out var obj2)) {
       if (obj2 is ISolidColorBrush color) Vm.BackgroundColor = (SolidColorBrush)color;
     }
   }

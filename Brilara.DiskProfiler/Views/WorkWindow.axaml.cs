@@ -32,8 +32,8 @@ public partial class WorkWindow : BrilaraDialog
 
 	private async void EvOnConfirmReparsePointsIgnoreDisabledAsync(object? sender, EventArgs e)
 	{
-		var answer = await BrilaraDialogManager.ExecuteDialogAsync("DialogBox", this,
-																  "Brilara DiskProfiler", translator[588],
+		var answer = await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgDialogBox, this,
+																  Constants.AppName, translator[588],
 																  translator[52], translator[53])
 											  .ConfigureAwait(true);
 
