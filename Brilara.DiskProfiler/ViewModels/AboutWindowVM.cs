@@ -30,7 +30,7 @@ namespace Brilara.DiskProfiler.ViewModels
             get => this.translator.GetString(index);
             // The setter ignores its value and only raises a change for "Item", so bindings
             // through the indexer re-read every translated string.
-            set => this.OnPropertyChanged("Item");
+            set => this.OnPropertyChanged(Constants.MagicIndexerPropertyName);
         }
 
         /// <summary>

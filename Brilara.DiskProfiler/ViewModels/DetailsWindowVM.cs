@@ -33,7 +33,7 @@ public class DetailsWindowVM : CobViewModel
 		// string again.
 		set
 		{
-			OnPropertyChanged("Item");
+			OnPropertyChanged(Constants.MagicIndexerPropertyName);
 		}
 	}
 

@@ -83,7 +83,7 @@ public class HistoryWindowVM : CobViewModel
         get => this.polyglot.GetString(index);
         // The assigned value is ignored. Setting any key only raises "Item" so that every
         // translated binding refreshes.
-        set => this.OnPropertyChanged("Item");
+        set => this.OnPropertyChanged(Constants.MagicIndexerPropertyName);
     }
 
     public HistoryWindowVM()

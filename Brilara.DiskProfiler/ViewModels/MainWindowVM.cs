@@ -410,7 +410,7 @@ public class MainWindowVM : CobViewModel
         get => polyglot[key];
 
         // The setter stores nothing. It only exists to raise the change for the indexer.
-        private set => OnPropertyChanged("Item");
+        private set => OnPropertyChanged(Constants.MagicIndexerPropertyName);
     }
 
     private bool working;
@@ -938,10 +938,9 @@ public class MainWindowVM : CobViewModel
                 foldersData.AddRange(directories);
             }
 
-            var fsitems = await HistoryModel.GetFSItemsAsync(item.HistoryId, item.DriveSize, item.DriveFreeSize).ConfigureAwait(true);
             // This replaces the items that the exports and the details dialog read, so they now
             // refer to the history entry.
-            fileSystemItems = fsitems;
+            fileSystemItems = await HistoryModel.GetFSItemsAsync(item.HistoryId, item.DriveSize, item.DriveFreeSize).ConfigureAwait(true);
 
             // Populate charts with information
             var extChartSize = await HistoryModel.GetExtChartAsync(item.HistoryId, item.CaseSensitive, true).ConfigureAwait(true);
@@ -1015,11 +1014,10 @@ public class MainWindowVM : CobViewModel
         if (settings.AutoCheckUpdates)
         {
             var last = UpdateChecker.CheckLastAutoCheck();
-            const double autoCheckDays = 7D;
 
             // A null last check means no check has been saved yet, so it counts as overdue.
             // Otherwise a check runs once at least seven days have passed.
-            if (last == null || (DateTime.Now - last.Value).TotalDays >= autoCheckDays)
+            if (last == null || (DateTime.Now - last.Value).TotalDays >= Constants.AutoCheckDaysSpan)
             {
                 // The silent check logs and may open a dialog, so it is marshalled to the UI
                 // thread from the timer thread.
@@ -1038,32 +1036,32 @@ public class MainWindowVM : CobViewModel
     private async Task CheckUpdatesSilentlyAsync(object? args)
     {
         await LogAsync(new LogItem(polyglot["CheckingForUpdates"], LogType.Info)).ConfigureAwait(true);
-        UpdateResult? v = await UpdateChecker.CheckForUpdatesAsync().ConfigureAwait(true);
-        if (v == null)
+        UpdateResult? update = await UpdateChecker.CheckForUpdatesAsync().ConfigureAwait(true);
+        if (update == null)
         {
             await LogAsync(new LogItem(polyglot["CheckForUpdatesFailed"], LogType.Error)).ConfigureAwait(true);
         }
         else
         {
-            if (v.Result == null)
+            if (update.Result == null)
             {
-                await LogAsync(new LogItem(polyglot.FormatString("CheckForUpdatesException", [v.Error ?? string.Empty]), LogType.Error)).ConfigureAwait(true);
+                await LogAsync(new LogItem(polyglot.FormatString("CheckForUpdatesException", [update.Error ?? string.Empty]), LogType.Error)).ConfigureAwait(true);
             }
             else
             {
                 // The time stamp is saved only when the check gave a definite answer. After a
                 // failure or exception, the next start tries again.
                 UpdateChecker.SaveLastAutoCheck();
-                if (v.Result == false)
+                if (update.Result == false)
                 {
                     await LogAsync(new LogItem(polyglot["NoNewUpdatesAreAvailable"], LogType.Info)).ConfigureAwait(true);
                 }
                 else
                 {
                     // When the server sends no time stamp, today's date is shown.
-                    await LogAsync(new LogItem(polyglot.FormatString("NewUpdateAvailable", [v.CurrentVersion ?? string.Empty, (v.TimeStamp ?? DateTime.Now).Date.ToString(CultureInfo.CurrentCulture)]), LogType.Warning)).ConfigureAwait(true);
+                    await LogAsync(new LogItem(polyglot.FormatString("NewUpdateAvailable", [update.CurrentVersion ?? string.Empty, (update.TimeStamp ?? DateTime.Now).Date.ToString(CultureInfo.CurrentCulture)]), LogType.Warning)).ConfigureAwait(true);
                     await LogAsync(new LogItem(polyglot.FormatString("VisitURLForMoreInformation", [@"https://www.diskprofiler-vendor.example/diskprofiler.html"]), LogType.Info)).ConfigureAwait(true);
-                    await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgUpdateWindow, Owner, v).ConfigureAwait(true);
+                    await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgUpdateWindow, Owner, update).ConfigureAwait(true);
                 }
             }
         }
@@ -1211,22 +1209,14 @@ public class MainWindowVM : CobViewModel
                 if (!Paused)
                 {
                     StatsSize = CobTools.SizeToHuman(model.TotalStats.Size, CultureInfo.CurrentCulture);
-                    long dir = model.TotalStats.Directories;
-                    StatsSubdirectories = dir.ToString(CultureInfo.CurrentCulture);
-                    var fil = model.TotalStats.Files;
-                    StatsFiles = fil.ToString(CultureInfo.CurrentCulture);
-                    var reparse = model.TotalStats.Links;
-                    StatsReparsePoints = reparse.ToString(CultureInfo.CurrentCulture);
-                    var errors = model.TotalStats.Errors;
-                    StatsErrors = errors.ToString(CultureInfo.CurrentCulture);
-                    var cre = model.TotalStats.CreationDate?.ToString(CultureInfo.CurrentCulture) ?? string.Empty;
-                    StatsCreated = cre;
-                    var lrw = model.TotalStats.LastModified?.ToString(CultureInfo.CurrentCulture) ?? string.Empty;
-                    StatsModified = lrw;
-                    var att = UICommon.AttributeToTextShort(model.TotalStats.Attributes);
-                    StatsAttributes = att;
-                    var attl = UICommon.AttributeToTextLong(model.TotalStats.Attributes, polyglot);
-                    StatsAttributesLong = attl;
+                    StatsSubdirectories = model.TotalStats.Directories.ToString(CultureInfo.CurrentCulture);
+                    StatsFiles = model.TotalStats.Files.ToString(CultureInfo.CurrentCulture);
+                    StatsReparsePoints = model.TotalStats.Links.ToString(CultureInfo.CurrentCulture);
+                    StatsErrors = model.TotalStats.Errors.ToString(CultureInfo.CurrentCulture);
+                    StatsCreated = model.TotalStats.CreationDate?.ToString(CultureInfo.CurrentCulture) ?? string.Empty;
+                    StatsModified = model.TotalStats.LastModified?.ToString(CultureInfo.CurrentCulture) ?? string.Empty;
+                    StatsAttributes = UICommon.AttributeToTextShort(model.TotalStats.Attributes);
+                    StatsAttributesLong = UICommon.AttributeToTextLong(model.TotalStats.Attributes, polyglot);
                     CurrentDirectory = model.CurrentDirectory;
 
                     // Rebuilding the charts and tables clears and refills every collection, so it
@@ -1273,14 +1263,10 @@ public class MainWindowVM : CobViewModel
             if (model.FinalResult != null)
             {
                 StatsSize = CobTools.SizeToHuman(model.FinalResult.Size, CultureInfo.CurrentCulture);
-                long dir = model.FinalResult.Directories;
-                StatsSubdirectories = dir.ToString(CultureInfo.CurrentCulture);
-                var fil = model.FinalResult.Files;
-                StatsFiles = fil.ToString(CultureInfo.CurrentCulture);
-                var reparse = model.FinalResult.Links;
-                StatsReparsePoints = reparse.ToString(CultureInfo.CurrentCulture);
-                var errors = model.FinalResult.Errors;
-                StatsErrors = errors.ToString(CultureInfo.CurrentCulture);
+                StatsSubdirectories = model.FinalResult.Directories.ToString(CultureInfo.CurrentCulture);
+                StatsFiles = model.FinalResult.Files.ToString(CultureInfo.CurrentCulture);
+                StatsReparsePoints = model.FinalResult.Links.ToString(CultureInfo.CurrentCulture);
+                StatsErrors = model.FinalResult.Errors.ToString(CultureInfo.CurrentCulture);
                 StatsCreated = model.FinalResult.CreationDate?.ToString(CultureInfo.CurrentCulture) ?? string.Empty;
                 StatsModified = model.FinalResult.LastModified?.ToString(CultureInfo.CurrentCulture) ?? string.Empty;
                 StatsAttributes = UICommon.AttributeToTextShort(model.FinalResult.Attributes);
@@ -1374,29 +1360,29 @@ public class MainWindowVM : CobViewModel
 
         // Both top-ten lists are always fetched, so that switching between size and file-count
         // views needs no new query.
-        var xsize = model.GetTopFolders(true, Constants.TopLimitWorkingStats);
-        var xfiles = model.GetTopFolders(false, Constants.TopLimitWorkingStats);
+        var bySize = model.GetTopFolders(true, Constants.TopLimitWorkingStats);
+        var byFiles = model.GetTopFolders(false, Constants.TopLimitWorkingStats);
 
         // The early null only applies to the list for the current mode. The size chart loop below
-        // reads xsize directly.
-        if (ShowFoldersInSize && xsize == null)
+        // reads bySize directly.
+        if (ShowFoldersInSize && bySize == null)
         {
             return null;
         }
 
-        return PopulateFolderChartsWithData(xsize, xfiles);
+        return PopulateFolderChartsWithData(bySize, byFiles);
     }
 
     /// <summary>List of biggest folders, with no job - for the reader</summary>
-    private IEnumerable<StatItemFS>? PopulateFolderChartsWithData(IEnumerable<StatItemFS>? xsize, IEnumerable<StatItemFS>? xfiles)
+    private IEnumerable<StatItemFS>? PopulateFolderChartsWithData(IEnumerable<StatItemFS>? bySize, IEnumerable<StatItemFS>? byFiles)
     {
         int i = 0;
 
         // The pie slice index picks its colour, so the biggest folder is always the first colour.
-        foreach (var x in xsize)
+        foreach (var folder in bySize)
         {
             // Normalize the name
-            string shortName = Path.GetFileName(x.Name ?? string.Empty);
+            string shortName = Path.GetFileName(folder.Name ?? string.Empty);
             // Path.GetFileName of a root such as a drive or "/" gives an empty string, so the
             // separator character is used as the label.
             if (string.IsNullOrWhiteSpace(shortName))
@@ -1406,29 +1392,29 @@ public class MainWindowVM : CobViewModel
 
             // Populate charts
             DataChartFoldersSize.Add(new PieSeries<long>() {
-                Values = new long[] {x.Size},
+                Values = new long[] {folder.Size},
                 IsHoverable = true,
-                Name = x.Name,
+                Name = folder.Name,
                 Fill = GetColor(i),
                 DataLabelsPosition = PolarLabelsPosition.Outer,
                 DataLabelsFormatter = _ => settings.ShowLabelsFolders ? shortName : string.Empty,
-                DataLabelsPaint = ForegroundColor is null? null : new SolidColorPaint(new SKColor((byte)ForegroundColor.Color.R, (byte)ForegroundColor.Color.G, (byte)ForegroundColor.Color.B, (byte)ForegroundColor.Color.A)),
-                ToolTipLabelFormatter = _ => x.SizeStr,
+                DataLabelsPaint = ForegroundColor is null? null : new SolidColorPaint(new SKColor(ForegroundColor.Color.R, ForegroundColor.Color.G, ForegroundColor.Color.B, ForegroundColor.Color.A)),
+                ToolTipLabelFormatter = _ => folder.SizeStr,
             });
             i++;
         }
 
         // This null check applies only when the chart is in file-count mode.
-        if (!ShowFoldersInSize && xfiles == null)
+        if (!ShowFoldersInSize && byFiles == null)
         {
             return null;
         }
 
         i = 0;
-        foreach (var x in xfiles)
+        foreach (var folder in byFiles)
         {
             // Normalize the name
-            string shortName = Path.GetFileName(x.Name ?? string.Empty);
+            string shortName = Path.GetFileName(folder.Name ?? string.Empty);
             if (string.IsNullOrWhiteSpace(shortName))
             {
                 shortName = Path.DirectorySeparatorChar.ToString();
@@ -1436,21 +1422,21 @@ public class MainWindowVM : CobViewModel
 
             // Populate chart
             DataChartFoldersNumbers.Add(new PieSeries<long>() {
-                Values = new long[] {x.Files},
+                Values = new long[] {folder.Files},
                 IsHoverable = true,
-                Name = x.Name,
+                Name = folder.Name,
                 Fill = GetColor(i),
                 DataLabelsPosition = PolarLabelsPosition.Outer,
                 DataLabelsFormatter = _ => settings.ShowLabelsFolders ? shortName : string.Empty,
-                DataLabelsPaint = ForegroundColor is null? null : new SolidColorPaint(new SKColor((byte)ForegroundColor.Color.R, (byte)ForegroundColor.Color.G, (byte)ForegroundColor.Color.B, (byte)ForegroundColor.Color.A)),
-                ToolTipLabelFormatter = _ => x.Files.ToString(CultureInfo.CurrentCulture),
+                DataLabelsPaint = ForegroundColor is null? null : new SolidColorPaint(new SKColor(ForegroundColor.Color.R, ForegroundColor.Color.G, ForegroundColor.Color.B, ForegroundColor.Color.A)),
+                ToolTipLabelFormatter = _ => folder.Files.ToString(CultureInfo.CurrentCulture),
             });
             i++;
         }
 
         // The list returned follows the current mode, so callers fill the table in the same order
         // as the visible chart.
-        return ShowFoldersInSize ? xsize : xfiles;
+        return ShowFoldersInSize ? bySize : byFiles;
     }
 
     /// <summary>
@@ -1488,60 +1474,60 @@ public class MainWindowVM : CobViewModel
 
         // This mirrors the folder version. Both top-ten lists are fetched and the current mode
         // decides which one is returned.
-        var xsize = model.GetTopExtensions(true, Constants.TopLimitWorkingStats);
-        var xfiles = model.GetTopExtensions(false, Constants.TopLimitWorkingStats);
+        var bySize = model.GetTopExtensions(true, Constants.TopLimitWorkingStats);
+        var byFiles = model.GetTopExtensions(false, Constants.TopLimitWorkingStats);
 
-        if (ShowExtensionsInSize && xsize == null)
+        if (ShowExtensionsInSize && bySize == null)
         {
             return null;
         }
 
-        return PopulateExtensionChartsWithData(xsize, xfiles);
+        return PopulateExtensionChartsWithData(bySize, byFiles);
     }
 
-        /// <summary>List of biggest extensions, with no job - for the reader</summary>
-    private IEnumerable<StatItemExtensions>? PopulateExtensionChartsWithData(IEnumerable<StatItemExtensions>? xsize, IEnumerable<StatItemExtensions>? xfiles)
+    /// <summary>List of biggest extensions, with no job - for the reader</summary>
+    private IEnumerable<StatItemExtensions>? PopulateExtensionChartsWithData(IEnumerable<StatItemExtensions>? bySize, IEnumerable<StatItemExtensions>? byFiles)
     {
         int i = 0;
 
-        foreach (var x in xsize)
+        foreach (var extension in bySize)
         {
             DataChartExtSize.Add(new PieSeries<long>() {
-                Values = new long[] {x.Size},
+                Values = new long[] {extension.Size},
                 IsHoverable = true,
-                Name = x.Name,
+                Name = extension.Name,
                 Fill = GetColor(i),
                 DataLabelsPosition = PolarLabelsPosition.Outer,
                 DataLabelsFormatter = x => settings.ShowLabelsExtensions ? x.Context.Series.Name ?? string.Empty : string.Empty,
-                DataLabelsPaint = ForegroundColor is null? null : new SolidColorPaint(new SKColor((byte)ForegroundColor.Color.R, (byte)ForegroundColor.Color.G, (byte)ForegroundColor.Color.B, (byte)ForegroundColor.Color.A)),
-                ToolTipLabelFormatter = point => CobTools.SizeToHuman(x.Size, CultureInfo.CurrentCulture),
+                DataLabelsPaint = ForegroundColor is null? null : new SolidColorPaint(new SKColor(ForegroundColor.Color.R, ForegroundColor.Color.G, ForegroundColor.Color.B, ForegroundColor.Color.A)),
+                ToolTipLabelFormatter = point => CobTools.SizeToHuman(extension.Size, CultureInfo.CurrentCulture),
             });
             i++;
         }
 
-        if (!ShowExtensionsInSize && xfiles == null)
+        if (!ShowExtensionsInSize && byFiles == null)
         {
             return null;
         }
 
         i = 0;
-        foreach (var x in xfiles)
+        foreach (var extension in byFiles)
         {
             DataChartExtNumbers.Add(new PieSeries<long>() {
-                Values = new long[] {x.Count},
+                Values = new long[] {extension.Count},
                 IsHoverable = true,
-                Name = x.Name,
+                Name = extension.Name,
                 Fill = GetColor(i),
                 DataLabelsPosition = PolarLabelsPosition.Outer,
                 DataLabelsFormatter = x => settings.ShowLabelsExtensions ? x.Context.Series.Name ?? string.Empty : string.Empty,
-                DataLabelsPaint = ForegroundColor is null? null : new SolidColorPaint(new SKColor((byte)ForegroundColor.Color.R, (byte)ForegroundColor.Color.G, (byte)ForegroundColor.Color.B, (byte)ForegroundColor.Color.A)),
-                ToolTipLabelFormatter = _ => x.Count.ToString(CultureInfo.CurrentCulture),
+                DataLabelsPaint = ForegroundColor is null? null : new SolidColorPaint(new SKColor(ForegroundColor.Color.R, ForegroundColor.Color.G, ForegroundColor.Color.B, ForegroundColor.Color.A)),
+                ToolTipLabelFormatter = _ => extension.Count.ToString(CultureInfo.CurrentCulture),
             });
             i++;
         }
 
         // The table fill after this depends on this being the list for the current mode.
-        return ShowExtensionsInSize ? xsize : xfiles;
+        return ShowExtensionsInSize ? bySize : byFiles;
     }
 
     /// <summary>List of all folders</summary>
@@ -1642,27 +1628,27 @@ public class MainWindowVM : CobViewModel
             await Dispatcher.UIThread.InvokeAsync(() =>
             {
                 // Update settings
-                var mysettings = (Settings)res.Output[0]!;
-                settings.Theme = mysettings.Theme;
-                settings.Language = mysettings.Language;
-                settings.Palette = mysettings.Palette;
-                settings.AutoCheckUpdates = mysettings.AutoCheckUpdates;
-                settings.ShowLabelsExtensions = mysettings.ShowLabelsExtensions;
-                settings.ShowLabelsFolders = mysettings.ShowLabelsFolders;
-                settings.UpdateUIFrequency = mysettings.UpdateUIFrequency;
+                var newSettings = (Settings)res.Output[0]!;
+                settings.Theme = newSettings.Theme;
+                settings.Language = newSettings.Language;
+                settings.Palette = newSettings.Palette;
+                settings.AutoCheckUpdates = newSettings.AutoCheckUpdates;
+                settings.ShowLabelsExtensions = newSettings.ShowLabelsExtensions;
+                settings.ShowLabelsFolders = newSettings.ShowLabelsFolders;
+                settings.UpdateUIFrequency = newSettings.UpdateUIFrequency;
 
                 // Apply the theme and palette immediately
-                Theme = mysettings.Theme;
-                Palette = mysettings.Palette;
+                Theme = newSettings.Theme;
+                Palette = newSettings.Palette;
 
                 // Check if we need to update the language
-                if (mysettings.Language != currentLanguage)
+                if (newSettings.Language != currentLanguage)
                 {
-                    polyglot.LoadCurrentLanguage(mysettings.Language);
-                    currentLanguage = mysettings.Language;
+                    polyglot.LoadCurrentLanguage(newSettings.Language);
+                    currentLanguage = newSettings.Language;
 
                     // Redraw the UI
-                    OnPropertyChanged("Item");  // All bindings, anyway
+                    OnPropertyChanged(Constants.MagicIndexerPropertyName);  // All bindings, anyway
                     SetExtensionAndFolderTitles();
                     SetStatusText();
                     OnPropertyChanged(nameof(WorkStatus));
@@ -1696,7 +1682,7 @@ public class MainWindowVM : CobViewModel
         // Language
         polyglot.LoadCurrentLanguage(settings.Language);
         currentLanguage = settings.Language;
-        OnPropertyChanged("Item");  // All bindings, anyway
+        OnPropertyChanged(Constants.MagicIndexerPropertyName);  // All bindings, anyway
         Theme = settings.Theme;
         Palette = settings.Palette;
     }

@@ -68,7 +68,7 @@ public class UpdateWindowVM : CobViewModel
 	public string this[string key]
 	{
 		get => polyglot[key];
-		private set => OnPropertyChanged("Item");
+		private set => OnPropertyChanged(Constants.MagicIndexerPropertyName);
 	}
 
 	/// <summary>
