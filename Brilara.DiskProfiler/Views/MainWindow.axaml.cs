@@ -90,12 +90,12 @@ public partial class MainWindow : Window {
   /// Recuperates the Window Position.
   /// </summary>
   private void LoadPositions() {
-    String FilePath = System.IO.Path.Combine(ElementalToolsEx.PathLocalSettings, Path.ChangeExtension(String.Format(CultureInfo.InvariantCulture, Constants.LatestPositionsFn, Constants.AppName), Constants.ExtSettings));
+    String filePath = Path.Combine(ElementalToolsEx.PathLocalSettings, Path.ChangeExtension(String.Format(CultureInfo.InvariantCulture, Constants.LatestPositionsFn, Constants.AppName), Constants.ExtSettings));
     // The primary screen size is passed as the default when no settings file exists; without a
     // primary screen both values are 0.
     Classes.Positions pos = new(size.HasValue ? size.Value.Width : 0, size.HasValue ? size.Value.Height : 0);
 
-    pos.LoadFromFile(FilePath);
+    pos.LoadFromFile(filePath);
     Width = pos.Width;
     Height = pos.Height;
 
@@ -108,7 +108,7 @@ public partial class MainWindow : Window {
   private void SavePositions() {
     // A minimized window is not saved, so the last saved size stays in place.
     if (WindowState != WindowState.Minimized) {
-      String FilePath = System.IO.Path.Combine(ElementalToolsEx.PathLocalSettings, Path.ChangeExtension(String.Format(CultureInfo.InvariantCulture, Constants.LatestPositionsFn, Constants.AppName), Constants.ExtSettings));
+      String filePath = Path.Combine(ElementalToolsEx.PathLocalSettings, Path.ChangeExtension(String.Format(CultureInfo.InvariantCulture, Constants.LatestPositionsFn, Constants.AppName), Constants.ExtSettings));
       Classes.Positions pos = new(0, 0) { Width = (Int32)Width, Height = (Int32)Height, IsMaximized = (WindowState == WindowState.Maximized) };
 
       // While maximized the stored size is shrunk, e.g. 1920x1080 becomes 1820x920, so restoring
@@ -118,7 +118,7 @@ public partial class MainWindow : Window {
         pos.Height -= 160;
       }
 
-      pos.SaveToFile(FilePath);
+      pos.SaveToFile(filePath);
     }
   }
 
@@ -171,12 +171,12 @@ public partial class MainWindow : Window {
   /// </summary>
   private void SetVmColors() {
     // Change the ViewModel controls colors
-    if (Application.Current.TryGetResource(Constants.ForegroundColor, Application.Current.ActualThemeVariant, out var obj1)) {
+    if (Application.Current.TryGetResource(Constants.ForegroundColor, Application.Current.ActualThemeVariant, out var foreground)) {
       // Only solid brushes are copied; any other brush type leaves the view model color unchanged.
-      if (obj1 is ISolidColorBrush color) Vm.ForegroundColor = (SolidColorBrush)color;
+      if (foreground is ISolidColorBrush color) Vm.ForegroundColor = (SolidColorBrush)color;
     }
-    if (Application.Current.TryGetResource(Constants.BackgroundColor, Application.Current.ActualThemeVariant, out var obj2)) {
-      if (obj2 is ISolidColorBrush color) Vm.BackgroundColor = (SolidColorBrush)color;
+    if (Application.Current.TryGetResource(Constants.BackgroundColor, Application.Current.ActualThemeVariant, out var background)) {
+      if (background is ISolidColorBrush color) Vm.BackgroundColor = (SolidColorBrush)color;
     }
   }
 
@@ -278,12 +278,12 @@ public partial class MainWindow : Window {
 
   private async void EvTreeDoubleTappedAsync(object? sender, TappedEventArgs e) {
     // Acts only when exactly one row is selected.
-    if (sender is TreeDataGrid DataTreeUI && dataTree.RowSelection != null && dataTree.RowSelection.SelectedItems.Count == 1) {
-      StatItemFS? dataContext = dataTree.RowSelection.SelectedItem as StatItemFS;
+    if (sender is TreeDataGrid && dataTree.RowSelection != null && dataTree.RowSelection.SelectedItems.Count == 1) {
+      StatItemFS? selectedItem = dataTree.RowSelection.SelectedItem as StatItemFS;
 
-      if (dataContext != null) {
+      if (selectedItem != null) {
         // ConfigureAwait(true) keeps the continuation on the UI thread.
-        await Vm.ShowDetailsAsync(dataContext).ConfigureAwait(true);
+        await Vm.ShowDetailsAsync(selectedItem).ConfigureAwait(true);
       }
     }
   }
