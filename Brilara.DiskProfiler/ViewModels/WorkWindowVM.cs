@@ -50,7 +50,7 @@ public class WorkWindowVM : CobViewModel
 	/// </summary>
 	/// <param name="index">A numeric index for the tooltip</param>
 	/// <returns>The tooltip if succeeded, else an empty string</returns>
-	public string this[string index] => translator.GetString(index);
+	public string this[string key] => translator.GetString(key);
 
 	/// <summary>
 	/// Determines the folder to analyze
@@ -171,11 +171,11 @@ public class WorkWindowVM : CobViewModel
 			if (value is null)
 			{
 				// A cleared selection stores the enum's zero value.
-				jobSettings.Case = 0;
+				jobSettings.Case = CaseSensitivity.OsDependent;
 			}
 			else
 			{
-				jobSettings.Case = value.GenericValue as CaseSensitivity? ?? 0;
+				jobSettings.Case = value.GenericValue as CaseSensitivity? ?? CaseSensitivity.OsDependent;
 			}
 
 			OnPropertyChanged(nameof(SelectedCase));
@@ -303,11 +303,11 @@ public class WorkWindowVM : CobViewModel
 		// For example, index 2 is removed and the item is reinserted at 1. The CanExecute guard
 		// keeps index above 0.
 		int index = Filters.IndexOf(SelectedFilters[0]);
-		CobListItem temp = Filters[index];
+		CobListItem moved = Filters[index];
 		Filters.RemoveAt(index);
-		Filters.Insert(index - 1, temp);
+		Filters.Insert(index - 1, moved);
 		// The moved item is added to the selection again after the remove and insert.
-		SelectedFilters.Add(temp);
+		SelectedFilters.Add(moved);
 		((CobRelayCommand)CmdFilterUp).OnRaiseCanExecuteChanged();
 		((CobRelayCommand)CmdFilterDown).OnRaiseCanExecuteChanged();
 	}
@@ -325,10 +325,10 @@ public class WorkWindowVM : CobViewModel
 
 		// The CanExecute guard keeps index below the last position, so index + 1 stays in range.
 		int index = Filters.IndexOf(SelectedFilters[0]);
-		CobListItem temp = Filters[index];
+		CobListItem moved = Filters[index];
 		Filters.RemoveAt(index);
-		Filters.Insert(index + 1, temp);
-		SelectedFilters.Add(temp);
+		Filters.Insert(index + 1, moved);
+		SelectedFilters.Add(moved);
 		((CobRelayCommand)CmdFilterUp).OnRaiseCanExecuteChanged();
 		((CobRelayCommand)CmdFilterDown).OnRaiseCanExecuteChanged();
 	}
@@ -411,10 +411,10 @@ public class WorkWindowVM : CobViewModel
 			return;
 		}
 
-		CobListItem? template = SelectedFilters[0];
+		CobListItem? selected = SelectedFilters[0];
 		// If the item is no longer in Filters, the index is -1 and the edited filter is appended.
-		int index = Filters.IndexOf(template);
-		var filter = (Filter)template.GenericValue!;
+		int index = Filters.IndexOf(selected);
+		var filter = (Filter)selected.GenericValue!;
 
 		var output = await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgFilterWindow, (Window)Owner,
 			filter).ConfigureAwait(true);
@@ -510,13 +510,13 @@ public class WorkWindowVM : CobViewModel
 	/// <param name="arg">An object to differentiate between calls</param>
 	private async void BrowseAsync(object? arg)
 	{
-		var output = await BrilaraDialogManager.SelectFolderDialogAsync((Window)Owner,
+		var folders = await BrilaraDialogManager.SelectFolderDialogAsync((Window)Owner,
 			translator[325]).ConfigureAwait(true);
 
 		// An empty array means the user picked no folder, and the current folder is kept.
-		if (output.Length > 0)
+		if (folders.Length > 0)
 		{
-			Folder = output[0];
+			Folder = folders[0];
 		}
 	}
 
@@ -560,7 +560,7 @@ public class WorkWindowVM : CobViewModel
 	/// </summary>
 	/// <param name="f">The filter to convert its affinity to text</param>
 	/// <returns>A text with the corresponding affinity</returns>
-	private string GetFilterAffinity(Filter f) => f.Affinity == FilterAffinity.Exclude
+	private string GetFilterAffinity(Filter filter) => filter.Affinity == FilterAffinity.Exclude
 		? translator[377]
 		: translator[378];
 
@@ -569,7 +569,7 @@ public class WorkWindowVM : CobViewModel
 	/// </summary>
 	/// <param name="f">The filter to convert its type to text</param>
 	/// <returns>A text with the corresponding type</returns>
-	private string GetFilterType(Filter f) => f.FilterKind switch
+	private string GetFilterType(Filter filter) => filter.FilterKind switch
 	{
 		FilterType.Mask=> translator[355],
 		FilterType.RegularExpression=> translator[356],
