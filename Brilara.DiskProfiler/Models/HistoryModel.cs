@@ -43,14 +43,14 @@ public static class HistoryModel
 			list.LoadFromFile(localFile);
 
 			var items = new List<HistoryItem>();
-			foreach (string s in list)
+			foreach (string line in list)
 			{
 				// Blank lines in the index are skipped here and are not written back.
-				if (string.IsNullOrWhiteSpace(s))
+				if (string.IsNullOrWhiteSpace(line))
 					continue;
 
 				var item = new HistoryItem();
-				item.FromString(s);
+				item.FromString(line);
 
 				items.Add(item);
 			}
@@ -59,27 +59,27 @@ public static class HistoryModel
 			{
 				// Path.ChangeExtension replaces anything after the last dot in the id, so an id
 				// containing a dot maps to a different file name.
-				var s = Path.Combine(ElementalToolsEx.PathLocalHistory, Path.ChangeExtension(id, Constants.ExtHistory));
-				if (File.Exists(s))
-					File.Delete(s);
+				var path = Path.Combine(ElementalToolsEx.PathLocalHistory, Path.ChangeExtension(id, Constants.ExtHistory));
+				if (File.Exists(path))
+					File.Delete(path);
 
-				s = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataDirectories));
-				if (File.Exists(s))
-					File.Delete(s);
+				path = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataDirectories));
+				if (File.Exists(path))
+					File.Delete(path);
 
-				s = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataFiles));
-				if (File.Exists(s))
-					File.Delete(s);
+				path = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataFiles));
+				if (File.Exists(path))
+					File.Delete(path);
 
-				s = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataExtensions));
-				if (File.Exists(s))
-					File.Delete(s);
+				path = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataExtensions));
+				if (File.Exists(path))
+					File.Delete(path);
 
 				// Only the first index entry with an exactly matching id (ordinal comparison) is
 				// removed per id.
-				var h = items.Where(x => x.HistoryId.Equals(id, StringComparison.Ordinal)).FirstOrDefault();
-				if (h is not null)
-					items.Remove(h);
+				var entry = items.Where(x => x.HistoryId.Equals(id, StringComparison.Ordinal)).FirstOrDefault();
+				if (entry is not null)
+					items.Remove(entry);
 
 			}
 
@@ -107,28 +107,28 @@ public static class HistoryModel
 	/// <returns>Tasked enumeration of <see cref="StatItemExtensions"/> to represent the extensions list.</returns>
     public static Collection<StatItemExtensions> GetExtChart(string id, bool caseSensitive, bool bySize)
     {
-	    var LE = new Collection<ExtensionStats>();
+	    var extensionStats = new Collection<ExtensionStats>();
 
-	    var eFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataExtensions));
-	    if (File.Exists(eFile))
+	    var extensionsFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataExtensions));
+	    if (File.Exists(extensionsFile))
 	    {
 		    var list = new CobStringList();
-		    list.LoadFromFile(eFile, Encoding.UTF8);
-		    foreach (string l in list)
+		    list.LoadFromFile(extensionsFile, Encoding.UTF8);
+		    foreach (string line in list)
 		    {
 			    var item = new ExtensionStats();
-			    item.FromString(l);
-			    LE.Add(item);
+			    item.FromString(line);
+			    extensionStats.Add(item);
 		    }
 	    }
 
 	    // Grouping key folds case with ToUpperInvariant only when caseSensitive is false, so
 	    // ".JPG" and ".jpg" merge into one entry. The displayed Name comes from the first member
 	    // of each group, so its casing follows the file order rather than the key.
-	    var items = LE.GroupBy(x => (caseSensitive) ? x.Extension : x.Extension?.ToUpperInvariant())
+	    var items = extensionStats.GroupBy(x => (caseSensitive) ? x.Extension : x.Extension?.ToUpperInvariant())
 				.Select(x => new StatItemExtensions { Name = x.First().Extension, Size = x.Sum(a => a.Size), Count = x.Count() })
 				.OrderByDescending(x => (bySize) ? x.Size : x.Count)
-				.Take(10);
+				.Take(Constants.TopLimitWorkingStats);
 
 	    var stats = new Collection<StatItemExtensions>();
 	    foreach (var item in items)
@@ -140,36 +140,36 @@ public static class HistoryModel
 	/// <summary>
 	/// Retrieves all extensions to generate the returning list item.
 	/// </summary>
-    public static async Task<Collection<StatItemExtensions>> GetExtensionsAsync(string id, bool caseSensitive, long? dc, long? dfc) =>
-	    await Task.Run(() => GetExtensions(id, caseSensitive, dc, dfc)).ConfigureAwait(true);
+    public static async Task<Collection<StatItemExtensions>> GetExtensionsAsync(string id, bool caseSensitive, long? driveSize, long? driveFreeSize) =>
+	    await Task.Run(() => GetExtensions(id, caseSensitive, driveSize, driveFreeSize)).ConfigureAwait(true);
 
     /// <summary>
     /// Retrieves all extensions to generate the returning list item.
     /// </summary>
     /// <param name="id">Id of the history item.</param>
-    /// <param name="dc">Total disk capacity, in bytes.</param>
-    /// <param name="dfc">Total disk free capacity, in bytes.</param>
+    /// <param name="driveSize">Total disk capacity, in bytes.</param>
+    /// <param name="driveFreeSize">Total disk free capacity, in bytes.</param>
     /// <returns>Tasked enumeration of <see cref="StatItemExtensions"/> to represent the extensions list.</returns>
-    private static Collection<StatItemExtensions> GetExtensions(string id, bool caseSensitive, long? dc, long? dfc)
+    private static Collection<StatItemExtensions> GetExtensions(string id, bool caseSensitive, long? driveSize, long? driveFreeSize)
     {
-	    var LE = new Collection<ExtensionStats>();
+	    var extensionStats = new Collection<ExtensionStats>();
 
-	    var eFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataExtensions));
-	    if (File.Exists(eFile))
+	    var extensionsFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataExtensions));
+	    if (File.Exists(extensionsFile))
 	    {
 		    var list = new CobStringList();
-		    list.LoadFromFile(eFile, Encoding.UTF8);
-		    foreach (string l in list)
+		    list.LoadFromFile(extensionsFile, Encoding.UTF8);
+		    foreach (string line in list)
 		    {
 			    var item = new ExtensionStats();
-			    item.FromString(l);
-			    LE.Add(item);
+			    item.FromString(line);
+			    extensionStats.Add(item);
 		    }
 	    }
 
 	    // Same grouping as GetExtChart, but all groups are kept and always sorted by size, because
 	    // this feeds the full list rather than the chart.
-	    var itemsa = LE.GroupBy(x => (caseSensitive) ? x.Extension : x.Extension?.ToUpperInvariant())
+	    var extensions = extensionStats.GroupBy(x => (caseSensitive) ? x.Extension : x.Extension?.ToUpperInvariant())
 			.Select(x => new StatItemExtensions
 				{ Name = x.First().Extension, Size = x.Sum(a => a.Size), Count = x.Count() })
 			.OrderByDescending(x => x.Size)
@@ -177,21 +177,21 @@ public static class HistoryModel
 
 	    // A missing capacity becomes 0, which turns the percentages into NaN instead of dividing
 	    // by zero.
-	    var total = dc ?? 0;
-	    var freeT = dfc ?? 0;
-		foreach (var item in itemsa)
+	    var total = driveSize ?? 0;
+	    var free = driveFreeSize ?? 0;
+		foreach (var item in extensions)
 		{
 			// For example, with a 500 GB disk, 100 GB free and a 50 GB group, this gives 10% of
 			// the disk and 12.5% of the used space (50 / 400).
 			item.TotalDiskPercent = (total == 0) ? double.NaN : (double)item.Size / total * 100.0;
 			// Used space is total minus free. When the disk is reported as completely free, this
 			// is zero and the result is NaN.
-			item.TotalNonFreeDiskPercent = ((total - freeT) == 0) ? double.NaN : (double)item.Size / (total - freeT) * 100.0;
+			item.TotalNonFreeDiskPercent = ((total - free) == 0) ? double.NaN : (double)item.Size / (total - free) * 100.0;
 		}
 
 		var stats = new Collection<StatItemExtensions>();
-		foreach (var itema in itemsa)
-			stats.Add(itema);
+		foreach (var extension in extensions)
+			stats.Add(extension);
 
 		return stats;
 	}
@@ -200,37 +200,37 @@ public static class HistoryModel
 	/// Retrieves all directories to generate the returning list item.
 	/// </summary>
 	/// <param name="id">ID of the history item.</param>
-	/// <param name="dc">Total disk capacity, in bytes</param>
-	/// <param name="dfc">Total disk free capacity, in bytes</param>
+	/// <param name="driveSize">Total disk capacity, in bytes</param>
+	/// <param name="driveFreeSize">Total disk free capacity, in bytes</param>
 	/// <returns>A completed enumeration with directories</returns>
-	public static async Task<Collection<StatItemFS>> GetDirectoriesAsync(string id, long? dc, long? dfc) =>
-	    await Task.Run(() => GetDirectories(id, dc, dfc)).ConfigureAwait(true);
+	public static async Task<Collection<StatItemFS>> GetDirectoriesAsync(string id, long? driveSize, long? driveFreeSize) =>
+	    await Task.Run(() => GetDirectories(id, driveSize, driveFreeSize)).ConfigureAwait(true);
 
 	/// <summary>
 	/// Retrieves all directories to generate the returning list item.
 	/// </summary>
 	/// <param name="id">ID of the history item.</param>
-	/// <param name="dc">Total disk capacity, in bytes</param>
-	/// <param name="dfc">Total disk free capacity, in bytes</param>
+	/// <param name="driveSize">Total disk capacity, in bytes</param>
+	/// <param name="driveFreeSize">Total disk free capacity, in bytes</param>
 	/// <returns>A completed enumeration with directories</returns>
-	public static Collection<StatItemFS> GetDirectories(string id, long? dc, long? dfc)
+	public static Collection<StatItemFS> GetDirectories(string id, long? driveSize, long? driveFreeSize)
 	{
-		var LB = new Collection<FolderStats>();
+		var folderStats = new Collection<FolderStats>();
 
-		var dFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataDirectories));
-		if (File.Exists(dFile))
+		var directoriesFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataDirectories));
+		if (File.Exists(directoriesFile))
 		{
 			var list = new CobStringList();
-			list.LoadFromFile(dFile, Encoding.UTF8);
-			foreach (string l in list)
+			list.LoadFromFile(directoriesFile, Encoding.UTF8);
+			foreach (string line in list)
 			{
 				var item = new FolderStats();
-				item.FromString(l);
-				LB.Add(item);
+				item.FromString(line);
+				folderStats.Add(item);
 			}
 		}
 
-		var itemsb = LB.Select(x => new StatItemFS
+		var folders = folderStats.Select(x => new StatItemFS
 			{
 				Name = x.Name ?? string.Empty,
 				Id = x.Id,
@@ -248,26 +248,26 @@ public static class HistoryModel
 			.OrderByDescending(x => x.Size)
 			.ToArray();
 
-		var total = dc ?? 0;
-		var freeT = dfc ?? 0;
-		foreach (StatItemFS itemb in itemsb)
+		var total = driveSize ?? 0;
+		var free = driveFreeSize ?? 0;
+		foreach (StatItemFS folder in folders)
 		{
 			// Percentages are set on the flat array before the tree is built, so every node
 			// carries its own share of the disk.
-			itemb.TotalDiskPercent = (total == 0) ? double.NaN : (double)itemb.Size / total * 100.0;
-			itemb.TotalNonFreeDiskPercent = ((total - freeT) == 0) ? double.NaN : (double)itemb.Size / (total - freeT) * 100.0;
+			folder.TotalDiskPercent = (total == 0) ? double.NaN : (double)folder.Size / total * 100.0;
+			folder.TotalNonFreeDiskPercent = ((total - free) == 0) ? double.NaN : (double)folder.Size / (total - free) * 100.0;
 		}
 
-		var statsd = new Collection<StatItemFS>();
-		foreach (var itemb in itemsb)
-			statsd.Add(itemb);
+		var stats = new Collection<StatItemFS>();
+		foreach (var folder in folders)
+			stats.Add(folder);
 
 		// The flat list is in size order, but CreateTree groups it by parent and returns only the
 		// top-level nodes. SortChildren then orders every level again by size.
-		var df = CreateTree(statsd);
-		SortChildren(df);
+		var tree = CreateTree(stats);
+		SortChildren(tree);
 
-		return df;
+		return tree;
 	}
 
 	/// <summary>
@@ -285,139 +285,139 @@ public static class HistoryModel
 	/// <returns>Enumeration of <see cref="StatItemFS"/> to represent the folders/directories list.</returns>
 	public static Collection<StatItemFS> GetFSChartItems(string id, bool bySize)
 	{
-		var dFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataDirectories));
+		var directoriesFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataDirectories));
 
-		var LB = new Collection<FolderStats>();
-		if (File.Exists(dFile))
+		var folderStats = new Collection<FolderStats>();
+		if (File.Exists(directoriesFile))
 		{
 			var list = new CobStringList();
-			list.LoadFromFile(dFile, Encoding.UTF8);
-			foreach (string l in list)
+			list.LoadFromFile(directoriesFile, Encoding.UTF8);
+			foreach (string line in list)
 			{
 				var item = new FolderStats();
-				item.FromString(l);
-				LB.Add(item);
+				item.FromString(line);
+				folderStats.Add(item);
 			}
 		}
 
 		// With bySize false, folders are ranked by their Files value. Unlike GetDirectories, these
 		// items get no percentages and no tree.
-		var itemsb = LB.OrderByDescending(x => (bySize) ? x.Size : x.Files)
-			.Take(10);
+		var folders = folderStats.OrderByDescending(x => (bySize) ? x.Size : x.Files)
+			.Take(Constants.TopLimitWorkingStats);
 
-		var statsd = new Collection<StatItemFS>();
-		foreach (var itemb in itemsb)
+		var stats = new Collection<StatItemFS>();
+		foreach (var folder in folders)
 		{
 			var statItem = new StatItemFS
 			{
-				Attributes = itemb.Attributes,
-				CreationDate = itemb.CreationDate,
-				Directories = itemb.Directories,
-				Errors = itemb.Errors,
-				Files = itemb.Files,
-				Id = itemb.Id,
+				Attributes = folder.Attributes,
+				CreationDate = folder.CreationDate,
+				Directories = folder.Directories,
+				Errors = folder.Errors,
+				Files = folder.Files,
+				Id = folder.Id,
 				IsDirectory = true,
-				LastModified = itemb.LastModified,
-				Links = itemb.Links,
-				Name = itemb.Name ?? string.Empty,
-				ParentId = itemb.ParentId,
-				Size = itemb.Size
+				LastModified = folder.LastModified,
+				Links = folder.Links,
+				Name = folder.Name ?? string.Empty,
+				ParentId = folder.ParentId,
+				Size = folder.Size
 			};
 
-			statsd.Add(statItem);
+			stats.Add(statItem);
 		}
 
-		return statsd;
+		return stats;
 	}
 
 	/// <summary>
 	/// Retrieves all files and directories to generate the returning list item.
 	/// </summary>
-	public static async Task<Collection<StatItemFS>> GetFSItemsAsync(string id, long? dc, long? dfc) =>
-		await Task.Run(() => GetFSItems(id, dc, dfc)).ConfigureAwait(true);
+	public static async Task<Collection<StatItemFS>> GetFSItemsAsync(string id, long? driveSize, long? driveFreeSize) =>
+		await Task.Run(() => GetFSItems(id, driveSize, driveFreeSize)).ConfigureAwait(true);
 
 	/// <summary>
 	/// Retrieves all files and directories to generate the returning list item.
 	/// </summary>
 	/// <param name="id">ID of the history item this item belongs to.</param>
-	/// <param name="dc">Total disk capacity, in bytes.</param>
-	/// <param name="dfc">Total disk free capacity, in bytes.</param>
+	/// <param name="driveSize">Total disk capacity, in bytes.</param>
+	/// <param name="driveFreeSize">Total disk free capacity, in bytes.</param>
 	/// <returns>Enumeration of <see cref="StatItemFS"/> to represent the folders/directories list.</returns>
-	public static Collection<StatItemFS> GetFSItems(string id, long? dc, long? dfc)
+	public static Collection<StatItemFS> GetFSItems(string id, long? driveSize, long? driveFreeSize)
 	{
-		var dFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataDirectories));
-		var fFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataFiles));
+		var directoriesFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataDirectories));
+		var filesFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataFiles));
 
-		var LB = new Collection<FolderStats>();
-		if (File.Exists(dFile))
+		var folderStats = new Collection<FolderStats>();
+		if (File.Exists(directoriesFile))
 		{
 			var list = new CobStringList();
-			list.LoadFromFile(dFile, Encoding.UTF8);
-			foreach (string l in list)
+			list.LoadFromFile(directoriesFile, Encoding.UTF8);
+			foreach (string line in list)
 			{
 				var item = new FolderStats();
-				item.FromString(l);
-				LB.Add(item);
+				item.FromString(line);
+				folderStats.Add(item);
 			}
 		}
 
-		var LF = new Collection<FileStats>();
-		if (File.Exists(fFile))
+		var fileStats = new Collection<FileStats>();
+		if (File.Exists(filesFile))
 		{
 			var list = new CobStringList();
-			list.LoadFromFile(fFile, Encoding.UTF8);
-			foreach (string l in list)
+			list.LoadFromFile(filesFile, Encoding.UTF8);
+			foreach (string line in list)
 			{
-				var fItem = new FileStats();
-				fItem.FromString(l);
-				LF.Add(fItem);
+				var file = new FileStats();
+				file.FromString(line);
+				fileStats.Add(file);
 			}
 		}
 
-		var total = dc ?? 0;
-		var freeT = dfc ?? 0;
+		var total = driveSize ?? 0;
+		var free = driveFreeSize ?? 0;
 
 		var items = new Collection<StatItemFS>();
 		// Folders are added first and files after them, unsorted, so callers see all directories
 		// before any file.
-		foreach (var itemb in LB)
+		foreach (var folder in folderStats)
 		{
 			var statItem = new StatItemFS
 			{
-				Attributes = itemb.Attributes,
-				CreationDate = itemb.CreationDate,
-				Directories = itemb.Directories,
-				Errors = itemb.Errors,
-				Files = itemb.Files,
-				Id = itemb.Id,
+				Attributes = folder.Attributes,
+				CreationDate = folder.CreationDate,
+				Directories = folder.Directories,
+				Errors = folder.Errors,
+				Files = folder.Files,
+				Id = folder.Id,
 				IsDirectory = true,
-				LastModified = itemb.LastModified,
-				Links = itemb.Links,
-				Name = itemb.Name ?? string.Empty,
-				ParentId = itemb.ParentId,
-				Size = itemb.Size,
-				TotalDiskPercent = (total == 0) ? double.NaN : (double)itemb.Size / total * 100.0,
-				TotalNonFreeDiskPercent = ((total - freeT) == 0) ? double.NaN : (double)itemb.Size / (total - freeT) * 100.0
+				LastModified = folder.LastModified,
+				Links = folder.Links,
+				Name = folder.Name ?? string.Empty,
+				ParentId = folder.ParentId,
+				Size = folder.Size,
+				TotalDiskPercent = (total == 0) ? double.NaN : (double)folder.Size / total * 100.0,
+				TotalNonFreeDiskPercent = ((total - free) == 0) ? double.NaN : (double)folder.Size / (total - free) * 100.0
 			};
 
 			items.Add(statItem);
 		}
 
-		foreach (FileStats itemb in LF)
+		foreach (FileStats file in fileStats)
 		{
 			// Files carry no Id, Files, Directories, Errors or Links, and are marked as
 			// non-directories.
 			var statItem = new StatItemFS
 			{
-				Attributes = itemb.Attributes,
-				CreationDate = itemb.CreationDate,
+				Attributes = file.Attributes,
+				CreationDate = file.CreationDate,
 				IsDirectory = false,
-				LastModified = itemb.LastModified,
-				Name = itemb.Name ?? string.Empty,
-				ParentId = itemb.ParentId,
-				Size = itemb.Size,
-				TotalDiskPercent = (total == 0) ? double.NaN : (double)itemb.Size / total * 100.0,
-				TotalNonFreeDiskPercent = ((total - freeT) == 0) ? double.NaN : (double)itemb.Size / (total - freeT) * 100.0
+				LastModified = file.LastModified,
+				Name = file.Name ?? string.Empty,
+				ParentId = file.ParentId,
+				Size = file.Size,
+				TotalDiskPercent = (total == 0) ? double.NaN : (double)file.Size / total * 100.0,
+				TotalNonFreeDiskPercent = ((total - free) == 0) ? double.NaN : (double)file.Size / (total - free) * 100.0
 			};
 
 			items.Add(statItem);
@@ -530,16 +530,16 @@ public static class HistoryModel
 		var list = new List<HistoryItem>();
 		if (File.Exists(localFile))
 		{
-			var f = new CobStringList();
-			f.LoadFromFile(localFile, Encoding.UTF8);
-			foreach (var item in f)
+			var lines = new CobStringList();
+			lines.LoadFromFile(localFile, Encoding.UTF8);
+			foreach (var line in lines)
 			{
-				if (string.IsNullOrWhiteSpace(item))
+				if (string.IsNullOrWhiteSpace(line))
 					continue;
 
-				var l = new HistoryItem();
-				l.FromString(item);
-				list.Add(l);
+				var historyItem = new HistoryItem();
+				historyItem.FromString(line);
+				list.Add(historyItem);
 			}
 		}
 
@@ -566,33 +566,33 @@ public static class HistoryModel
 	/// </summary>
 	private static Collection<FolderStats> LoadDirectories(string id)
 	{
-		var fData = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataDirectories));
-		if (File.Exists(fData))
+		var dataFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataDirectories));
+		if (File.Exists(dataFile))
 		{
-			var LB = new List<FolderStats>();
+			var folderStats = new List<FolderStats>();
 			var list = new CobStringList();
-			list.LoadFromFile(fData, Encoding.UTF8);
-			foreach (string s in list)
+			list.LoadFromFile(dataFile, Encoding.UTF8);
+			foreach (string line in list)
 			{
-				if (string.IsNullOrWhiteSpace(s))
+				if (string.IsNullOrWhiteSpace(line))
 					continue;
 
 				var folder = new FolderStats();
-				folder.FromString(s);
-				LB.Add(folder);
+				folder.FromString(line);
+				folderStats.Add(folder);
 			}
 
 			// Sorted by size, largest first, then by name, so equal sizes keep a stable, readable
 			// order.
-			var folders = (from items in LB
+			var folders = (from items in folderStats
 						  orderby items.Size descending, items.Name ascending
 						  select items).ToArray();
 
-			var coll = new Collection<FolderStats>();
-			foreach(var f in folders)
-				coll.Add(f);
+			var collection = new Collection<FolderStats>();
+			foreach(var item in folders)
+				collection.Add(item);
 
-			return coll;
+			return collection;
 		}
 
 		// A missing .ddata file gives an empty collection rather than null.
@@ -610,31 +610,31 @@ public static class HistoryModel
 	/// </summary>
 	private static Collection<FileStats> LoadFiles(string id)
 	{
-		var fData = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataFiles));
-		if (File.Exists(fData))
+		var dataFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataFiles));
+		if (File.Exists(dataFile))
 		{
-			var LB = new List<FileStats>();
+			var fileStats = new List<FileStats>();
 			var list = new CobStringList();
-			list.LoadFromFile(fData, Encoding.UTF8);
-			foreach (string s in list)
+			list.LoadFromFile(dataFile, Encoding.UTF8);
+			foreach (string line in list)
 			{
-				if (string.IsNullOrWhiteSpace(s))
+				if (string.IsNullOrWhiteSpace(line))
 					continue;
 
 				var file = new FileStats();
-				file.FromString(s);
-				LB.Add(file);
+				file.FromString(line);
+				fileStats.Add(file);
 			}
 
-			var files = (from items in LB
+			var files = (from items in fileStats
 						 orderby items.Size descending, items.Name ascending
 						 select items).ToArray();
 
-			var coll = new Collection<FileStats>();
-			foreach(var f in files)
-				coll.Add(f);
+			var collection = new Collection<FileStats>();
+			foreach(var item in files)
+				collection.Add(item);
 
-			return coll;
+			return collection;
 		}
 
 		return new Collection<FileStats>();
@@ -651,31 +651,31 @@ public static class HistoryModel
 	/// </summary>
 	private static Collection<ExtensionStats> LoadExtensions(string id)
 	{
-		var fData = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataExtensions));
-		if (File.Exists(fData))
+		var dataFile = Path.Combine(ElementalToolsEx.PathLocalHistoryData, Path.ChangeExtension(id, Constants.ExtDataExtensions));
+		if (File.Exists(dataFile))
 		{
-			var LB = new List<ExtensionStats>();
+			var extensionStats = new List<ExtensionStats>();
 			var list = new CobStringList();
-			list.LoadFromFile(fData, Encoding.UTF8);
-			foreach (string s in list)
+			list.LoadFromFile(dataFile, Encoding.UTF8);
+			foreach (string line in list)
 			{
-				if (string.IsNullOrWhiteSpace(s))
+				if (string.IsNullOrWhiteSpace(line))
 					continue;
 
 				var ext = new ExtensionStats();
-				ext.FromString(s);
-				LB.Add(ext);
+				ext.FromString(line);
+				extensionStats.Add(ext);
 			}
 
-			var extensions = (from items in LB
+			var extensions = (from items in extensionStats
 							  orderby items.Size descending, items.Extension ascending
 					select items).ToArray();
 
-			var coll = new Collection<ExtensionStats>();
-			foreach(var f in extensions)
-				coll.Add(f);
+			var collection = new Collection<ExtensionStats>();
+			foreach(var item in extensions)
+				collection.Add(item);
 
-			return coll;
+			return collection;
 		}
 
 		return new Collection<ExtensionStats>();
