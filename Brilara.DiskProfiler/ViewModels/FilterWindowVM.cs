@@ -69,7 +69,7 @@ namespace Brilara.DiskProfiler.ViewModels
 
             Mask = currentFilter.Mask;
 
-            Size = currentFilter.Size == null ? null : ((double?)currentFilter.Size.Value);
+            Size = currentFilter.Size;
 
             // This must run after SelectedSpecialDate is assigned, because that setter always
             // overwrites TimeStamp. Done earlier, a stored custom date would be replaced by today.
@@ -104,12 +104,12 @@ namespace Brilara.DiskProfiler.ViewModels
         /// <summary>
         /// Exposes the translator to bindings, so views can look up captions by key.
         /// </summary>
-        public string this[string index]
+        public string this[string key]
         {
-            get => _translator[index];
+            get => _translator[key];
         }
 
-        public string Title { get => $"{(IsCreating ? _translator[345] : _translator[346])}"; }
+        public string Title { get => IsCreating ? _translator[345] : _translator[346]; }
 
         #region Commands
 
@@ -347,7 +347,7 @@ namespace Brilara.DiskProfiler.ViewModels
             currentFilter.Mask = Mask;
 
             // The explicit cast to long truncates any fraction, for example 10.9 becomes 10.
-            currentFilter.Size = Size == null ? null : ((long?)Size);
+            currentFilter.Size = (long?)Size;
 
             // DateTimeOffset.DateTime keeps the clock time and drops the offset. The stored value
             // is therefore the local date picked, with no offset information.

@@ -78,9 +78,9 @@ public class HistoryWindowVM : CobViewModel
 
     public ObservableCollection<HistoryItem> HistoryData { get; } = [];
     public ObservableCollection<HistoryItem> SelectedItems { get; } = [];
-    public string this[string index]
+    public string this[string key]
     {
-        get => this.polyglot.GetString(index);
+        get => this.polyglot.GetString(key);
         // The assigned value is ignored. Setting any key only raises "Item" so that every
         // translated binding refreshes.
         set => this.OnPropertyChanged(Constants.MagicIndexerPropertyName);
@@ -94,7 +94,7 @@ public class HistoryWindowVM : CobViewModel
 
         // Fires once, one second after construction. The callback disposes the timer on its first
         // run, so the history list is loaded only once this way.
-        this.timer = new Timer(this.Callback, null, new TimeSpan(0, 0, 1), new TimeSpan(-1));
+        this.timer = new Timer(this.Callback, null, new TimeSpan(0, 0, Constants.HistoryDelay), new TimeSpan(-1));
 
         // Clear is enabled only while the list has entries. Delete needs at least one selection,
         // and Show needs exactly one.
@@ -123,11 +123,10 @@ public class HistoryWindowVM : CobViewModel
 
     private async Task DeleteSelectedAsync(object? args)
     {
-        string? caption = this.polyglot[506];
         var res = await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgDialogBox,
                                                                 this.Owner,
                                                                 Constants.AppName,
-                                                                caption,
+                                                                this.polyglot[506],
                                                                 this.polyglot[52], this.polyglot[53]).ConfigureAwait(true);
 
         if (res.Result == CobDialogResult.OK)
@@ -155,11 +154,10 @@ public class HistoryWindowVM : CobViewModel
             return;
         }
 
-        string? caption = this.polyglot[508];
         var res = await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgDialogBox,
                                                                 this.Owner,
                                                                 Constants.AppName,
-                                                                caption,
+                                                                this.polyglot[508],
                                                                 this.polyglot[52], this.polyglot[53]).ConfigureAwait(true);
 
         if (res.Result == CobDialogResult.OK)
@@ -179,11 +177,10 @@ public class HistoryWindowVM : CobViewModel
 
     private async Task ClearHistory(object? args)
     {
-        string? caption = this.polyglot[505];
         var res = await BrilaraDialogManager.ExecuteDialogAsync(Constants.DlgDialogBox,
                                                                     this.Owner,
                                                                    Constants.AppName,
-                                                                   caption,
+                                                                   this.polyglot[505],
                                                                    this.polyglot[52], this.polyglot[53]).ConfigureAwait(true);
 
         if (res.Result == CobDialogResult.OK)
@@ -232,9 +229,9 @@ public class HistoryWindowVM : CobViewModel
         this.Working = false;
     }
 
-    private async Task PopulateAsync(object? par)
+    private async Task PopulateAsync(object? arg)
     {
-        if (par is not string column)
+        if (arg is not string column)
         {
             return;
         }
@@ -260,21 +257,21 @@ public class HistoryWindowVM : CobViewModel
     /// </summary>
     private void PopulateLogic()
     {
-        HistoryItem[] novel = [.. this.HistoryData.Where(x => true)];
+        HistoryItem[] items = [.. this.HistoryData];
 
         switch (this.SortingColumn)
         {
             case "Name":
                 {
                     // Name ties are broken by size, largest first, in either direction.
-                    var sorted = this.SortingOrderDescending ? novel.OrderByDescending(x => x.Name).ThenByDescending(x => x.Size) : novel.OrderBy(x => x.Name).ThenByDescending(x => x.Size);
+                    var sorted = this.SortingOrderDescending ? items.OrderByDescending(x => x.Name).ThenByDescending(x => x.Size) : items.OrderBy(x => x.Name).ThenByDescending(x => x.Size);
                     this.HistoryData.Clear();
                     this.HistoryData.AddRange(sorted);
                 }
                 break;
             case "HistoryTimeStamp":
                 {
-                    var sorted = this.SortingOrderDescending ? novel.OrderByDescending(x => x.HistoryTimeStamp).ThenByDescending(x => x.Size) : novel.OrderBy(x => x.HistoryTimeStamp).ThenByDescending(x => x.Size);
+                    var sorted = this.SortingOrderDescending ? items.OrderByDescending(x => x.HistoryTimeStamp).ThenByDescending(x => x.Size) : items.OrderBy(x => x.HistoryTimeStamp).ThenByDescending(x => x.Size);
                     this.HistoryData.Clear();
                     this.HistoryData.AddRange(sorted);
                 }
@@ -283,7 +280,7 @@ public class HistoryWindowVM : CobViewModel
                 {
                     // Size ties are broken by name, always ascending, whatever the primary
                     // direction.
-                    var sorted = this.SortingOrderDescending ? novel.OrderByDescending(x => x.Size).ThenBy(x => x.Name) : novel.OrderBy(x => x.Size).ThenBy(x => x.Name);
+                    var sorted = this.SortingOrderDescending ? items.OrderByDescending(x => x.Size).ThenBy(x => x.Name) : items.OrderBy(x => x.Size).ThenBy(x => x.Name);
                     this.HistoryData.Clear();
                     this.HistoryData.AddRange(sorted);
                 }
@@ -291,7 +288,7 @@ public class HistoryWindowVM : CobViewModel
             // An unknown column falls back to the timestamp ordering.
             default:
                 {
-                    var sorted = this.SortingOrderDescending ? novel.OrderByDescending(x => x.HistoryTimeStamp).ThenByDescending(x => x.Size) : novel.OrderBy(x => x.HistoryTimeStamp).ThenByDescending(x => x.Size);
+                    var sorted = this.SortingOrderDescending ? items.OrderByDescending(x => x.HistoryTimeStamp).ThenByDescending(x => x.Size) : items.OrderBy(x => x.HistoryTimeStamp).ThenByDescending(x => x.Size);
                     this.HistoryData.Clear();
                     this.HistoryData.AddRange(sorted);
                 }

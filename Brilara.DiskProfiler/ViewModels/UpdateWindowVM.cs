@@ -266,7 +266,7 @@ public class UpdateWindowVM : CobViewModel
 			IsError = false;
 
 			// Introduce a delay to allow the UI to show
-			timer = new Timer(TimerCallbackAsync, null, TimeSpan.FromSeconds(1), Timeout.InfiniteTimeSpan);
+			timer = new Timer(TimerCallbackAsync, null, TimeSpan.FromSeconds(Constants.AutoCheckUpdatesDelayManualSec), Timeout.InfiniteTimeSpan);
 		}
 	}
 
