@@ -22,11 +22,11 @@ public class DetailsWindowVM : CobViewModel
 	/// <summary>
 	/// Indexer used by bindings to fetch translated text by key.
 	/// </summary>
-	public string this[string index]
+	public string this[string key]
 	{
 		get
 		{
-			return translator.GetString(index);
+			return translator.GetString(key);
 		}
 
 		// The value is thrown away; setting any key only tells bindings to read every translated
@@ -48,7 +48,7 @@ public class DetailsWindowVM : CobViewModel
 	/// <summary>
 	/// Built in constructor, requires the files found in the given folder
 	/// </summary>
-	public DetailsWindowVM(StatItemFS item, IEnumerable<StatItemFS> sfItems)
+	public DetailsWindowVM(StatItemFS item, IEnumerable<StatItemFS> fsItems)
 	{
 		// The item is needed at once, because Populate reads its Id during construction.
 		if (item == null)
@@ -57,7 +57,7 @@ public class DetailsWindowVM : CobViewModel
 		// Sets the field directly, so ParentFound stays false for the first item even when it has
 		// a parent.
 		currentItem = item;
-		fsItems = sfItems;
+		this.fsItems = fsItems;
 
 		#region Commands
 		CmdBackToParent = new CobRelayCommand(BackToParent);
@@ -81,7 +81,7 @@ public class DetailsWindowVM : CobViewModel
 			if (value != parentFound)
 			{
 				parentFound = value;
-                OnPropertyChanged("ParentFound");
+                OnPropertyChanged(nameof(ParentFound));
 			}
         }
     }
@@ -105,7 +105,7 @@ public class DetailsWindowVM : CobViewModel
                 // An item with no ParentId is a top-level item, so the Back button is turned off
                 // for it.
                 ParentFound = currentItem.ParentId != null;
-                OnPropertyChanged("CurrentItem");
+                OnPropertyChanged(nameof(CurrentItem));
 			}
         }
     }
@@ -177,12 +177,12 @@ public class DetailsWindowVM : CobViewModel
     {
         // Looks up the parent by id among the items given to the constructor; if none matches, the
         // view stays where it is.
-        StatItemFS backItem = fsItems.Where(x => x.Id == CurrentItem.ParentId).FirstOrDefault();
-        if (backItem != null)
+        StatItemFS parent = fsItems.Where(x => x.Id == CurrentItem.ParentId).FirstOrDefault();
+        if (parent != null)
         {
             // The current item must change before Populate runs, because Populate lists the
             // children of the current item.
-            CurrentItem = backItem;
+            CurrentItem = parent;
             Populate();
         }
     }
