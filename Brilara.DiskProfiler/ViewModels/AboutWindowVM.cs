@@ -25,9 +25,9 @@ namespace Brilara.DiskProfiler.ViewModels
         /// An indexer provided to ease the access of the translated strings
         /// in the View.
         /// </summary>
-        public string this[string index]
+        public string this[string key]
         {
-            get => this.translator.GetString(index);
+            get => this.translator.GetString(key);
             // The setter ignores its value and only raises a change for "Item", so bindings
             // through the indexer re-read every translated string.
             set => this.OnPropertyChanged(Constants.MagicIndexerPropertyName);

@@ -48,11 +48,11 @@ public partial class DetailsWindow : BrilaraDialog
             Path.ChangeExtension(string.Format(CultureInfo.InvariantCulture, Constants.LatestPositionsDetailsFn, Constants.AppName), Constants.ExtSettings)
         );
         // The primary screen size is passed in, or 0x0 when no screen is reported.
-        PositionsDetails Positions = new(size?.Width ?? 0, size?.Height ?? 0);
-        Positions.LoadFromFile(fullPath);
-        Width = Positions.Width;
-        Height = Positions.Height;
-        if (Positions.IsMaximized) WindowState = WindowState.Maximized;
+        PositionsDetails positions = new(size?.Width ?? 0, size?.Height ?? 0);
+        positions.LoadFromFile(fullPath);
+        Width = positions.Width;
+        Height = positions.Height;
+        if (positions.IsMaximized) WindowState = WindowState.Maximized;
     }
 
     private void SavePositions()
@@ -65,20 +65,20 @@ public partial class DetailsWindow : BrilaraDialog
                 ElementalToolsEx.PathLocalSettings,
                 Path.ChangeExtension(string.Format(CultureInfo.InvariantCulture, Constants.LatestPositionsDetailsFn, Constants.AppName), Constants.ExtSettings)
             );
-            PositionsDetails Positions = new(0, 0)
+            PositionsDetails positions = new(0, 0)
             {
                 Width = (int)Width,
                 Height = (int)Height,
                 IsMaximized = WindowState == WindowState.Maximized
             };
-            if (Positions.IsMaximized)
+            if (positions.IsMaximized)
             {
                 // A maximized window reports its full maximized size, so the stored size is shrunk
                 // to give a smaller restore size, e.g. 1920x1040 is saved as 1820x880.
-                Positions.Width -= 100;
-                Positions.Height -= 160;
+                positions.Width -= 100;
+                positions.Height -= 160;
             }
-            Positions.SaveToFile(fullPath);
+            positions.SaveToFile(fullPath);
         }
     }
 

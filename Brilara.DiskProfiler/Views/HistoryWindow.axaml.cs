@@ -60,18 +60,18 @@ namespace Brilara.DiskProfiler.Views
 		/// </summary>
 		private void LoadPositions()
 		{
-			PositionsHistory	ph;
+			PositionsHistory	positions;
 			string				loadPath;
 
 			// Try to load positions custom file
 			loadPath	= Path.Combine(ElementalToolsEx.PathLocalSettings, Path.ChangeExtension(string.Format(CultureInfo.InvariantCulture, Constants.LatestPositionsHistoryFn, Constants.AppName), Constants.ExtSettings));
-			ph			= new();
-			ph.LoadFromFile(loadPath);
+			positions			= new();
+			positions.LoadFromFile(loadPath);
 
 			// Apply parameters
-			Width	= ph.Width;
-			Height	= ph.Height;
-			if (ph.IsMaximized)
+			Width	= positions.Width;
+			Height	= positions.Height;
+			if (positions.IsMaximized)
 			{
 				WindowState = WindowState.Maximized;
 			}
@@ -84,23 +84,23 @@ namespace Brilara.DiskProfiler.Views
 		{
 			if (WindowState != WindowState.Minimized)
 			{
-				PositionsHistory	ph;
+				PositionsHistory	positions;
 				string				savePath;
 
 				savePath	= Path.Combine(ElementalToolsEx.PathLocalSettings, Path.ChangeExtension(string.Format(CultureInfo.InvariantCulture, Constants.LatestPositionsHistoryFn, Constants.AppName), Constants.ExtSettings));
-				ph = new()
+				positions = new()
 				{
 					Width			= (int)Width,
 					Height			= (int)Height,
 					IsMaximized		= WindowState == WindowState.Maximized
 				};
 
-				if (ph.IsMaximized)
+				if (positions.IsMaximized)
 				{
-					ph.Width		-= 100;
-					ph.Height		-= 160;
+					positions.Width		-= 100;
+					positions.Height		-= 160;
 				}
-				ph.SaveToFile(savePath);
+				positions.SaveToFile(savePath);
 			}
 		}
 

@@ -19,7 +19,7 @@ public partial class ReaderWindow : BrilaraDialog
 
             this.VM = new ReaderWindowVM( null ) { Owner = this };
             // Matched by the removal in EvClosed.
-            this.VM.SignalizeClose += this.EvCLoseSignalized;
+            this.VM.SignalizeClose += this.EvCloseSignalized;
 
             this.DataContext = this.VM;
         }
@@ -29,12 +29,12 @@ public partial class ReaderWindow : BrilaraDialog
             this.InitializeComponent();
 
             this.VM = new ReaderWindowVM( fileName ) { Owner = this };
-            this.VM.SignalizeClose += this.EvCLoseSignalized;
+            this.VM.SignalizeClose += this.EvCloseSignalized;
 
             this.DataContext = this.VM;
         }
 
-        private void EvCLoseSignalized( object sender, EventArgs e )
+        private void EvCloseSignalized( object sender, EventArgs e )
         {
             // Closing raises Closed, which then disposes the view model in EvClosed.
             this.Close();
@@ -44,7 +44,7 @@ public partial class ReaderWindow : BrilaraDialog
         {
             // Runs from the Closed event set in the markup, so the handler is detached before the
             // view model is disposed.
-            this.VM.SignalizeClose -= this.EvCLoseSignalized;
+            this.VM.SignalizeClose -= this.EvCloseSignalized;
 
             this.VM.Dispose();
         }

@@ -31,7 +31,7 @@ namespace Brilara.DiskProfiler.Views
             {
                 Owner = this
             };
-            VM.SignalizeClose += this.EvCloseSignilized;
+            VM.SignalizeClose += this.EvCloseSignalized;
 
             // Assigned only after the VM is fully built, because OneTime bindings such as Title
             // read it just once.
@@ -43,7 +43,7 @@ namespace Brilara.DiskProfiler.Views
         /// <summary>
         /// Closes the dialog
         /// </summary>
-        private void EvCloseSignilized(object? sender, EventArgs e)
+        private void EvCloseSignalized(object? sender, EventArgs e)
         {
             // This passes through EvClosing, so a close signalled while the VM is working is
             // cancelled.
@@ -55,7 +55,7 @@ namespace Brilara.DiskProfiler.Views
         /// </summary>
         private void EvClosed(object? sender, EventArgs e)
         {
-            VM.SignalizeClose -= this.EvCloseSignilized;
+            VM.SignalizeClose -= this.EvCloseSignalized;
             VM.Dispose();
         }
 
